@@ -1,0 +1,61 @@
+using System.Linq;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ActionButtonController : MonoBehaviour {
+	private Dictionary<int, ActionButton> _actions;
+	
+	private static ActionButtonController _instance;
+	
+	
+	protected ActionButtonController() {
+	}
+	
+	public static ActionButtonController GetInstance() {
+		return _instance;
+	}
+	
+	protected void Awake() {
+		if (_instance != null && _instance != this) {
+			Destroy(gameObject);
+		}
+		
+		_instance = this;
+	}
+
+	private void Start () {
+		_actions = new Dictionary<int, ActionButton>();
+	}
+
+	public void DisplayActionButton(Vector3 pos, int actionIndex) {
+		GameObject obj = null;
+
+		if (_actions.ContainsKey(actionIndex)) { 
+			return;
+		}
+		obj = ObjectPool.GetInstance().GetObjectForType("ActionButton", false);
+		ActionButton y = obj.GetComponent<ActionButton>();
+		y.SetActionData(pos, actionIndex);
+		_actions.Add(actionIndex, y);
+	}
+
+	public void PoolActionButton(int index) {
+		ObjectPool.GetInstance().PoolObject(_actions[index].gameObject);
+		_actions.Remove(index);
+	}
+	
+	public void RemoveAllActionButtons() {
+		int[] indexes = _actions.Keys.ToArray();
+		for (int i = 0; i < indexes.Length; i++) {
+			ObjectPool.GetInstance().PoolObject(_actions[indexes[i]].gameObject);
+		}
+		_actions.Clear();
+	}
+	
+	public void FoldAllActionButtons() {
+		int[] indexes = _actions.Keys.ToArray();
+		for (int i = 0; i < indexes.Length; i++) {
+			_actions[indexes[i]].Fold(false);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TestFairyController : MonoBehaviour {
+	// Use this for initialization
+	void Start () {
+	}
+}

@@ -1,0 +1,240 @@
+using System;
+using UnityEngine;
+
+public class Utils
+{
+	public enum Timeformat
+	{
+		Compact,
+		Long,
+		Short
+	}
+
+	public Utils()
+	{
+	}
+
+	public static DateTime FromServerTime(long serverTime)
+	{
+		return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(serverTime);
+	}
+
+	public static string FormatTime(double timeInSeconds, bool digital = true)
+	{
+		// Rounds to the nearest whole second, so 59.6 becomes 60 and shows as "1:00".
+		int num = (int)(timeInSeconds + 0.5);
+		int num2 = num / 86400;
+		num -= num2 * 86400;
+		int num3 = num / 3600;
+		num -= num3 * 3600;
+		int num4 = num / 60;
+		num -= num4 * 60;
+		if (digital)
+		{
+			// In digital form, a span of one day or more shows only whole days and drops the
+			// remaining hours.
+			if (num2 > 1)
+			{
+				return num2 + " " + Localization.Get("STR_DAYS");
+			}
+			if (num2 == 1)
+			{
+				return num2 + " " + Localization.Get("STR_DAY");
+			}
+			if (num3 > 0)
+			{
+				return string.Concat(new string[]
+				{
+					num3.ToString(),
+					":",
+					num4.ToString("d2"),
+					":",
+					num.ToString("d2")
+				});
+			}
+			if (num4 > 0)
+			{
+				return num4 + ":" + num.ToString("d2");
+			}
+			return "0:" + num.ToString("d2");
+		}
+		else
+		{
+			if (num2 >= 1)
+			{
+				if (num3 > 0)
+				{
+					return string.Concat(new string[]
+					{
+						num2.ToString(),
+						Localization.Get("STR_TIME_DAYS_SHORT"),
+						" ",
+						num3.ToString(),
+						Localization.Get("STR_TIME_HOURS_SHORT")
+					});
+				}
+				return num2 + Localization.Get("STR_TIME_DAYS_SHORT");
+			}
+			else if (num3 > 0)
+			{
+				if (num4 > 0)
+				{
+					return string.Concat(new string[]
+					{
+						num3.ToString(),
+						Localization.Get("STR_TIME_HOURS_SHORT"),
+						" ",
+						num4.ToString(string.Empty),
+						Localization.Get("STR_TIME_MINUTES_SHORT")
+					});
+				}
+				return num3 + Localization.Get("STR_TIME_HOURS_SHORT");
+			}
+			else if (num4 > 0)
+			{
+				if (num > 0)
+				{
+					return string.Concat(new string[]
+					{
+						num4.ToString(),
+						Localization.Get("STR_TIME_MINUTES_SHORT"),
+						" ",
+						num.ToString(string.Empty),
+						Localization.Get("STR_TIME_SECONDS_SHORT")
+					});
+				}
+				return num4 + Localization.Get("STR_TIME_MINUTES_SHORT");
+			}
+			else
+			{
+				// Anything under one minute, including zero, shows as "<1" minutes; seconds are
+				// never shown here.
+				return "<1" + Localization.Get("STR_TIME_MINUTES_SHORT");
+			}
+		}
+	}
+
+	public static string FormatLargeInteger(int number)
+	{
+		string text = string.Empty;
+		int num = number;
+		string value = Localization.Get("STR_THOUSAND_SEPARATOR");
+		string result;
+		// Numbers below 1000, including all negatives, get no separator. For example, 1234567
+		// becomes "1", separator, "234", separator, "567".
+		while (num > 999)
+		{
+			int num2 = num / 1000;
+			int num3 = num - num2 * 1000;
+			text = value + num3.ToString("000") + text;
+			num = num2;
+		}
+		text = num + text;
+		result = text;
+		return result;
+	}
+
+	public static string FormatPercentage(float percentage, int decimals)
+	{
+		return percentage.ToString("F" + decimals) + "%";
+	}
+
+	public static Color DecodeColor(string color)
+	{
+		if (color == null)
+		{
+			return Color.white;
+		}
+		string[] array = color.Split(new char[]
+		{
+			','
+		});
+		if (array.Length < 3)
+		{
+			Debug.LogWarning("Malformed (incorrect length) color " + color);
+			return Color.white;
+		}
+		// Alpha defaults to 256/256 = 1 when only three parts are given. Each part is divided by
+		// 256, so 255 decodes to about 0.996.
+		int num = 256;
+		int num2;
+		bool flag = int.TryParse(array[0], out num2);
+		int num3;
+		bool flag2 = int.TryParse(array[1], out num3);
+		int num4;
+		bool flag3 = int.TryParse(array[2], out num4);
+		bool result = true;
+		if (array.Length == 4)
+		{
+			result = int.TryParse(array[3], out num);
+		}
+		if (flag && flag2 && flag3 && result)
+		{
+			return new Color((float)num2 / 256f, (float)num3 / 256f, (float)num4 / 256f, (float)num / 256f);
+		}
+		return Color.white;
+	}
+
+	public static string EncodeColor(Color color)
+	{
+		// Scales by 256 to match DecodeColor, so 1.0 encodes as 256 and decodes back to exactly
+		// 1.0.
+		int num = (int)(color.r * 256f);
+		int num2 = (int)(color.g * 256f);
+		int num3 = (int)(color.b * 256f);
+		int num4 = (int)(color.a * 256f);
+		return string.Concat(new string[]
+		{
+			num.ToString(),
+			",",
+			num2.ToString(),
+			",",
+			num3.ToString(),
+			",",
+			num4.ToString()
+		});
+	}
+
+	public static float MoveTowardsTarget(float current, float target, float speedPerSec)
+	{
+		// The step scales with frame time and is clamped so the value never passes the target.
+		float num = RealTime.deltaTime * speedPerSec;
+		if (current < target)
+		{
+			current += num;
+			if (current > target)
+			{
+				current = target;
+			}
+		}
+		if (current > target)
+		{
+			current -= num;
+			if (current < target)
+			{
+				current = target;
+			}
+		}
+		return current;
+	}
+
+	public static bool ParseDateTime(string source, out DateTime result, DateTime defaultDate)
+	{
+		bool flag = false;
+		// The default date is used only for null or empty input, which still returns false. A
+		// failed parse leaves DateTime.MinValue.
+		if (!string.IsNullOrEmpty(source))
+		{
+			flag = DateTime.TryParse(source, out result);
+			if (!flag)
+			{
+				Debug.LogError("ParseDateTime cannot parse " + source);
+			}
+		}
+		else
+		{
+			result = defaultDate;
+		}
+		return flag;
+	}
+}
