@@ -1,6 +1,5 @@
 using BestHTTP;
 using Newtonsoft.Json;
-using Shared.Wallet;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

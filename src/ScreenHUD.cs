@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SimpleLib;
 using System.Linq;
 
 public class ScreenHUD : ScreenBase

@@ -1,0 +1,184 @@
+// Stand-in for Unity's runtime services (UnityEngine): Time, Debug, yield instructions, attributes,
+// PlayerPrefs (kept in a file), Application (folders from settings, scene loading), Input and the device.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time, deltaTime, unscaledDeltaTime, realtimeSinceStartup;
+		public static float timeScale = 1;
+		public static int frameCount { get { return Engine.frameCount; } }
+	}
+
+	public static class Debug
+	{
+		/// <summary>Set false to keep Debug.Log quiet (warnings and errors still print).</summary>
+		public static bool logEnabled = Engine.Setting("GAME_LOG", "1") != "0";
+		public static bool isDebugBuild { get { return true; } }
+		public static void Log(object m) { if (logEnabled) Console.WriteLine(m); }
+		public static void Log(object m, Object context) { Log(m); }
+		public static void LogWarning(object m) { Console.WriteLine("Warning: " + m); }
+		public static void LogWarning(object m, Object context) { LogWarning(m); }
+		public static void LogError(object m) { Console.WriteLine("Error: " + m); }
+		public static void LogError(object m, Object context) { LogError(m); }
+		public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
+		public static void Break() {}
+		public static void DrawLine(Vector3 a, Vector3 b, Color c) {}
+	}
+
+	public class YieldInstruction {}
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal float seconds, until;
+		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+	}
+	public sealed class WaitForEndOfFrame : YieldInstruction {}
+	public abstract class CustomYieldInstruction : System.Collections.IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current { get { return null; } }
+		public bool MoveNext() { return keepWaiting; }
+		public void Reset() {}
+	}
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone = true;
+		public float progress = 1;
+	}
+
+	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute {}
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute {}
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) {} }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute {}
+	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) {} }
+	[AttributeUsage(AttributeTargets.Field)] public class PropertyAttribute : Attribute {}
+	public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string t) {} }
+	public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string t) {} }
+	public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() {} public SpaceAttribute(float h) {} }
+	public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) {} }
+	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() {} public TextAreaAttribute(int a, int b) {} }
+	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() {} }
+
+	/// <summary>Player preferences, kept as JSON in PlayerPrefs.json under persistentDataPath.</summary>
+	public static class PlayerPrefs
+	{
+		static Dictionary<string, string> _values;
+		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+		static Dictionary<string, string> Values
+		{
+			get
+			{
+				if (_values == null)
+					_values = File.Exists(FilePath) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+				return _values;
+			}
+		}
+		/// <summary>Forgets what is in memory, so the next read comes from the file (a restart).</summary>
+		public static void Reload() { _values = null; }
+		public static void Save() { File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(Values)); }
+		static void Set(string key, string v) { Values[key] = v; Save(); }
+		public static bool HasKey(string key) { return Values.ContainsKey(key); }
+		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+		public static void DeleteAll() { Values.Clear(); Save(); }
+		public static void SetInt(string key, int v) { Set(key, v.ToString()); }
+		public static void SetFloat(string key, float v) { Set(key, v.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+		public static void SetString(string key, string v) { Set(key, v); }
+		public static int GetInt(string key) { return GetInt(key, 0); }
+		public static int GetInt(string key, int d) { string v; int r; return Values.TryGetValue(key, out v) && int.TryParse(v, out r) ? r : d; }
+		public static float GetFloat(string key) { return GetFloat(key, 0); }
+		public static float GetFloat(string key, float d) { string v; float r; return Values.TryGetValue(key, out v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out r) ? r : d; }
+		public static string GetString(string key) { return GetString(key, ""); }
+		public static string GetString(string key, string d) { string v; return Values.TryGetValue(key, out v) ? v : d; }
+	}
+
+	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
+	public enum SystemLanguage { English, French, German, Spanish, Italian, Portuguese, Russian, Japanese, Korean, Chinese, ChineseSimplified, ChineseTraditional, Dutch, Unknown }
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+	public static class Application
+	{
+		/// <summary>GAME_DATA_DIR: the folder that stands for the device's persistent data path.</summary>
+		public static string persistentDataPath
+		{
+			get { string p = Path.GetFullPath(Engine.Setting("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-data"))); Directory.CreateDirectory(p); return p; }
+		}
+		public static string temporaryCachePath { get { return persistentDataPath; } }
+		public static string loadedLevelName = "Boot";
+		public static RuntimePlatform platform = RuntimePlatform.Android;
+		public static SystemLanguage systemLanguage = SystemLanguage.English;
+		public static bool isEditor { get { return false; } }
+		public static bool isPlaying { get { return true; } }
+		public static string version = "1.0";
+		public static int targetFrameRate = 30;
+		public static bool runInBackground;
+		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		/// <summary>Set by Quit; the example stops on it.</summary>
+		public static bool quitRequested;
+		public static List<string> openedURLs = new List<string>();
+		public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
+		public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("Application.OpenURL " + url); }
+		public static void LoadLevel(string name) { Engine.LoadLevel(name, false); }
+		public static void LoadLevelAdditive(string name) { Engine.LoadLevel(name, true); }
+		public static AsyncOperation LoadLevelAdditiveAsync(string name) { Engine.LoadLevel(name, true); return new AsyncOperation(); }
+		public static void CaptureScreenshot(string file, int superSize) { CaptureScreenshot(file); }
+		public static void CaptureScreenshot(string file) { File.WriteAllBytes(Path.Combine(persistentDataPath, file), new byte[0]); }
+	}
+
+	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323, Mouse1 = 324 }
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public struct Touch { public int fingerId; public Vector2 position, deltaPosition; public TouchPhase phase; }
+
+	/// <summary>Input: keys and the pointer as the example (the player's hands) sets them for a frame.</summary>
+	public static class Input
+	{
+		public static HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysHeld = new HashSet<KeyCode>();
+		public static Vector3 mousePosition;
+		public static bool[] mouseDown = new bool[3], mouseHeld = new bool[3];
+		public static int touchCount { get { return 0; } }
+		public static Touch GetTouch(int i) { return new Touch(); }
+		public static bool GetKeyDown(KeyCode k) { return keysDown.Contains(k); }
+		public static bool GetKeyDown(string k) { KeyCode c; return Enum.TryParse(k, true, out c) && keysDown.Contains(c); }
+		public static bool GetKey(KeyCode k) { return keysHeld.Contains(k) || keysDown.Contains(k); }
+		public static bool GetKeyUp(KeyCode k) { return false; }
+		public static bool GetMouseButtonDown(int b) { return mouseDown[b]; }
+		public static bool GetMouseButton(int b) { return mouseHeld[b] || mouseDown[b]; }
+		public static bool GetMouseButtonUp(int b) { return false; }
+		public static bool GetButtonDown(string name) { return false; }
+		public static bool GetButton(string name) { return false; }
+		public static float GetAxis(string name) { return 0; }
+		public static bool multiTouchEnabled = true;
+	}
+
+	public static class Screen
+	{
+		public static int width = 1280, height = 720;
+		public static float dpi = 160;
+		public static bool fullScreen = true;
+		public static int sleepTimeout;
+	}
+	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+	public enum DeviceType { Unknown, Handheld, Console, Desktop }
+	public static class SystemInfo
+	{
+		public static string deviceUniqueIdentifier { get { return Engine.Setting("GAME_DEVICE_ID", "device-" + Environment.MachineName); } }
+		public static string deviceModel = "Stand-in device";
+		public static string deviceName = "Stand-in";
+		public static DeviceType deviceType = DeviceType.Handheld;
+		public static string operatingSystem = "Android OS (stand-in)";
+		public static int systemMemorySize = 2048;
+	}
+
+	public struct LayerMask
+	{
+		public int value;
+		public static int GetMask(params string[] names) { return names.Length == 0 ? 0 : -1; }
+		public static int NameToLayer(string n) { return 0; }
+		public static implicit operator int(LayerMask m) { return m.value; }
+		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
+	}
+}

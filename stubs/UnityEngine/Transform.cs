@@ -1,0 +1,85 @@
+// Stand-in for Unity's Transform (UnityEngine): parent, children and local/world position, rotation, scale.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public class Transform : Component, IEnumerable
+	{
+		internal List<Transform> children = new List<Transform>();
+		Transform _parent;
+		public Vector3 localPosition;
+		public Quaternion localRotation = Quaternion.identity;
+		public Vector3 localScale = Vector3.one;
+
+		public Transform parent { get { return _parent; } set { SetParent(value, true); } }
+		public void SetParent(Transform p) { SetParent(p, true); }
+		public void SetParent(Transform p, bool worldPositionStays)
+		{
+			if (p == _parent) return;
+			Vector3 pos = position; Quaternion rot = rotation;
+			bool wasActive = gameObject.activeInHierarchy;
+			if (_parent != null) _parent.children.Remove(this); else Engine.RemoveRoot(gameObject);
+			_parent = p;
+			if (p != null) p.children.Add(this); else Engine.AddRoot(gameObject);
+			if (worldPositionStays) { position = pos; rotation = rot; }
+			if (wasActive != gameObject.activeInHierarchy) Engine.ActivationChanged(gameObject, !wasActive);
+		}
+		public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
+		public int childCount { get { return children.Count; } }
+		public Transform GetChild(int i) { return children[i]; }
+		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
+		public int GetSiblingIndex() { return _parent == null ? 0 : _parent.children.IndexOf(this); }
+		public void SetSiblingIndex(int i) { if (_parent != null) { _parent.children.Remove(this); _parent.children.Insert(System.Math.Min(i, _parent.children.Count), this); } }
+		public void SetAsFirstSibling() { SetSiblingIndex(0); }
+		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
+		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.parent = null; }
+
+		/// <summary>Finds a child by name, or by a path of names joined with '/'.</summary>
+		public Transform Find(string path)
+		{
+			Transform t = this;
+			foreach (string part in path.Split('/'))
+			{
+				t = t.children.FirstOrDefault(c => c.name == part);
+				if (t == null) return null;
+			}
+			return t;
+		}
+		public Transform FindChild(string path) { return Find(path); }
+		internal string Path() { return _parent == null ? name : _parent.Path() + "/" + name; }
+
+		public Vector3 lossyScale { get { return _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale); } }
+		public Quaternion rotation
+		{
+			get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
+			set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
+		}
+		public Vector3 position
+		{
+			get { return _parent == null ? localPosition : _parent.TransformPoint(localPosition); }
+			set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
+		}
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+		public Vector3 right { get { return rotation * Vector3.right; } }
+		public Vector3 up { get { return rotation * Vector3.up; } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
+
+		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
+		public Vector3 InverseTransformPoint(Vector3 p)
+		{
+			Vector3 s = lossyScale, l = Quaternion.Inverse(rotation) * (p - position);
+			return new Vector3(s.x == 0 ? 0 : l.x / s.x, s.y == 0 ? 0 : l.y / s.y, s.z == 0 ? 0 : l.z / s.z);
+		}
+		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+		public void Translate(Vector3 d) { localPosition += d; }
+		public void Translate(float x, float y, float z) { localPosition += new Vector3(x, y, z); }
+		public void Rotate(Vector3 e) { localRotation = localRotation * Quaternion.Euler(e); }
+		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+		public void LookAt(Transform t) {}
+		public void LookAt(Vector3 p) {}
+	}
+}
