@@ -91,7 +91,7 @@ public class BuyConfirm : MonoBehaviour
 
 			if( wear )
 			{
-				ClothingAssistant clothing = ClothingManager.GetInstance().NorleRia.gameObject.GetComponent<ClothingAssistant>();
+				ClothingAssistant clothing = ClothingManager.GetInstance().HelloKitty.gameObject.GetComponent<ClothingAssistant>();
 				clothing.Equip(_itemId);
 				// Saved before the async load, so the new outfit is kept even if the popup closes
 				// first.
@@ -123,7 +123,7 @@ public class BuyConfirm : MonoBehaviour
 		{
 			if( updatedSet )
 			{
-				ClothingAssistant clothing = ClothingManager.GetInstance().NorleRia.gameObject.GetComponent<ClothingAssistant>();
+				ClothingAssistant clothing = ClothingManager.GetInstance().HelloKitty.gameObject.GetComponent<ClothingAssistant>();
 				clothing.SaveToGameState();
 			}
 		}

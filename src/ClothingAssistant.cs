@@ -181,7 +181,7 @@ public class ClothingAssistant : MonoBehaviour
 	/// Issues one bundle request for each socket that has a file, and calls back once when all of
 	/// them have finished.
 	/// </summary>
-	public void RequestClothingSetAsync(RequestCallback callback, bool allowUnderwear)
+	public void RequestClothingSetAsync(RequestCallback callback, bool allowUnderwear = false)
 	{
 		if (requestsInProgress > 0)
 		{

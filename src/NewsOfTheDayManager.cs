@@ -246,8 +246,8 @@ public class NewsOfTheDayManager : MonoBehaviour
 							_imageSize.x = firstAvailableNews.image.width;
 							_imageSize.y = firstAvailableNews.image.height;
 							AWSSigner aws = URLManager.GetAWSSigner();
-							HTTPRequest request = aws.createHTTPRequest(HTTPMethods.Get, S3_FOLDER + firstAvailableNews.image.file, OnImageRequestComplete);
-							request.Send();
+							HTTPRequest imageRequest = aws.createHTTPRequest(HTTPMethods.Get, S3_FOLDER + firstAvailableNews.image.file, OnImageRequestComplete);
+							imageRequest.Send();
 						}
 						else
 						{

@@ -86,7 +86,7 @@ public class ObjectPool : MonoBehaviour {
 
     }
 
-    public GameObject GetObjectForType(string objectType, bool onlyPooled)
+    public GameObject GetObjectForType(string objectType, bool onlyPooled = false)
     {
 
         for (int i = 0; i < objectPrefabs.Length; i++)

@@ -46,7 +46,7 @@ public class ScreenBase : MonoBehaviour {
 	}
 
 	//==========================================================================
-	public void MoveForward(string whereTo)
+	public void MoveForward(string whereTo = "")
 	{
 		UIController.GetInstance().MoveForward(whereTo);
 	}

@@ -933,7 +933,7 @@ public class UIController : FiniteStateMachine<UIController.State>
 		Resources.UnloadUnusedAssets();
 	}
 	
-	public void LoadPopup(string title, string message, string yes, string no, string sprite, GenPop.Type type, GenPop.GenPopCallback callback)
+	public void LoadPopup(string title, string message, string yes, string no, string sprite, GenPop.Type type, GenPop.GenPopCallback callback = null)
 	{
 		PopupPrefab = Resources.Load("UI/Prefabs/GenPop", typeof(GameObject)) as GameObject;
 		PopupScreen = NGUITools.AddChild(RootPanelPopup.gameObject, PopupPrefab);

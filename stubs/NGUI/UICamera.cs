@@ -1,0 +1,94 @@
+// Stand-in for NGUI's UICamera: delivers the player's input (the example's taps and keys) to the object
+// touched as NGUI's event messages (OnPress, OnSelect, OnDrag, OnClick, OnKey). onCustomInput, when set,
+// is asked once per input and blocks it by answering false; input aimed at nothing goes to fallThrough.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+	public enum ClickNotification { None, Always, BasedOnDelta }
+
+	/// <summary>What NGUI knows of one mouse button or finger.</summary>
+	public class MouseOrTouch
+	{
+		public Vector2 pos, delta, totalDelta;
+		public Camera pressedCam;
+		public GameObject current, pressed, dragged;
+		public float clickTime;
+		public ClickNotification clickNotification = ClickNotification.Always;
+		public bool touchBegan = true, pressStarted, dragStarted;
+	}
+
+	public delegate bool OnCustomInput();
+	public static OnCustomInput onCustomInput;
+	public static GameObject fallThrough;
+	public static GameObject selectedObject;
+	/// <summary>The finger of the event being delivered; -1 is the left mouse button.</summary>
+	public static int currentTouchID = -1;
+	static Dictionary<int, MouseOrTouch> mTouches = new Dictionary<int, MouseOrTouch>();
+
+	public bool allowMultiTouch = true;
+
+	public static MouseOrTouch GetTouch(int id, bool createIfMissing)
+	{
+		MouseOrTouch t;
+		if (!mTouches.TryGetValue(id, out t) && createIfMissing) mTouches[id] = t = new MouseOrTouch();
+		return t;
+	}
+
+	/// <summary>A tap on target (null: on nothing): OnPress(true), OnSelect, OnPress(false), OnClick. False when the input was blocked or nobody was there.</summary>
+	public static bool Tap(GameObject target) { return Touch(target, Vector2.zero, true); }
+
+	/// <summary>A press on target, a drag by delta, and a release: OnPress(true), OnSelect, OnDrag(delta), OnPress(false).</summary>
+	public static bool Drag(GameObject target, Vector2 delta) { return Touch(target, delta, false); }
+
+	/// <summary>A key press, sent to the selected object, else to fallThrough.</summary>
+	public static bool Key(KeyCode key)
+	{
+		GameObject target = selectedObject != null && selectedObject.activeInHierarchy ? selectedObject : fallThrough;
+		if (!Allowed(target)) return false;
+		target.SendMessage("OnKey", key, SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
+
+	static bool Allowed(GameObject target) { return (onCustomInput == null || onCustomInput()) && target != null && target.activeInHierarchy; }
+
+	static bool Touch(GameObject target, Vector2 delta, bool click)
+	{
+		if (target == null) target = fallThrough;
+		if (!Allowed(target)) return false;
+		currentTouchID = -1;
+		MouseOrTouch t = GetTouch(currentTouchID, true);
+		t.pos = Input.mousePosition;
+		t.current = t.pressed = target;
+		t.delta = t.totalDelta = Vector2.zero;
+		t.dragged = null;
+		t.touchBegan = t.pressStarted = true;
+		t.dragStarted = false;
+		target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		if (selectedObject != target)
+		{
+			if (selectedObject != null) selectedObject.SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
+			selectedObject = target;
+			target.SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
+		}
+		t.touchBegan = false;
+		if (!click)
+		{
+			t.dragged = target;
+			t.dragStarted = true;
+			t.delta = t.totalDelta = delta;
+			t.pos += delta;
+			target.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+		}
+		target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		if (click)
+		{
+			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			t.clickTime = RealTime.time;
+		}
+		t.pressed = null;
+		t.pressStarted = false;
+		return true;
+	}
+}
