@@ -1,0 +1,43 @@
+// Stand-in for the Prime31 Etcetera Android plugin: keeps the local notifications the game schedules.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Prime31
+{
+	public static class EtceteraAndroid
+	{
+		public class Notification
+		{
+			public long secondsFromNow;
+			public DateTime fireTime;
+			public string title;
+			public string subtitle;
+			public string tickerText;
+			public string extraData;
+			public int requestCode;
+		}
+
+		public static List<Notification> Scheduled = new List<Notification>();
+
+		public static void scheduleNotification(long secondsFromNow, string title, string subtitle, string tickerText, string extraData, int requestCode)
+		{
+			Notification n = new Notification();
+			n.secondsFromNow = secondsFromNow;
+			n.fireTime = DateTime.Now.AddSeconds(secondsFromNow);
+			n.title = title;
+			n.subtitle = subtitle;
+			n.tickerText = tickerText;
+			n.extraData = extraData;
+			n.requestCode = requestCode;
+			Scheduled.Add(n);
+			Debug.Log("EtceteraAndroid: notification " + requestCode + " in " + secondsFromNow + "s: " + title + " / " + subtitle);
+		}
+
+		public static void cancelNotification(int requestCode)
+		{
+			int removed = Scheduled.RemoveAll(n => n.requestCode == requestCode);
+			Debug.Log("EtceteraAndroid: cancelNotification " + requestCode + " (" + removed + " removed)");
+		}
+	}
+}
