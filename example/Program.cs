@@ -1,0 +1,107 @@
+// The start: does the host's part (the Unity player's and the main scene's) and no more. It starts the
+// server stand-in on this machine, builds the main scene, runs frames in real time and plays the player's
+// input from standard input, a line each:
+//   tap <object path>   NGUI's OnClick on that object (a name, or names joined with '/')
+//   back                the Escape key for one frame
+//   wait <seconds>      lets the game run
+//   screen              prints the open UI: active objects with label texts and sprite names
+//   pause / resume      OnApplicationPause(true / false)
+//   quit
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public static class Program
+{
+	static string _lastState;
+
+	public static int Main(string[] args)
+	{
+		int port = int.Parse(Engine.Setting("GAME_SERVER_PORT", "8761"));
+		using (Server server = Server.Start(port, Engine.Setting("GAME_CDN", Path.Combine(Engine.ProjectRoot, "cdn"))))
+		{
+			Scene.Register();
+			Scene.Build();
+			string line;
+			while (!Application.quitRequested && (line = Console.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) continue;
+				Console.WriteLine("> " + line);
+				Command(line);
+			}
+		}
+		return 0;
+	}
+
+	/// <summary>Plays one line of input, then lets the game run a little.</summary>
+	public static void Command(string line)
+	{
+		string verb = line.Split(' ')[0], arg = line.Substring(verb.Length).Trim();
+		switch (verb)
+		{
+			case "wait": Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); return;
+			case "tap":
+				GameObject target = GameObject.Find(arg);
+				if (target == null) Console.WriteLine("no object " + arg);
+				else UICamera.Tap(target);
+				break;
+			case "back":
+				Input.keysDown.Add(KeyCode.Escape);
+				Frame();
+				Input.keysDown.Clear();
+				break;
+			case "screen": Console.Write(PrintScreen()); return;
+			case "pause": Engine.SendToAll("OnApplicationPause", true); break;
+			case "resume": Engine.SendToAll("OnApplicationPause", false); break;
+			case "quit": Application.Quit(); return;
+			default: Console.WriteLine("unknown command " + verb); return;
+		}
+		Run(0.5f);
+	}
+
+	/// <summary>Runs frames for that many seconds of real time.</summary>
+	public static void Run(float seconds)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (DateTime.UtcNow < end && !Application.quitRequested)
+		{
+			DateTime next = DateTime.UtcNow.AddSeconds(Engine.FrameTime);
+			Frame();
+			TimeSpan left = next - DateTime.UtcNow;
+			if (left > TimeSpan.Zero) System.Threading.Thread.Sleep(left);
+		}
+	}
+
+	static void Frame()
+	{
+		Engine.Step();
+		UIController ui = UIController.GetInstance();
+		string state = ui == null ? null : ui.currentState.ToString();
+		if (state != _lastState && state != null) Console.WriteLine("[UIController] " + state);
+		_lastState = state;
+	}
+
+	/// <summary>The renderer's stand-in: the active UI tree, with label texts and sprite names.</summary>
+	public static string PrintScreen()
+	{
+		var text = new StringBuilder();
+		GameObject root = GameObject.Find("UI Root");
+		if (root != null) Print(root.transform, 0, text);
+		return text.ToString();
+	}
+
+	static void Print(Transform t, int depth, StringBuilder text)
+	{
+		if (!t.gameObject.activeSelf) return;
+		text.Append(new string(' ', depth * 2)).Append(t.name);
+		UILabel label = t.GetComponent<UILabel>();
+		UISprite sprite = t.GetComponent<UISprite>();
+		if (label != null && label.enabled) text.Append(" \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+		if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) text.Append(" [").Append(sprite.spriteName).Append(']');
+		text.Append('\n');
+		foreach (Transform child in t) Print(child, depth + 1, text);
+	}
+}

@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using com.adjust.sdk;
+using Newtonsoft.Json.Linq;
+using Prime31;
+using UnityEngine;
+using Xunit;
+
+public class SdkTests : GameTest
+{
+	public SdkTests()
+	{
+		FlurryAnalytics.Events.Clear();
+		Adjust.Events.Clear();
+		Tenjin.Events.Clear();
+		Tenjin.Transactions.Clear();
+		IAP.PurchaseSucceeds = false;
+		IAP.Products.Clear();
+		IAP.Purchases.Clear();
+		EtceteraAndroid.Scheduled.Clear();
+	}
+
+	/// <summary>What EventCollector has written to "Events" after its 30 s save interval.</summary>
+	static JArray SavedEvents()
+	{
+		Engine.RunFrames(31 * 30);
+		return JArray.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "Events")));
+	}
+
+	[Fact]
+	public void Analytics_GoOnlyToTheServicesTheSettingsEnable()
+	{
+		Managers(typeof(EventCollector), typeof(FlurryListener));
+		FlurryListener.onEnergyEmpty();	// all four on
+		LoadSettings(s => { s["event1"] = ""; s["event3"] = ""; });
+		FlurryListener.onEnergyEmpty();	// Flurry and Adjust off
+		LoadSettings(s => { s["event1"] = ""; s["event2"] = ""; s["event3"] = ""; s["event4"] = ""; });
+		FlurryListener.onEnergyEmpty();	// all off
+
+		Assert.Equal(new[] { "Energy Empty" }, FlurryAnalytics.Events.Select(e => e.name));
+		Assert.Equal(new[] { "dl3rkm" }, Adjust.Events.Select(e => e.eventToken));
+		Assert.Equal(new[] { "Energy Empty", "Energy Empty" }, Tenjin.Events);
+		Assert.Equal(2, SavedEvents().Count);
+	}
+
+	[Fact]
+	public void EventCollector_KeepsTheLast150Events_AndWritesThemToEvents()
+	{
+		Managers(typeof(EventCollector), typeof(FlurryListener));
+		for (int i = 0; i < 160; i++) FlurryListener.onQuestBegin("q" + i);
+		JArray saved = SavedEvents();
+		Assert.Equal(150, saved.Count);
+		Assert.Equal("q10", (string)saved[0]["parameters"]["QuestId"]);
+		Assert.Equal("Quest Begin", (string)saved[149]["eventname"]);
+		Assert.Equal("q159", (string)saved[149]["parameters"]["QuestId"]);
+	}
+
+	[Fact]
+	public void Purchase_UnpaidFailsAndGrantsNothing_PaidGrantsTheCurrency()
+	{
+		IAP.Products.Add(new IAPProduct { productId = "grind_small", price = "1.99", currencyCode = "USD", formattedPrice = "$1.99" });
+		Managers(typeof(InventoryManager), typeof(EventCollector), typeof(FlurryListener), typeof(StoreKitListener));
+		Engine.Step();	// billing supported, then the product list
+		var results = new List<string>();
+		StoreKitListener.PurchaseFailsDelegate failed = (cancelled, error) => results.Add("failed");
+		StoreKitListener.PurchaseSucceedsDelegate succeeded = () => results.Add("paid");
+		StoreKitListener.purchaseFailsEvent += failed;
+		StoreKitListener.purchaseSucceedsEvent += succeeded;
+		try
+		{
+			StoreKitListener.Purchase("Grind_Small");
+			Engine.Step();
+			Assert.Equal(new[] { "failed" }, results);
+			Assert.Equal(0, InventoryManager.GetInstance().GetItemCount("Inv_GrindCurrency"));
+			Assert.Contains(FlurryAnalytics.Events, e => e.name == "IAP Fail");
+
+			IAP.PurchaseSucceeds = true;
+			StoreKitListener.Purchase("Grind_Small");
+			Engine.Step();
+			Assert.Equal(new[] { "failed", "paid" }, results);
+			Assert.Equal(new[] { "grind_small", "grind_small" }, IAP.Purchases);
+			Assert.Equal(2560, InventoryManager.GetInstance().GetItemCount("Inv_GrindCurrency"));
+			Assert.Contains(Tenjin.Transactions, t => t.productId == "Grind_Small" && t.currencyCode == "USD");
+		}
+		finally
+		{
+			StoreKitListener.purchaseFailsEvent -= failed;
+			StoreKitListener.purchaseSucceedsEvent -= succeeded;
+		}
+	}
+
+	[Fact]
+	public void EnergyReminder_ScheduledForFullEnergy_ReplacingTheLastOne()
+	{
+		Managers(typeof(InventoryManager), typeof(EnergyManager));
+		EnergyManager energy = EnergyManager.GetInstance();
+		energy.BeginInitialization();
+		energy.CompleteInitialization();
+		InventoryManager.GetInstance().AddItem("Inv_Energy", 10);
+
+		energy.ConsumeEnergy(3);	// 3 units of 30 s to refill
+		Assert.InRange(Assert.Single(EtceteraAndroid.Scheduled).secondsFromNow, 89, 90);
+
+		energy.DecreaseWaitTime(60);	// two units come back on the next frame
+		Engine.Step();
+		Assert.Equal(9, energy.currentAmount);
+		EtceteraAndroid.Notification n = Assert.Single(EtceteraAndroid.Scheduled);
+		Assert.InRange(n.secondsFromNow, 29, 30);
+		Assert.Equal(RemindersManager.ENERGY_FULL, n.requestCode);
+	}
+}

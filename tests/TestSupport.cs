@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts on an empty engine with a fresh data folder, and leaves nothing behind.</summary>
+public abstract class GameTest : IDisposable
+{
+	readonly string _dataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Engine.Reset();
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", _dataDir);
+		PlayerPrefs.Reload();
+		Debug.logEnabled = false;
+	}
+
+	public void Dispose()
+	{
+		var thrown = Engine.Exceptions.ToArray();
+		Engine.Reset();
+		try { Directory.Delete(_dataDir, true); } catch (IOException) {}
+		Xunit.Assert.Empty(thrown);	// no script threw
+	}
+
+	public static string Bundles(string file) { return Path.Combine(Engine.ProjectRoot, "cdn", "bundles", file); }
+
+	/// <summary>The localization bundle's CSV, loaded as DownloadManager loads it, in English.</summary>
+	public static void LoadLocalization()
+	{
+		Localization.LoadCSV(File.ReadAllBytes(Bundles("localization/Localization.csv")), false);
+		Localization.language = "English";
+	}
+
+	/// <summary>economy/Settings handed to GameSettings' bundle callback, as BundleManager does; edit changes fields first.</summary>
+	public static void LoadSettings(Action<JObject> edit = null)
+	{
+		JObject json = JObject.Parse(File.ReadAllText(Bundles("economy/Settings.json")));
+		if (edit != null) edit(json);
+		typeof(GameSettings).GetMethod("DefinitionSuccess", BindingFlags.Instance | BindingFlags.NonPublic)
+			.Invoke(GameSettings.GetInstance(), new object[] { 0, "economy", "Settings", new TextAsset(json.ToString()) });
+	}
+
+	/// <summary>A managers object in the scene's order: GameState (kept from loading a game), GameSettings with the bundle's settings, then the given managers.</summary>
+	public static GameObject Managers(params Type[] managers)
+	{
+		GameObject go = new GameObject("Managers");
+		go.AddComponent<GameState>().enabled = false;
+		go.AddComponent<GameSettings>();
+		LoadSettings();
+		foreach (Type t in managers) go.AddComponent(t);
+		Engine.Step();
+		return go;
+	}
+
+	/// <summary>An instance of a view written inline (format in stubs/UnityEngine/View.cs).</summary>
+	public static GameObject Make(string name, string view)
+	{
+		return (GameObject)UnityEngine.Object.Instantiate(View.Build(name, view));
+	}
+}

@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class UiPartsTests : GameTest
+{
+	public class Receiver : MonoBehaviour
+	{
+		public List<GameObject> Chosen = new List<GameObject>();
+		void OnChosen(GameObject button) { Chosen.Add(button); }
+	}
+
+	[Fact]
+	public void Button_SendsItsFunctionUpwardsOnClick_UnlessLocked()
+	{
+		GameObject screen = Make("Screen", "Screen : Receiver\n  Panel\n    Button : UISprite ButtonPopup{FunctionName=OnChosen}");
+		GameObject button = screen.transform.Find("Panel/Button").gameObject;
+		Engine.Step();
+		UICamera.Tap(button);
+		Assert.Equal(new[] { button }, screen.GetComponent<Receiver>().Chosen);
+
+		button.GetComponent<ButtonPopup>().SetLocked(true);
+		UICamera.Tap(button);
+		Assert.Single(screen.GetComponent<Receiver>().Chosen);
+	}
+
+	[Fact]
+	public void GenPop_YesAndNoReachTheCallback_AndUnloadThePopup()
+	{
+		GameObject ui = new GameObject("UI Root");
+		UIController controller = ui.AddComponent<UIController>();
+		controller.enabled = false;	// no boot: only its popup service is used
+		controller.RootPanelPopup = new GameObject("Popup").AddComponent<UIPanel>();
+		var answers = new List<bool>();
+
+		foreach (string button in new[] { "Yes", "No" })
+		{
+			controller.LoadPopup("STR_T", "STR_M", "STR_YES", "STR_NO", null, GenPop.Type.GREEN, answers.Add);
+			GameObject popup = controller.RootPanelPopup.transform.GetChild(0).gameObject;
+			Engine.Step();
+			Assert.Equal(0f, Time.timeScale);
+			UICamera.Tap(popup.transform.Find(button).gameObject);
+			Engine.Step();
+			Assert.True(popup == null);
+			Assert.Equal(0, controller.RootPanelPopup.transform.childCount);
+			Assert.Equal(1f, Time.timeScale);
+		}
+		Assert.Equal(new[] { true, false }, answers);
+	}
+
+	[Fact]
+	public void BootScreen_ShowsProgressFromTheDownloadCounts()
+	{
+		LoadLocalization();
+		DownloadManager downloads = new GameObject("CDN").AddComponent<DownloadManager>();
+		FieldInfo pending = typeof(DownloadManager).GetField("numberOfPendingDownloads", BindingFlags.Instance | BindingFlags.NonPublic);
+		ScreenBoot boot = NGUITools.AddChild(new GameObject("HUD"), Resources.Load<GameObject>("UI/Prefabs/Boot")).GetComponent<ScreenBoot>();
+		Engine.Step();
+		Assert.False(boot.oProgressBar.enabled);	// no count yet
+
+		pending.SetValue(downloads, 4);
+		Engine.Step();
+		Assert.Equal("0%", boot.oProgressText.text);
+		Assert.True(boot.oProgressBar.enabled);
+
+		pending.SetValue(downloads, 3);
+		Engine.Step();
+		Assert.Equal("Downloading 25%", boot.oProgressText.text);
+		Assert.Equal(125, boot.oProgressBar.width);
+
+		pending.SetValue(downloads, 4);	// a retry: the bar does not go back
+		Engine.Step();
+		Assert.Equal(125, boot.oProgressBar.width);
+
+		pending.SetValue(downloads, -1);	// finalized
+		Engine.Step();
+		Assert.Equal("Downloading 100%", boot.oProgressText.text);
+		Assert.Equal(500, boot.oProgressBar.width);
+	}
+
+	[Fact]
+	public void NumberSpinner_CountsUpToItsTarget_ShowingAtMostMaxValue()
+	{
+		GameObject go = Make("Coins", "Coins : UILabel NumberSpinner");
+		UILabel label = go.GetComponent<UILabel>();
+		NumberSpinner spinner = go.GetComponent<NumberSpinner>();
+		spinner.SetValueImmediate(100);
+		Assert.Equal("100", label.text);
+
+		spinner.SetValue(1100);
+		int last = 100, frames = 0;
+		while (label.text != "1100" && frames++ < 120)
+		{
+			Engine.Step();
+			int shown = int.Parse(label.text);
+			Assert.InRange(shown, last, 1100);
+			last = shown;
+		}
+		Assert.Equal("1100", label.text);
+		Assert.InRange(frames, 2, 90);	// eases in over a few spinTimes, not in one frame
+
+		spinner.SetValueImmediate(spinner.maxValue + 5);
+		Assert.Equal(spinner.maxValue.ToString(), label.text);
+	}
+}
