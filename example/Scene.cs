@@ -65,8 +65,9 @@ public static class Scene
 			typeof(StoreKitListener), typeof(NewsOfTheDayManager), typeof(ObjectPool));
 		managers.GetComponent<ClothingManager>().HelloKitty = character.GetComponent<Paperdoll>();
 		SoundManager sounds = managers.GetComponent<SoundManager>();
-		sounds.UISounds = new AudioClipList[0];
-		sounds.MusicClips = new AudioClip[0];
+		sounds.UISounds = Enumerable.Range(0, (int)SoundManager.Sfx.MAX)
+			.Select(i => new AudioClipList { ClipList = new[] { Resources.Load<AudioClip>("Sfx/" + (SoundManager.Sfx)i) } }).ToArray();
+		sounds.MusicClips = Enumerable.Range(0, (int)SoundManager.Music.MAX).Select(i => Resources.Load<AudioClip>("Music/" + (SoundManager.Music)i)).ToArray();
 		managers.GetComponent<KibbleManager>().supportedTypes = new[] { "Inv_Energy", "Inv_GrindCurrency", "Inv_PremiumCurrency",
 			"Inv_SocialCurrency", "maxEnergy", "progress", "Att_Cooking", "Att_Sports", "Att_Crafts", "Att_Stylist" }
 			.Select(t => new KibbleManager.KibbleDef { type = t, kibbleSprite = Resources.Load<Sprite>("Kibble/" + t) }).ToArray();
