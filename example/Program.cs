@@ -32,6 +32,7 @@ public static class Program
 				Console.WriteLine("> " + line);
 				Command(line);
 			}
+			Engine.SendToAll("OnApplicationQuit", null);
 		}
 		return 0;
 	}

@@ -15,8 +15,9 @@ public abstract class GameTest : IDisposable
 	{
 		Engine.Reset();
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", _dataDir);
+		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", Guid.NewGuid().ToString("N"));
 		PlayerPrefs.Reload();
-		Debug.logEnabled = false;
+		Debug.logEnabled = Environment.GetEnvironmentVariable("GAME_LOG") == "1";
 	}
 
 	public void Dispose()

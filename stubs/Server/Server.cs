@@ -3,7 +3,7 @@
 // such name served as the zip of that folder (the AssetBundle stand-in's file); (b) the game server's
 // API that GameState, FriendAdd, ScreenFriends and EventCollector call, with the cloud storage behind
 // it and the event upload (POST /events...). State is kept in memory; no signature is checked.
-// Run: `dotnet run --project stubs/Server [port] [cdn folder]` (settings GAME_SERVER_PORT, GAME_CDN_DIR),
+// Run: `dotnet run --project stubs/Server [port] [cdn folder]` (settings GAME_SERVER_PORT, GAME_CDN),
 // or in-process with Server.Start(port, cdnDir) (port 0 picks a free one) and Dispose to stop.
 using System;
 using System.Collections.Generic;
@@ -44,7 +44,7 @@ public class Server : IDisposable
 	public static void Main(string[] args)
 	{
 		int port = int.Parse(args.Length > 0 ? args[0] : Env("GAME_SERVER_PORT", "8761"));
-		string cdn = args.Length > 1 ? args[1] : Env("GAME_CDN_DIR", "cdn");
+		string cdn = args.Length > 1 ? args[1] : Env("GAME_CDN", "cdn");
 		Server server = Start(port, cdn);
 		Console.WriteLine("Server: http://127.0.0.1:" + server.Port + "/ serving " + Path.GetFullPath(cdn));
 		Thread.Sleep(Timeout.Infinite);

@@ -1,0 +1,23 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J1–J4: the program starts, downloads its content, makes its game and reaches the main menu.</summary>
+public class BootTests : PlayTest
+{
+	[Fact]
+	public void FirstRun_BootsThroughTitleAndIntro_ToTheMainMenu_AndASecondRunResumesTheGame()
+	{
+		ToMainMenu();
+		Assert.True(GameState.GetInstance().introShown);
+		string game = GameState.GetInstance().gameID;
+		Assert.False(string.IsNullOrEmpty(game));
+		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "_version.txt")));
+		Assert.Equal("10/10", GameObject.Find("EnergyBox/Energy").GetComponent<UILabel>().text);
+
+		Start(UIController.State.InTitle);
+		Tap("Title");
+		Until(UIController.State.InMainMenu);
+		Assert.Equal(game, GameState.GetInstance().gameID);
+	}
+}

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The program as the example starts it: the server stand-in (one for all tests, on a free port), the main
+/// scene, frames; a device is a data folder, so a second one is a second player.
+/// </summary>
+public abstract class PlayTest : GameTest
+{
+	static readonly Server Shared = StartServer();
+
+	protected PlayTest() { GC.KeepAlive(Shared); }
+
+	static Server StartServer()
+	{
+		Server server = Server.Start(0, Path.Combine(Engine.ProjectRoot, "cdn"));
+		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", server.Port.ToString());
+		return server;
+	}
+
+	protected static UIController UI { get { return UIController.GetInstance(); } }
+
+	/// <summary>Starts (or restarts) the game on the current data folder and runs it to the given state.</summary>
+	protected static void Start(UIController.State until)
+	{
+		Engine.SendToAll("OnApplicationQuit", null);	// the player leaves a running game
+		Engine.Reset();
+		PlayerPrefs.Reload();
+		Scene.Register();
+		Scene.Build();
+		Until(until);
+	}
+
+	/// <summary>Switches to another device: its own data folder and keychain.</summary>
+	protected static void UseDevice(string name)
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), name));
+		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", Guid.NewGuid().ToString("N"));
+	}
+
+	protected static void Until(UIController.State state)
+	{
+		Assert.True(Engine.RunUntil(() => UI != null && UI.currentState == state, 3000), "stuck in " + (UI == null ? "no UI" : UI.currentState.ToString()) + ", waiting for " + state);
+	}
+
+	protected static void Until(Func<bool> condition, string what)
+	{
+		Assert.True(Engine.RunUntil(condition, 3000), "never came to: " + what);
+	}
+
+	/// <summary>A tap as the example's `tap` makes it, then a second of frames.</summary>
+	protected static void Tap(string path)
+	{
+		GameObject target = GameObject.Find(path);
+		Assert.True(target != null, "no object " + path);
+		UICamera.Tap(target);
+		Engine.RunUntil(() => false, 30);
+	}
+
+	/// <summary>From a new start to the main menu, through the title (and the intro on a first run).</summary>
+	protected static void ToMainMenu()
+	{
+		Start(UIController.State.InTitle);
+		Tap("Title");
+		if (UI.currentState == UIController.State.InIntro) SkipIntro();
+		Until(UIController.State.InMainMenu);
+	}
+
+	static void SkipIntro()
+	{
+		for (int i = 0; i < 10 && UI.currentState == UIController.State.InIntro; i++) Tap("Intro/Intro");
+	}
+}
