@@ -1,7 +1,7 @@
 // The start: does the host's part (the Unity player's and the main scene's) and no more. It starts the
 // server stand-in on this machine, builds the main scene, runs frames in real time and plays the player's
 // input from standard input, a line each:
-//   tap <object path>   NGUI's OnClick on that object (a name, or names joined with '/')
+//   tap <object path>   NGUI's OnClick on that object (a name, or names joined with '/'; "#n" picks the n-th match)
 //   back                the Escape key for one frame
 //   wait <seconds>      lets the game run
 //   screen              prints the open UI: active objects with label texts and sprite names
@@ -45,7 +45,7 @@ public static class Program
 		{
 			case "wait": Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); return;
 			case "tap":
-				GameObject target = GameObject.Find(arg);
+				GameObject target = Find(arg);
 				if (target == null) Console.WriteLine("no object " + arg);
 				else UICamera.Tap(target);
 				break;
@@ -85,12 +85,23 @@ public static class Program
 		_lastState = state;
 	}
 
-	/// <summary>The renderer's stand-in: the active UI tree, with label texts and sprite names.</summary>
+	/// <summary>The active object whose path ends with the given names; "path#n" takes the n-th of several.</summary>
+	public static GameObject Find(string path)
+	{
+		int n = 1, hash = path.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n)) path = path.Substring(0, hash);
+		return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => ("/" + PathOf(t)).EndsWith("/" + path))
+			.Select(t => t.gameObject).Skip(n - 1).FirstOrDefault();
+	}
+
+	static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+	/// <summary>The renderer's stand-in: the active UI (the UI root and the widgets out in the world), with label texts and sprite names.</summary>
 	public static string PrintScreen()
 	{
 		var text = new StringBuilder();
-		GameObject root = GameObject.Find("UI Root");
-		if (root != null) Print(root.transform, 0, text);
+		foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+			if (root.name == "UI Root" || root.GetComponentInChildren<UIWidget>() != null) Print(root, 0, text);
 		return text.ToString();
 	}
 

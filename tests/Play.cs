@@ -53,7 +53,7 @@ public abstract class PlayTest : GameTest
 	/// <summary>A tap as the example's `tap` makes it, then a second of frames.</summary>
 	protected static void Tap(string path)
 	{
-		GameObject target = GameObject.Find(path);
+		GameObject target = Program.Find(path);
 		Assert.True(target != null, "no object " + path);
 		UICamera.Tap(target);
 		Engine.RunUntil(() => false, 30);
