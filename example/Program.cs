@@ -107,7 +107,8 @@ public static class Program
 
 	static void Print(Transform t, int depth, StringBuilder text)
 	{
-		if (!t.gameObject.activeSelf) return;
+		UIRect rect = t.GetComponent<UIRect>();
+		if (!t.gameObject.activeSelf || (rect != null && (rect.alpha <= 0 || (rect is UIPanel && !rect.enabled)))) return;	// nothing drawn
 		text.Append(new string(' ', depth * 2)).Append(t.name);
 		UILabel label = t.GetComponent<UILabel>();
 		UISprite sprite = t.GetComponent<UISprite>();
