@@ -2,6 +2,7 @@
 // server stand-in on this machine, builds the main scene, runs frames in real time and plays the player's
 // input from standard input, a line each:
 //   tap <object path>   NGUI's OnClick on that object (a name, or names joined with '/'; "#n" picks the n-th match)
+//   type <path> <text>  types the text into that input field
 //   back                the Escape key for one frame
 //   wait <seconds>      lets the game run
 //   screen              prints the open UI: active objects with label texts and sprite names
@@ -47,7 +48,13 @@ public static class Program
 			case "tap":
 				GameObject target = Find(arg);
 				if (target == null) Console.WriteLine("no object " + arg);
-				else UICamera.Tap(target);
+				else Tap(target);
+				break;
+			case "type":
+				int space = arg.IndexOf(' ');
+				GameObject field = Find(space < 0 ? arg : arg.Substring(0, space));
+				if (field == null || field.GetComponent<UIInput>() == null) Console.WriteLine("no input field " + arg);
+				else field.GetComponent<UIInput>().value = space < 0 ? "" : arg.Substring(space + 1);
 				break;
 			case "back":
 				Input.keysDown.Add(KeyCode.Escape);
@@ -61,6 +68,15 @@ public static class Program
 			default: Console.WriteLine("unknown command " + verb); return;
 		}
 		Run(0.5f);
+	}
+
+	/// <summary>A finger on the screen: the mouse button is down for the frame, and NGUI delivers the touch to the target.</summary>
+	public static void Tap(GameObject target)
+	{
+		Input.mouseDown[0] = true;
+		UICamera.Tap(target);
+		Frame();
+		Input.mouseDown[0] = false;
 	}
 
 	/// <summary>Runs frames for that many seconds of real time.</summary>

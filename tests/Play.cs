@@ -22,6 +22,28 @@ public abstract class PlayTest : GameTest
 
 	protected static UIController UI { get { return UIController.GetInstance(); } }
 
+	/// <summary>Runs a test against a server of its own over a copy of cdn/ (the copy's folder is passed: change it to change what is served); the shared server is back afterwards.</summary>
+	protected static void WithOwnServer(Action<Server, string> test)
+	{
+		string cdn = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), "cdn"), source = Path.Combine(Engine.ProjectRoot, "cdn");
+		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(cdn, Path.GetRelativePath(source, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		string port = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
+		Server server = Server.Start(0, cdn);
+		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", server.Port.ToString());
+		try { test(server, cdn); }
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port);
+			server.Dispose();
+			Directory.Delete(Path.GetDirectoryName(cdn), true);
+		}
+	}
+
 	/// <summary>Starts (or restarts) the game on the current data folder and runs it to the given state.</summary>
 	protected static void Start(UIController.State until)
 	{
@@ -55,7 +77,7 @@ public abstract class PlayTest : GameTest
 	{
 		GameObject target = Program.Find(path);
 		Assert.True(target != null, "no object " + path);
-		UICamera.Tap(target);
+		Program.Tap(target);
 		Engine.RunUntil(() => false, 30);
 	}
 

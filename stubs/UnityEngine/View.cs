@@ -46,7 +46,7 @@ namespace UnityEngine
 					{
 						Type t = FindType(comp.Item1);
 						if (t == null) throw new Exception("View " + name + ": no component type " + comp.Item1);
-						Component c = t == typeof(Transform) ? go.transform : go.GetComponent(t) ?? go.AddComponent(t);
+						Component c = t == typeof(Transform) ? go.transform : go.AddComponent(t);
 						if (comp.Item2 != null) fields.Add(Tuple.Create(c, comp.Item2));
 					}
 				}

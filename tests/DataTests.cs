@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J3: the managers read the shipped data from the bundles, and the rules the data drives.</summary>
+public class DataTests : PlayTest
+{
+	[Fact]
+	public void Boot_EachManagerLoadsItsShippedFileAndCompletes_WithoutAFailureOrAMissedDependency()
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(TextWriter.Synchronized(log));
+		try { Start(UIController.State.InTitle); }
+		finally { Console.SetOut(console); }
+
+		BaseManager[] managers = { GameSettings.GetInstance(), ClothingManager.GetInstance(), InventoryManager.GetInstance(), EnergyManager.GetInstance(),
+			RoomManager.GetInstance(), ActivityManager.GetInstance(), PhotoManager.GetInstance(), QuestManager.GetInstance(), MTXManager.GetInstance(), UnityAdsHelper.GetInstance() };
+		Assert.All(managers, m => Assert.True(m.IsComplete(), m.GetType().Name));
+		Assert.DoesNotContain("CRITICAL", log.ToString());
+		Assert.DoesNotContain("dependency", log.ToString());
+		Assert.DoesNotContain("Malformed", log.ToString());
+
+		Assert.Equal(30f, GameSettings.GetInstance().cloudSaveInterval);	// Settings (the built-in default differs)
+		Assert.Equal(new[] { "socketBodyBottom", "socketLeftLeg", "socketRightLeg" }, ClothingManager.GetInstance().GetClothingDataForItem("JeansBlue").parts.Select(p => p.socket));
+		Assert.Equal("hud_coin_icn", InventoryManager.GetInstance().GetUISprite("Inv_GrindCurrency"));
+		Assert.Equal("q_welcome", RoomManager.GetInstance().GetDefinition("park").questLock);
+		string icon;
+		Color color;
+		ActivityManager.GetInstance().GetVisuals("act_tea", out icon, out color);
+		Assert.Equal("att_cooking_icn", icon);
+		Assert.Equal("Att_Cooking", PhotoManager.GetInstance().GetPhotoDefinition("photo_tea").inventoryIcon);
+		Assert.Equal("inProgress", QuestManager.GetInstance().GetStatus("q_welcome"));
+		Assert.Equal(25, MTXManager.GetInstance().GetCurrentSaleInfo("SkirtPinkPleated").percentOff);
+	}
+
+	[Fact]
+	public void Settings_AttributeLevelsXpRewardsAndPrices_FollowTheShippedTables()
+	{
+		new GameObject("Managers").AddComponent<GameSettings>();
+		LoadSettings();
+		GameSettings settings = GameSettings.GetInstance();
+
+		// attributeLevels [10, 30, 60, 100, 150, 220, 300]
+		Assert.Equal(new[] { 1, 1, 2, 2, 3, 7, 8, 8 }, new[] { 0, 9, 10, 29, 30, 299, 300, 5000 }.Select(settings.GetLevelForAttribute));
+		Assert.All(Enumerable.Range(1, 8), level => Assert.Equal(level, settings.GetLevelForAttribute(settings.GetXPForAttributeLevel(level))));
+		Assert.Equal(new[] { 0, 10, 300 }, new[] { 0, 2, 9 }.Select(settings.GetXPForAttributeLevel));
+		Assert.Equal(150, settings.GetGrindRewardForAttributeLevel(4, "Att_Cooking"));
+		Assert.Equal(4, settings.GetPremiumRewardForAttributeLevel(4, "Att_Cooking"));
+
+		Assert.Equal(new[] { 150, 160, 180 }, new[] { 1, 2, 3 }.Select(g => settings.CalculatePrice(g, 1, 0, "Inv_GrindCurrency")));
+		Assert.Equal(235, settings.CalculatePrice(1, 1.5f, 5, "Inv_GrindCurrency"));
+		Assert.Equal(1, settings.CalculatePrice(0, 1, 0, "Inv_GrindCurrency"));	// never below 1
+		Assert.Equal(6, settings.CalculatePrice(3, 2, 0, "Inv_PremiumCurrency"));
+		Assert.Equal(45, settings.CalculatePrice(3, 1.5f, 0, "Inv_SocialCurrency"));
+		Assert.Equal(25, settings.GetStylistReward(250, "Inv_GrindCurrency"));
+	}
+
+	[Fact]
+	public void Inventory_GrantsTheStartAmountsAndDefaultClothes_AndWearsTheStartupOutfit_OnAFirstRunAndAfterAReset()
+	{
+		string outfit = JObject.Parse(File.ReadAllText(Bundles("economy/Settings.json")))["startupOutfit"].ToString();
+		Dictionary<string, int> start = ((JObject)JObject.Parse(File.ReadAllText(Bundles("economy/Inventory.json")))["inventoryDefs"]).Properties()
+			.ToDictionary(p => p.Name, p => (int)p.Value["startAmount"]);
+		foreach (string item in new[] { "DefaultTop", "DefaultBottom", "DefaultBow", outfit }) start[item] = 1;
+
+		Start(UIController.State.InTitle);
+		for (int run = 0; run < 2; run++)
+		{
+			Assert.Equal(start.OrderBy(p => p.Key), GameState.GetInstance().inventory.OrderBy(p => p.Key));
+			string[] sockets = ClothingManager.GetInstance().GetClothingDataForItem(outfit).parts.Select(p => p.socket).ToArray();
+			Assert.NotEmpty(sockets);
+			Assert.All(sockets, socket => Assert.Equal(outfit, GameState.GetInstance().GetSocket(socket)));
+			GameState.GetInstance().ResetState();	// the options' reset: a fresh state, granted again
+		}
+	}
+}
