@@ -40,9 +40,6 @@ public class GenPop : MonoBehaviour
 
     void Start()
     {
-        // Start runs after SetPopup when SetPopup is called right after instantiation, which would
-        // overwrite the real count with 2; the back button then always acts as No.
-        _numButtons = 2;
     }
     
     // Update is called once per frame

@@ -46,7 +46,17 @@ public class UiPartsTests : GameTest
 			Assert.Equal(0, controller.RootPanelPopup.transform.childCount);
 			Assert.Equal(1f, Time.timeScale);
 		}
-		Assert.Equal(new[] { true, false }, answers);
+		ui.AddComponent<InputManager>();
+		foreach (string no in new[] { "STR_NO", null })	// back answers No where there is a No, else Yes
+		{
+			controller.LoadPopup("STR_T", "STR_M", "STR_YES", no, null, GenPop.Type.GREEN, answers.Add);
+			Engine.Step();
+			Input.keysDown.Add(KeyCode.Escape);
+			Engine.Step();
+			Input.keysDown.Clear();
+			Engine.Step();
+		}
+		Assert.Equal(new[] { true, false, false, true }, answers);
 	}
 
 	[Fact]
