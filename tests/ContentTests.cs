@@ -18,9 +18,10 @@ public class ContentTests : PlayTest
 
 	static string Cached(string key) { return Manifest().Single(n => BundleManager.GetBundleKey(n) == key); }
 
+	/// <summary>The message of the popup the boot stops on, once the game state's requests are over (none is left to reach a later start).</summary>
 	static string PopupMessage()
 	{
-		Until(() => Program.Find("GenPop/Message") != null, "a popup");
+		Until(() => Program.Find("GenPop/Message") != null && !GameState.GetInstance().IsProcessing(), "a popup");
 		return Program.Find("GenPop/Message").GetComponent<UILabel>().text;
 	}
 
@@ -30,13 +31,13 @@ public class ContentTests : PlayTest
 		WithOwnServer((server, cdn) =>
 		{
 			File.WriteAllText(Path.Combine(cdn, "android.txt"), "# version=5\r\nVERSION=4\r\nProtocol=B\n~1.0.2=2\n~1.0.1=9\n  +1.0.2  \n");
-			Start(UIController.State.InDownloadVersions);
+			Start(UIController.State.InTitle);
 			Assert.Equal("2", ConfigParser.GetInstance().Version);
 			Assert.Equal("b", ConfigParser.GetInstance().Protocol);
 			Assert.False(ConfigParser.GetInstance().Offline);
 
 			File.WriteAllText(Path.Combine(cdn, "android.txt"), "+1.0.2\n");
-			Start(UIController.State.InDownloadVersions);
+			Start(UIController.State.InTitle);
 			Assert.Equal("2", ConfigParser.GetInstance().Version);
 			Assert.Equal("b", ConfigParser.GetInstance().Protocol);
 		});

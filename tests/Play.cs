@@ -11,7 +11,7 @@ public abstract class PlayTest : GameTest
 {
 	static readonly Server Shared = StartServer();
 
-	protected PlayTest() { GC.KeepAlive(Shared); }
+	protected PlayTest() { Environment.SetEnvironmentVariable("GAME_SERVER_PORT", Shared.Port.ToString()); }
 
 	static Server StartServer()
 	{

@@ -64,7 +64,7 @@ public class SaveTests : PlayTest
 	}
 
 	[Fact]
-	public void Restart_ReadsTheSaveBack_AndWithTheSaveGoneFallsBackToTheBackupOfTheLastStart()
+	public void Restart_ReadsTheSaveBack_AndWithTheSaveBrokenFallsBackToTheBackupOfTheLastStart()
 	{
 		string save = Path.Combine(Application.persistentDataPath, "GameState"), device = Environment.GetEnvironmentVariable("GAME_DEVICE_ID");
 		ToMainMenu();
@@ -81,7 +81,7 @@ public class SaveTests : PlayTest
 		Until(() => Engine.frameCount % 30 == 0 && (int?)CloudSave(device)?["inventory"]?["Inv_GrindCurrency"] == 578, "the cloud save");
 		Engine.SendToAll("OnApplicationQuit", null);
 		Engine.Reset();
-		File.Delete(save);
+		File.WriteAllText(save, File.ReadAllText(save).Substring(0, 200));	// cut off
 		Start(UIController.State.InTitle);
 		Assert.Equal(game, GameState.GetInstance().gameID);
 		Assert.Equal(577, Count("Inv_GrindCurrency"));

@@ -14,6 +14,8 @@ public abstract class GameTest : IDisposable
 	protected GameTest()
 	{
 		Engine.Reset();
+		Engine.Exceptions.Clear();
+		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", "1");	// no server, unless the test starts the program
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", _dataDir);
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", Guid.NewGuid().ToString("N"));
 		PlayerPrefs.Reload();

@@ -72,12 +72,12 @@ namespace BestHTTP
 					message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
 				}
 			}
-			int sent = _sent;
-			Task.Run(() => Run(message, sent));
+			int sent = _sent, generation = Engine.Generation;
+			Task.Run(() => Run(message, sent, generation));
 			return this;
 		}
 
-		private async Task Run(HttpRequestMessage message, int sent)
+		private async Task Run(HttpRequestMessage message, int sent, int generation)
 		{
 			HTTPResponse response = null;
 			try
@@ -99,7 +99,7 @@ namespace BestHTTP
 			}
 			Engine.Post(() =>
 			{
-				if (sent == _sent && _callback != null)
+				if (sent == _sent && generation == Engine.Generation && _callback != null)	// not for a game that was reset
 					_callback(this, response);
 			});
 		}

@@ -22,6 +22,8 @@ namespace UnityEngine
 		static Dictionary<Tuple<Type, string>, MethodInfo> _methods = new Dictionary<Tuple<Type, string>, MethodInfo>();
 		internal static bool BuildingAsset;
 		public static int frameCount;
+		/// <summary>Counts resets, so that an answer to a request of a game that was reset is dropped.</summary>
+		public static int Generation;
 		/// <summary>Exceptions that scripts threw and the engine logged, as Unity does.</summary>
 		public static List<Exception> Exceptions = new List<Exception>();
 
@@ -72,7 +74,7 @@ namespace UnityEngine
 			foreach (GameObject go in _roots.ToArray()) DestroyNow(go);
 			_roots.Clear(); _toDestroy.Clear(); _pendingLevel = null;
 			Action a; while (_posted.TryDequeue(out a)) {}
-			Time.time = 0; Time.timeScale = 1; frameCount = 0; Exceptions.Clear();
+			Time.time = 0; Time.timeScale = 1; frameCount = 0; Generation++;
 		}
 
 		public static void Step()
