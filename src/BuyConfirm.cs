@@ -96,7 +96,7 @@ public class BuyConfirm : MonoBehaviour
 				// Saved before the async load, so the new outfit is kept even if the popup closes
 				// first.
 				clothing.SaveToGameState();
-				clothing.RequestClothingSetAsync(null, false);
+				clothing.RequestClothingSetAsync(FinalizePurchase, false);
 			}
 
 			int reward = GameSettings.GetInstance().GetStylistReward(_price, _currency);

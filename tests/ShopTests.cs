@@ -1,0 +1,288 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Wardrobe, clothing store and store, played through the HUD's buttons on the example's scene.</summary>
+public abstract class ShopTest : PlayTest
+{
+	protected static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
+	protected static string Worn(string socket) { return GameState.GetInstance().GetSocket(socket); }
+	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	protected static bool Shows(string path) { return Program.Find(path) != null; }
+
+	protected static void TapOn(GameObject target)
+	{
+		Assert.NotNull(target);
+		Program.Tap(target);
+		Engine.RunUntil(() => false, 30);
+	}
+
+	/// <summary>A HUD button that slides a screen in: the state, then input back on once it is in.</summary>
+	protected static void Open(string button, UIController.State state)
+	{
+		Tap(button);
+		Until(state);
+		Until(InputManager.InputEnabled, "the screen in place");
+	}
+
+	/// <summary>The saved game is in that room when the player starts again and reaches the main menu.</summary>
+	protected static void RestartIn(string room)
+	{
+		GameState.GetInstance().currentRoom = room;
+		Start(UIController.State.InTitle);
+		Tap("Title");
+		Until(UIController.State.InMainMenu);
+	}
+}
+
+/// <summary>J8: the wardrobe dresses the character through ClothingAssistant and the Paperdoll.</summary>
+public class DressingTests : ShopTest
+{
+	static GameObject Slot(string item)
+	{
+		return UnityEngine.Object.FindObjectsOfType<ButtonInventory>().Select(b => b.gameObject).FirstOrDefault(b => b.GetComponent<ClothingAssistant>().GetItemKey() == item);
+	}
+
+	static Paperdoll Doll { get { return ClothingManager.GetInstance().HelloKitty; } }
+
+	[Fact]
+	public void ATapWearsOrTakesOffTheItem_AnEmptiedSocketGetsItsDefault_AndTheSavedOutfitIsWornAfterARestart()
+	{
+		ToMainMenu();
+		Open("HUD/BottomBar/OpenInventory", UIController.State.InInventory);
+		Assert.True(Slot("OverallsRedAndLightPinkShirt").GetComponent<ButtonInventory>().oCheckmark.enabled);
+		Assert.Null(Slot("DefaultTop"));	// defaults are no items to choose
+
+		TapOn(Slot("ShirtLightPink"));
+		Assert.Equal("ShirtLightPink", Worn("socketBodyTop"));
+		Assert.Equal("DefaultBottom", Worn("socketBodyBottom"));	// the overalls left the bottom empty
+		Assert.Equal("shirt_pink", Doll.top.sprite.name);
+		Assert.Equal("bottom_default", Doll.bottom.sprite.name);
+		Assert.False(Slot("OverallsRedAndLightPinkShirt").GetComponent<ButtonInventory>().oCheckmark.enabled);
+
+		TapOn(Slot("ShirtLightPink"));
+		Assert.Equal("DefaultTop", Worn("socketBodyTop"));
+		Assert.Null(Worn("socketLeftArm"));
+		Assert.Null(Doll.leftsleeve.sprite);
+
+		TapOn(Slot("ShirtLightPink"));
+		Start(UIController.State.InTitle);
+		Assert.Equal("ShirtLightPink", Worn("socketBodyTop"));
+		Assert.Equal("shirt_pink", Doll.top.sprite.name);
+		Assert.Equal("bottom_default", Doll.bottom.sprite.name);
+	}
+
+	[Fact]
+	public void WearingTheItemAQuestStepWaitsFor_AdvancesThatQuest()
+	{
+		ToMainMenu();
+		InventoryManager.GetInstance().AddItem("HatStraw", 1);
+		InventoryManager.GetInstance().AddItem("SkirtPinkPleated", 1);
+		GameState.GetInstance().questProgress["q_style"] = new Quest.QuestProgress { currentStep = 6, count = new int[2] };	// wear HatStraw, own SkirtPinkPleated
+		Open("HUD/BottomBar/OpenInventory", UIController.State.InInventory);
+
+		TapOn(Slot("HatStraw"));
+		Assert.Equal(7, GameState.GetInstance().questProgress["q_style"].currentStep);
+	}
+}
+
+/// <summary>J9: the room's stock as BuySellButtons; buy, wear, not enough currency, locks.</summary>
+public class ClothingStoreTests : ShopTest
+{
+	static IEnumerable<BuySellButton> Tiles() { return UnityEngine.Object.FindObjectsOfType<BuySellButton>(); }
+
+	static GameObject Tile(string name)
+	{
+		return Tiles().Select(t => t.gameObject).FirstOrDefault(t => t.transform.Find("Name").gameObject.activeSelf && t.transform.Find("Name").GetComponent<UILabel>().text == name);
+	}
+
+	/// <summary>The names on every page of the list (a locked tile hides its name).</summary>
+	static List<string> Stock()
+	{
+		var names = new List<string>();
+		while (true)
+		{
+			names.AddRange(Tiles().Select(t => t.oName.gameObject.activeSelf ? t.oName.text : "locked"));
+			if (!Shows("InventoryBar/Next")) return names;
+			Tap("InventoryBar/Next");
+		}
+	}
+
+	[Fact]
+	public void TheBoutiqueSellsItsStockWithSaleAndBonus_WearSpendsAddsEquipsAndPaysTheStylist_BuyOnlyAdds()
+	{
+		ToMainMenu();
+		RestartIn("boutique");
+		Open("HUD/OpenStore", UIController.State.InClothingStore);
+		GameObject skirt = Tile("Pink pleated skirt");
+		Assert.Equal("112", skirt.GetComponent<BuySellButton>().oPrice.text);	// 150, 25% off
+		Assert.True(skirt.GetComponent<BuySellButton>().oPromoContainer.gameObject.activeSelf);
+		Assert.Equal("+15", skirt.GetComponent<BuySellButton>().oBonusAmount.text);
+
+		TapOn(skirt);
+		Assert.Equal("112", Text("BuyConfirm/Container/Price"));
+		Tap("BuyConfirm/Container/Wear");
+		Assert.Equal(388, Count("Inv_GrindCurrency"));
+		Assert.Equal(1, Count("SkirtPinkPleated"));
+		Assert.Equal("SkirtPinkPleated", Worn("socketBodyBottom"));
+		Assert.Equal("DefaultTop", Worn("socketBodyTop"));	// the skirt took the overalls off: the default top is saved too
+		Assert.Null(Tile("Pink pleated skirt"));
+		Until(() => Count("Att_Stylist") == 11, "the stylist kibble");
+
+		TapOn(Tile("Yellow blouse"));
+		Tap("BuyConfirm/Container/Buy");
+		Assert.Equal(218, Count("Inv_GrindCurrency"));
+		Assert.Equal(1, Count("BlouseYellow"));
+		Assert.Equal("DefaultTop", Worn("socketBodyTop"));
+	}
+
+	[Fact]
+	public void TooLittleCurrency_GivesItsPopup_NoStays_YesLeadsToTheStoreForThatCurrency()
+	{
+		ToMainMenu();
+		RestartIn("boutique");
+		Open("HUD/OpenStore", UIController.State.InClothingStore);
+		Tap("InventoryBar/Next");
+		Tap("InventoryBar/Next");
+
+		TapOn(Tile("Green sweater"));
+		Assert.Equal("You need 20 Hearts.", Text("GenPop/Message"));
+		Assert.False(Shows("Inventory/InventoryBar"));
+		Tap("GenPop/No");
+		Assert.True(Shows("Inventory/InventoryBar"));
+		Assert.Equal(UIController.State.InClothingStore, UI.currentState);
+
+		TapOn(Tile("Chef costume"));
+		Assert.Equal("You need 15 Gems.", Text("GenPop/Message"));
+		Tap("GenPop/Yes");
+		Until(UIController.State.InStore);
+		Assert.Equal("Gems", Text("Store/Title"));
+		Assert.Equal(10, Count("Inv_PremiumCurrency"));
+		Assert.Equal(0, Count("CostumeChef"));
+	}
+
+	[Fact]
+	public void AQuestHidesItsItemUntilStarted_TheGlobalLevelHidesLaterStock_AndTooLowAnAttributeLocksWithItsPopup()
+	{
+		ToMainMenu();
+		InventoryManager.GetInstance().AddItem("Att_Sports", 1);	// sports level 1: the level-2 cap shows, locked
+		RestartIn("park");
+		Open("HUD/OpenStore", UIController.State.InClothingStore);
+		BuySellButton cap = Tiles().Single(t => t.oUnlockContainer.gameObject.activeSelf);
+		Assert.Equal("Sports level 2", cap.oUnlockLevel.text);
+		Assert.False(cap.oPurchaseContainer.gameObject.activeSelf);
+		TapOn(cap.gameObject);
+		Assert.Equal("Higher level needed", Text("GenPop/Title"));
+		Tap("GenPop/Yes");
+		Assert.Equal(0, Count("CapSporty"));
+		Assert.Equal(500, Count("Inv_GrindCurrency"));
+
+		RestartIn("boutique");
+		Open("HUD/OpenStore", UIController.State.InClothingStore);
+		Tap("TabBar/Hats");
+		Assert.Equal(new[] { "Red beret" }, Stock());
+		Tap("TabBar/Clothing");
+		Assert.DoesNotContain("Blue jeans", Stock());
+
+		QuestManager.GetInstance().BeginQuest("q_style");
+		InventoryManager.GetInstance().AddItem("Att_Crafts", 20);	// global level 2
+		Tap("TabBar/Hats");
+		Assert.Equal(new[] { "Straw hat", "Red beret" }, Stock());
+		Tap("TabBar/Clothing");
+		Assert.Contains("Blue jeans", Stock());
+	}
+}
+
+/// <summary>J10: the store's tabs, energy for gems, money purchases through the billing stand-in, rewarded videos.</summary>
+public class StoreTests : ShopTest
+{
+	[Fact]
+	public void EnergyIsBoughtWithGemsOnlyAfterTheConfirmation_AndTooFewGemsLeadToTheGemTab()
+	{
+		ToMainMenu();
+		Open("HUD/TopBar/EnergyBox", UIController.State.InStore);
+		Assert.Equal("Energy", Text("Store/Title"));
+		Assert.Equal("6", Text("Store/XS/PremiumPrice"));
+		Assert.False(Shows("Store/ContainerXL"));
+
+		Tap("Store/XS/Buy");
+		Assert.Equal("Spend 6 gems on 5 energy?", Text("GenPop/Message"));
+		Tap("GenPop/No");
+		Assert.Equal(10, Count("Inv_PremiumCurrency"));
+		Tap("Store/XS/Buy");
+		Tap("GenPop/Yes");
+		Assert.Equal(4, Count("Inv_PremiumCurrency"));
+		Assert.Equal(15, Count("Inv_Energy"));
+		Tap("GenPop/Yes");
+
+		Tap("Store/XS/Buy");
+		Assert.Equal("Not enough", Text("GenPop/Title"));
+		Tap("GenPop/Yes");
+		Assert.Equal("Gems", Text("Store/Title"));
+		Assert.Equal(4, Count("Inv_PremiumCurrency"));
+	}
+
+	[Fact]
+	public void AMoneyPurchaseNeedsProductData_UnpaidShowsTheErrorAndGrantsNothing_PaidGrantsTheGems()
+	{
+		IAP.Purchases.Clear();
+		try
+		{
+			ToMainMenu();
+			Open("HUD/TopBar/PremiumBox", UIController.State.InStore);
+			Tap("Store/XS/Buy");	// no product data: no price, nothing to buy
+			Assert.Empty(IAP.Purchases);
+			Tap("Store/Back");
+			Until(UIController.State.InMainMenu);
+
+			IAP.Products.Add(new IAPProduct { productId = "premium_xsmall", price = "0.99", currencyCode = "USD", formattedPrice = "$0.99" });
+			Open("HUD/TopBar/PremiumBox", UIController.State.InStore);
+			Assert.Equal("$0.99", Text("Store/XS/Price"));
+			Tap("Store/XS/Buy");
+			Assert.Equal(new[] { "premium_xsmall" }, IAP.Purchases);
+			Assert.Contains("Purchase not paid", Text("GenPop/Message"));
+			Assert.Equal(10, Count("Inv_PremiumCurrency"));
+			Tap("GenPop/Yes");
+
+			IAP.PurchaseSucceeds = true;
+			Tap("Store/XS/Buy");
+			Assert.Equal(18, Count("Inv_PremiumCurrency"));
+			Assert.Equal("Thank you for your purchase!", Text("GenPop/MessageForImage"));
+		}
+		finally
+		{
+			IAP.Products.Clear();
+			IAP.Purchases.Clear();
+			IAP.PurchaseSucceeds = false;
+		}
+	}
+
+	[Fact]
+	public void AVideoPaysItsTabsCurrency_UpToMaxAds_AndOneMoreComesBackPerRechargeTime()
+	{
+		ToMainMenu();
+		Open("HUD/TopBar/PremiumBox", UIController.State.InStore);
+		Tap("Store/VideoContainer/Video");
+		Assert.Equal(12, Count("Inv_PremiumCurrency"));
+		Tap("GenPop/Yes");
+		Tap("HUD/TopBar/GrindBox");
+		Assert.Equal("Coins", Text("Store/Title"));
+		for (int i = 0; i < 2; i++)
+		{
+			Tap("Store/VideoContainer/Video");
+			Tap("GenPop/Yes");
+		}
+		Assert.Equal(700, Count("Inv_GrindCurrency"));
+		Assert.Equal(3, Count("Inv_Ad"));
+		Assert.False(Shows("Store/VideoContainer/Video"));
+
+		Tap("Store/Back");
+		Until(UIController.State.InMainMenu);
+		GameState.GetInstance().lastAd = (GameState.GetInstance().Now - TimeSpan.FromSeconds(61)).ToString();	// a minute later
+		Open("HUD/TopBar/GrindBox", UIController.State.InStore);
+		Assert.Equal(2, Count("Inv_Ad"));
+		Assert.True(Shows("Store/VideoContainer/Video"));
+	}
+}
