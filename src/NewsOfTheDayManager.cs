@@ -210,6 +210,7 @@ public class NewsOfTheDayManager : MonoBehaviour
 						// still skipped next time.
 						PlayerPrefs.SetInt("NewsID:" + firstAvailableNews.id, 0);
 						_localizedText = string.Empty;
+						_imageTexture2D = null;
 						if (firstAvailableNews.text != null && firstAvailableNews.text.ContainsKey(Localization.language))
 						{
 							_localizedText = firstAvailableNews.text[Localization.language];
