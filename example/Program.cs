@@ -21,7 +21,7 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		int port = int.Parse(Engine.Setting("GAME_SERVER_PORT", "8761"));
-		using (Server server = Server.Start(port, Engine.Setting("GAME_CDN", Path.Combine(Engine.ProjectRoot, "cdn"))))
+		using (Server server = Engine.Setting("GAME_SERVER_EXTERNAL", "0") == "1" ? null : Server.Start(port, Engine.Setting("GAME_CDN", Path.Combine(Engine.ProjectRoot, "cdn"))))
 		{
 			Scene.Register();
 			Scene.Build();

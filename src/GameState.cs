@@ -340,7 +340,8 @@ public class GameState : BaseManager
 		
 		DES magicCookie = new DESCryptoServiceProvider();
 		magicCookie.Mode = CipherMode.CBC;
-		magicCookie.Key = Encoding.ASCII.GetBytes(Identifier.GetHashCode().ToString("x8"));
+		magicCookie.Key = Encoding.ASCII.GetBytes(System.Linq.Enumerable.Aggregate(Identifier, 0, (h, c) => h * 31 + c).ToString("x8"));
+		magicCookie.IV = new byte[8];
 		magicCookie.Padding = PaddingMode.PKCS7;
 		_desEncryptor = magicCookie.CreateEncryptor();
 		_desDecryptor = magicCookie.CreateDecryptor();
@@ -782,7 +783,7 @@ public class GameState : BaseManager
 				deserializedObj = JsonConvert.DeserializeObject<T>(jsonString);
 			}
 		}
-		catch(Newtonsoft.Json.JsonSerializationException) 
+		catch(Newtonsoft.Json.JsonException) 
 		{
 			// Parsing issue
 		}

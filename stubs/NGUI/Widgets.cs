@@ -88,13 +88,14 @@ public class UIScrollView : MonoBehaviour
 	public void InvalidateBounds() {}
 }
 
-/// <summary>A text field: setting value (the player's typing) passes each character through onValidate and shows the result on the label.</summary>
+/// <summary>A text field: setting value (the player's typing) passes each character through onValidate and shows the result on the label (its own text while empty).</summary>
 public class UIInput : MonoBehaviour
 {
 	public delegate char OnValidate(string text, int charIndex, char addedChar);
 	public OnValidate onValidate;
 	public UILabel label;
 	[SerializeField] string mValue = "";
+	string mDefaultText;
 
 	public string value
 	{
@@ -108,7 +109,7 @@ public class UIInput : MonoBehaviour
 				if (k != '\0') v += k;
 			}
 			mValue = v;
-			if (label != null) label.text = v;
+			if (label != null) { if (mDefaultText == null) mDefaultText = label.text; label.text = v.Length == 0 ? mDefaultText : v; }
 		}
 	}
 }
