@@ -165,7 +165,7 @@ public class Kibble : MonoBehaviour
 				break;
 			
 			case "maxEnergy":
-				if( currentAmount < EnergyManager.GetInstance().maxEnergy )
+				if( EnergyManager.GetInstance().currentAmount < EnergyManager.GetInstance().maxEnergy )
 				{
 					// fill max energy
 					EnergyManager.GetInstance().RechargeToMax();
@@ -274,6 +274,7 @@ public class Kibble : MonoBehaviour
 	private void UpdateFlyToHUD()
 	{
 		SetHudTarget();
+		if( !gameObject.activeSelf ) return;	// SetHudTarget found no target and credited it
 		
 		Vector3 position = transform.position;
 

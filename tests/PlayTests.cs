@@ -1,0 +1,275 @@
+using System;
+using Prime31;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J5–J7 are played in london_home on a first run, once Grandma's two lines are tapped through (q_welcome's activity step).</summary>
+public abstract class RoomPlayTest : PlayTest
+{
+	protected static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
+	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	protected static Kibble[] Kibbles() { return UnityEngine.Object.FindObjectsOfType<Kibble>(); }
+	protected static ActionButton[] ActionButtons() { return UnityEngine.Object.FindObjectsOfType<ActionButton>(); }
+
+	protected static void TapObject(GameObject target)
+	{
+		Program.Tap(target);
+		Engine.RunUntil(() => false, 30);
+	}
+
+	protected static void ToActivities()
+	{
+		ToMainMenu();
+		for (int i = 0; i < 4; i++) Tap("DialogueBubble/Bubble");
+	}
+
+	protected static void StartTea()
+	{
+		Tap("HUD/StartActivity");
+		Tap("ActivityButton/Frame");
+		Assert.Equal("act_tea", ActivityManager.GetInstance().CurrentActivityID);
+	}
+
+	/// <summary>Taps the open action button's action (else unfolds the first one) the given number of times (0: until the action is done).</summary>
+	protected static ActionButton DoAction(int taps = 0)
+	{
+		ActionButton button = Array.Find(ActionButtons(), b => b.oActionButton.gameObject.activeSelf);
+		if (button == null) TapObject((button = ActionButtons()[0]).transform.Find("Tint").gameObject);
+		for (int i = 0; (taps == 0 || i < taps) && button.gameObject.activeSelf && button.oActionButton.gameObject.activeSelf; i++)
+			TapObject(button.oActionButton.gameObject);
+		return button;
+	}
+
+	/// <summary>Runs until the object shows, and three seconds more while it plays in.</summary>
+	protected static void Shows(string path)
+	{
+		Until(() => Program.Find(path) != null, path);
+		Engine.RunFrames(90);
+	}
+
+	/// <summary>Lets every kibble in the world fly in or time out.</summary>
+	protected static void CollectKibble() { Until(() => Kibbles().Length == 0, "every kibble collected"); }
+}
+
+/// <summary>J5: energy.</summary>
+public class EnergyTests : RoomPlayTest
+{
+	[Fact]
+	public void Actions_SpendEnergy_TheHudShowsItsTimer_TheFullReminderIsRescheduled_AndARestartCreditsTheTimeAway()
+	{
+		ToActivities();
+		EtceteraAndroid.Scheduled.Clear();
+		StartTea();
+		DoAction();
+		Assert.Equal(8, Count("Inv_Energy"));
+		Assert.Equal("8/10", Text("HUD/TopBar/EnergyBox/Energy"));
+		EtceteraAndroid.Notification reminder = Assert.Single(EtceteraAndroid.Scheduled);
+		Assert.InRange(reminder.secondsFromNow, (long)EnergyManager.GetInstance().timeToFullRecharge().TotalSeconds - 2, 60);
+
+		EnergyManager.GetInstance().ConsumeEnergy(4);
+		Engine.RunFrames(2);
+		Assert.Single(EtceteraAndroid.Scheduled);
+		Assert.Equal(Utils.FormatTime(EnergyManager.GetInstance().timeToRecharge.TotalSeconds, true), Text("HUD/TopBar/EnergyBox/EnergyTimer"));
+
+		GameState.GetInstance().lastEnergy = GameState.GetInstance().Now.AddSeconds(-95).ToString();
+		Start(UIController.State.InTitle);
+		Engine.RunFrames(2);
+		Assert.Equal(4 + 3, Count("Inv_Energy"));
+		Assert.InRange(EnergyManager.GetInstance().timeToRecharge.TotalSeconds, 23, 26);
+	}
+
+	[Fact]
+	public void Recharge_GivesOneUnitPerRechargeTime_KeepsTheRemainder_AndStopsAtTheCapOfBasePlusAttributeLevels()
+	{
+		ToMainMenu();
+		EnergyManager energy = EnergyManager.GetInstance();
+		energy.ConsumeEnergy(6);
+		energy.DecreaseWaitTime(35 + (float)energy.timeToRecharge.TotalSeconds);	// 65 s since the last unit
+		Engine.RunFrames(2);
+		Assert.Equal(4 + 2, Count("Inv_Energy"));
+		Assert.InRange(energy.timeToRecharge.TotalSeconds, 24, 26);
+
+		energy.DecreaseWaitTime(3600);
+		Engine.RunFrames(2);
+		Assert.Equal(10, Count("Inv_Energy"));
+		Assert.Equal(0, EtceteraAndroid.Scheduled.Find(n => n.requestCode == RemindersManager.ENERGY_FULL).secondsFromNow);
+
+		InventoryManager.GetInstance().AddItem("Inv_Energy", 5);
+		energy.DecreaseWaitTime(60);
+		Engine.RunFrames(2);
+		Assert.Equal(15, Count("Inv_Energy"));
+
+		InventoryManager.GetInstance().AddItem("Att_Sports", 30);
+		Assert.Equal(12, energy.maxEnergy);
+	}
+}
+
+/// <summary>J6: activities.</summary>
+public class ActivityTests : RoomPlayTest
+{
+	[Fact]
+	public void AnActivity_StartsFromItsButton_SpendsEnergyPerTap_FillsTheBar_AndPaysItsRewardsOnYes()
+	{
+		ToActivities();
+		Tap("HUD/StartActivity");
+		Assert.Equal("Tea time", Text("ActivityButton/Frame/Label"));
+		Assert.Equal("x3", Text("ActivityButton/Frame/Energy"));
+		Tap("ActivityButton/Frame");
+		Assert.Equal(2, ActionButtons().Length);
+
+		string completed = null;
+		ActivityManager.ActivityCompleteDelegate onComplete = id => completed = id;
+		ActivityManager.activityCompleteEvent += onComplete;
+		try
+		{
+			DoAction();
+			Assert.Equal(8, Count("Inv_Energy"));
+			Assert.NotEmpty(Kibbles());
+			CollectKibble();
+			Assert.Equal("33%", Text("HUD/StartActivity/Label"));
+			DoAction();
+			DoAction();
+			Shows("ActivityComplete/OK");
+			Assert.Equal("50", Text("ActivityComplete/Grind"));
+			Assert.Equal("5", Text("ActivityComplete/XP"));
+			CollectKibble();
+			int grind = Count("Inv_GrindCurrency"), cooking = Count("Att_Cooking");
+			Tap("ActivityComplete/OK");
+			CollectKibble();
+			Assert.Equal(grind + 50 + 25, Count("Inv_GrindCurrency"));
+			Assert.Equal(cooking + 5 + 5, Count("Att_Cooking"));
+			Assert.Equal("act_tea", completed);
+		}
+		finally { ActivityManager.activityCompleteEvent -= onComplete; }
+	}
+
+	[Fact]
+	public void UnitsToComplete_AndTheRewardTables_FollowTheAttributeLevel()
+	{
+		ToActivities();
+		InventoryManager.GetInstance().AddItem("Att_Cooking", 10);	// level 2
+		Shows("LevelUp/Frame/OK");
+		Tap("LevelUp/Frame/OK");
+		CollectKibble();
+		StartTea();
+
+		Assert.Equal("1", DoAction(1).oEnergyLabel.text);
+		CollectKibble();
+		Assert.Equal(0, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));
+		DoAction();
+		CollectKibble();
+		Assert.Equal("25%", Text("HUD/StartActivity/Label"));
+		DoAction();
+		DoAction();
+		CollectKibble();
+		Assert.Equal("75%", Text("HUD/StartActivity/Label"));
+		Assert.Null(Program.Find("ActivityComplete"));
+		DoAction();
+		Shows("ActivityComplete/OK");
+		Assert.Equal("75", Text("ActivityComplete/Grind"));
+		Assert.Equal("8", Text("ActivityComplete/XP"));
+		Assert.Equal("+40", Text("ActivityComplete/Bonus1/Label"));
+		Assert.Equal("+8", Text("ActivityComplete/Bonus2/Label"));
+	}
+
+	[Fact]
+	public void LeavingForTheCity_PausesTheActivity_ComingHomeResumesIt_AndWithNoEnergyThePopupLeadsToTheEnergyStore()
+	{
+		ToActivities();
+		StartTea();
+		DoAction(1);
+		Tap("HUD/OpenMap");
+		Until(() => RoomManager.GetInstance().IsMap(), "the map");
+		Assert.Null(ActivityManager.GetInstance().CurrentActivityID);
+		Assert.Equal(1, GameState.GetInstance().activityProgress["act_tea"].currentActions[0]);
+
+		Tap("Location");
+		Until(() => ActivityManager.GetInstance().CurrentActivityID == "act_tea", "the activity resumed");
+		Assert.Equal("london_home", RoomManager.GetInstance().CurrentRoom);
+		Engine.RunFrames(30);
+		Assert.Equal(2, ActionButtons().Length);
+		ActionButton boil = Array.Find(ActionButtons(), b => b.oLabel.text == "Boil");
+		Assert.Equal("1", boil.oEnergyLabel.text);
+
+		EnergyManager.GetInstance().ConsumeEnergy(Count("Inv_Energy"));
+		TapObject(boil.transform.Find("Tint").gameObject);
+		TapObject(boil.oActionButton.gameObject);
+		Assert.Equal("Out of energy", Text("GenPop/Title"));
+		Assert.Equal(1, GameState.GetInstance().activityProgress["act_tea"].currentActions[0]);
+		Tap("GenPop/Yes");
+		Until(UIController.State.InStore);
+		Assert.Equal("Energy", Text("Store/Title"));
+	}
+}
+
+/// <summary>J7: pickups and level-ups.</summary>
+public class PickupTests : RoomPlayTest
+{
+	static Kibble Of(string type) { return Array.Find(Kibbles(), k => k.GetComponentInChildren<SpriteRenderer>().sprite == KibbleManager.GetInstance().GetDef(type).kibbleSprite); }
+
+	[Fact]
+	public void Kibble_IsCollectedOnATap_OnItsTimeout_OrAtOnceOnARoomChange_AndTappablesEjectIt()
+	{
+		ToActivities();
+		StartTea();
+		DoAction(1);
+		float spawned = Time.time;
+		TapObject(Of("Att_Cooking").gameObject);
+		Until(() => Of("Att_Cooking") == null, "the tapped kibble in");
+		Assert.True(Time.time < spawned + 5f, "before its timeout");
+		Assert.Equal(1, Count("Att_Cooking"));
+
+		spawned = Time.time;
+		DoAction();
+		Assert.NotNull(Of("progress"));
+		CollectKibble();
+		Assert.True(Time.time >= spawned + 10f, "on its timeout");
+		Assert.Equal(2, Count("Att_Cooking"));
+		Assert.Equal(1, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));
+
+		DoAction(1);
+		Tap("HUD/OpenMap");
+		Assert.Empty(Kibbles());
+		Assert.Equal(3, Count("Att_Cooking"));
+
+		Tap("Location");
+		Until(() => Program.Find("Tappable") != null, "the tappable");
+		int grind = Count("Inv_GrindCurrency"), energy = Count("Inv_Energy");
+		Tap("Tappable");
+		Assert.NotEmpty(Kibbles());
+		CollectKibble();
+		Assert.True(Count("Inv_GrindCurrency") > grind || Count("Inv_Energy") > energy);
+	}
+
+	[Fact]
+	public void AttributeXp_RaisesTheLevelAtEachThreshold_AndAJumpShowsEachLevel_GrantingEachOnce()
+	{
+		ToMainMenu();
+		int grind = Count("Inv_GrindCurrency"), premium = Count("Inv_PremiumCurrency");
+		InventoryManager.GetInstance().AddItem("Att_Crafts", 9);
+		Engine.RunFrames(30);
+		Assert.Null(Program.Find("LevelUp"));
+		InventoryManager.GetInstance().AddItem("Att_Crafts", 1);
+		Shows("LevelUp/Frame/OK");
+		Assert.Equal("New Crafts level: 2!", Text("LevelUp/Frame/Message"));
+		Assert.Equal("+50", Text("LevelUp/Frame/Grind"));
+		Tap("LevelUp/Frame/OK");
+		CollectKibble();
+		Assert.Equal(grind + 50, Count("Inv_GrindCurrency"));
+		Assert.Equal(premium + 2, Count("Inv_PremiumCurrency"));
+		Assert.Equal(11, Count("Inv_Energy"));
+
+		InventoryManager.GetInstance().AddItem("Att_Crafts", 50);	// 60: level 4
+		Shows("LevelUp/Frame/OK");
+		Assert.Equal("New Crafts level: 3!", Text("LevelUp/Frame/Message"));
+		Tap("LevelUp/Frame/OK");
+		Shows("LevelUp/Frame/OK");
+		Assert.Equal("New Crafts level: 4!", Text("LevelUp/Frame/Message"));
+		Tap("LevelUp/Frame/OK");
+		CollectKibble();
+		Assert.Null(Program.Find("LevelUp"));
+		Assert.Equal(grind + 50 + 100 + 150, Count("Inv_GrindCurrency"));
+		Assert.Equal(premium + 2 + 3 + 4, Count("Inv_PremiumCurrency"));
+		Assert.Equal(13 + 1, Count("Inv_Energy"));	// refilled to the cap of 13, then one over it
+	}
+}
