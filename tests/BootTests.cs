@@ -20,4 +20,25 @@ public class BootTests : PlayTest
 		Until(UIController.State.InMainMenu);
 		Assert.Equal(game, GameState.GetInstance().gameID);
 	}
+
+	[Fact]
+	public void Resume_ChecksForNewContent_ResumingWhenTheManifestIsTheSame_RebootingWhenItChanged()
+	{
+		WithOwnServer((server, cdn) =>
+		{
+			ToMainMenu();
+			UIController first = UI;
+			Engine.SendToAll("OnApplicationPause", true);
+			Engine.SendToAll("OnApplicationPause", false);
+			Until(() => UI.currentState == UIController.State.InDownloadConfig, "the content check");
+			Until(UIController.State.InMainMenu);
+			Assert.Same(first, UI);
+
+			File.AppendAllText(Path.Combine(cdn, "bundles", "credits", "English.txt"), "\nnew");
+			Engine.SendToAll("OnApplicationPause", true);
+			Engine.SendToAll("OnApplicationPause", false);
+			Until(() => UI != first && UI != null && UI.currentState == UIController.State.InTitle, "a reboot to the title");
+			Assert.Null(GameObject.Find("Reboot"));
+		});
+	}
 }
