@@ -318,7 +318,7 @@ public class InventoryManager : BaseManager
 
 	/// <summary>
 	/// Unknown items are ignored and raise no event. The count is clamped at 0. The event receives
-	/// the positive quantity requested, not the amount actually removed.
+	/// the quantity requested as a negative number added, not the amount actually removed.
 	/// </summary>
 	public void ConsumeItem( string item, int quantity )
 	{
@@ -333,7 +333,7 @@ public class InventoryManager : BaseManager
 			
 			if( inventoryChangedEvent != null )
 			{
-				inventoryChangedEvent.Invoke(item, quantity, _inventory[item]);
+				inventoryChangedEvent.Invoke(item, -quantity, _inventory[item]);
 			}
 		}
 	}

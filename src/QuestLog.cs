@@ -202,7 +202,7 @@ public class QuestLog : MonoBehaviour
 			}
 			string format = Localization.Get("STR_QUEST_TASK_REACH_ATTRIBUTE_LEVEL");
 			string itemName = InventoryManager.GetInstance().GetDisplayString(requirement.value);
-			taskText = string.Format(format, itemName, requirement.intMod.ToString(), actualLevel.ToString());
+			taskText = string.Format(format, Localization.Get(itemName), requirement.intMod.ToString(), actualLevel.ToString());
 			SetCheckmark(oTaskIcons[index], false);
 		}
 		else if(requirement.type == "ownItem")
@@ -229,7 +229,7 @@ public class QuestLog : MonoBehaviour
 					itemName = Localization.Get("STR_QUEST_TASK_MYSTERY_ITEM");
 				}
 			}
-			taskText = string.Format(format, itemName, requirement.intMod.ToString());
+			taskText = string.Format(format, Localization.Get(itemName), requirement.intMod.ToString());
 			if (!QuestManager.GetInstance().IsTaskComplete(questId, index))
 			{
 				SetCheckmark(oTaskIcons[index], false);
@@ -334,7 +334,7 @@ public class QuestLog : MonoBehaviour
 			{
 				// Singular.
 				string format = Localization.Get("STR_QUEST_TASK_GET_1_ITEM");
-				taskText = string.Format(format, itemName);
+				taskText = string.Format(format, Localization.Get(itemName));
 				SetCheckmark(oTaskIcons[index], false);
 			}
 			else if(GameState.GetInstance().questProgress.ContainsKey(questId) && 
@@ -346,7 +346,7 @@ public class QuestLog : MonoBehaviour
 					// Plural.
 					string format = Localization.Get("STR_QUEST_TASK_GET_N_ITEM");
 					taskText = string.Format(format, 
-						itemName,
+						Localization.Get(itemName),
 					    requirement.intMod.ToString(),
 						itemTotal.ToString());
 					SetCheckmark(oTaskIcons[index], false);
