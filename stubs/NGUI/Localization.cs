@@ -15,7 +15,6 @@ public static class Localization
 	static string mLanguage;
 	static bool mTriedResources;
 
-	public static string[] knownLanguages { get { return mTexts.Keys.ToArray(); } }
 
 	public static string language
 	{

@@ -34,7 +34,6 @@ public abstract class UITweener : MonoBehaviour
 	bool mStarted;
 
 	/// <summary>How far along the tween is, 0 (from) to 1 (to).</summary>
-	public float tweenFactor { get { return mFactor; } }
 
 	protected abstract void OnUpdate(float factor);
 

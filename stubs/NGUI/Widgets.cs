@@ -17,8 +17,6 @@ public abstract class UIRect : MonoBehaviour
 	AnchorPoint mLeft = new AnchorPoint(0), mRight = new AnchorPoint(1), mBottom = new AnchorPoint(0), mTop = new AnchorPoint(1);
 	public AnchorPoint leftAnchor { get { return mLeft; } }
 	public AnchorPoint rightAnchor { get { return mRight; } }
-	public AnchorPoint bottomAnchor { get { return mBottom; } }
-	public AnchorPoint topAnchor { get { return mTop; } }
 
 	public abstract float alpha { get; set; }
 

@@ -18,11 +18,7 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		public int width = 1, height = 1;
-		public FilterMode filterMode;
-		public TextureWrapMode wrapMode;
 	}
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
 	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	/// <summary>A texture holds the bytes it was made from; it draws nothing.</summary>
@@ -33,11 +29,7 @@ namespace UnityEngine
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) {}
 		public bool LoadImage(byte[] bytes) { data = bytes; return bytes != null && bytes.Length > 0; }
 		public byte[] EncodeToPNG() { return data; }
-		public byte[] EncodeToJPG() { return data; }
-		public void ReadPixels(Rect r, int x, int y) {}
 		public void Apply() {}
-		public Color GetPixel(int x, int y) { return Color.white; }
-		public void SetPixel(int x, int y, Color c) {}
 	}
 
 	public class Sprite : Object
@@ -59,9 +51,7 @@ namespace UnityEngine
 		public Material() {}
 		public Material(Shader s) { shader = s; }
 		public Material(Material m) { shader = m.shader; color = m.color; mainTexture = m.mainTexture; }
-		public void SetColor(string n, Color c) { color = c; }
 		public void SetFloat(string n, float f) {}
-		public void SetTexture(string n, Texture t) { mainTexture = t; }
 		public Color GetColor(string n) { return color; }
 	}
 
@@ -112,6 +102,5 @@ namespace UnityEngine
 		}
 
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
-		public static void UnloadAsset(Object o) {}
 	}
 }

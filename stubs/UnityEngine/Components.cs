@@ -8,18 +8,12 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public float fieldOfView = 60, aspect = 16f / 9f, orthographicSize = 5, depth, nearClipPlane = 0.3f, farClipPlane = 1000;
-		public bool orthographic;
+		public float fieldOfView = 60, aspect = 16f / 9f, orthographicSize = 5;
 		public Rect rect = new Rect(0, 0, 1, 1);
-		public Color backgroundColor;
-		public int cullingMask = -1;
 		public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera") ?? Object.FindObjectOfType<Camera>(); } }
 		public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 l = p - transform.position; return new Vector3(Screen.width / 2f + l.x * 100, Screen.height / 2f + l.y * 100, -l.z); }
 		public Vector3 ScreenToWorldPoint(Vector3 p) { return transform.position + new Vector3((p.x - Screen.width / 2f) / 100, (p.y - Screen.height / 2f) / 100, p.z); }
-		public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
-		public Vector3 ViewportToWorldPoint(Vector3 p) { return ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
 		public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0)), transform.forward); }
-		public void Render() {}
 	}
 
 	public class Renderer : Component
@@ -28,7 +22,6 @@ namespace UnityEngine
 		public Material material = new Material(), sharedMaterial;
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
-		public int sortingLayerID;
 		public Bounds bounds;
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 	}
@@ -36,7 +29,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX, flipY;
 	}
 	public class MeshRenderer : Renderer {}
 
@@ -44,22 +36,18 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1, pitch = 1, time;
+		public float volume = 1;
 		public bool loop, mute, playOnAwake, ignoreListenerVolume, ignoreListenerPause;
 		bool _playing;
 		public bool isPlaying { get { return _playing; } }
 		public void Play() { _playing = clip != null; }
 		public void Stop() { _playing = false; }
-		public void Pause() { _playing = false; }
 		public void PlayOneShot(AudioClip c) {}
 		public void PlayOneShot(AudioClip c, float v) {}
 	}
 
 	public struct AnimatorStateInfo
 	{
-		public int fullPathHash, shortNameHash;
-		public float normalizedTime, length;
-		public bool IsName(string n) { return false; }
 	}
 	public class Animator : Behaviour
 	{
@@ -67,27 +55,21 @@ namespace UnityEngine
 		public Dictionary<string, object> parameters = new Dictionary<string, object>();
 		public List<string> triggers = new List<string>();
 		public void SetTrigger(string n) { triggers.Add(n); }
-		public void ResetTrigger(string n) { triggers.Remove(n); }
-		public void SetBool(string n, bool v) { parameters[n] = v; }
-		public bool GetBool(string n) { object v; return parameters.TryGetValue(n, out v) && (bool)v; }
-		public void SetInteger(string n, int v) { parameters[n] = v; }
 		public void SetFloat(string n, float v) { parameters[n] = v; }
 		public void Play(string state) {}
 		public void StartPlayback() {}
 		public void Play(string state, int layer, float time) {}
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo(); }
 	}
 	public abstract class StateMachineBehaviour
 	{
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {}
 		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {}
-		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {}
 	}
 
 	/// <summary>A particle system that plays for its duration; it shows nothing.</summary>
 	public class ParticleSystem : Component
 	{
-		public float duration = 1, startDelay;
+		public float duration = 1;
 		public bool loop, playOnAwake = true;
 		float _until = -1;
 		public bool isPlaying { get { return _until >= Time.time || (loop && _until >= 0); } }
@@ -97,7 +79,6 @@ namespace UnityEngine
 		public void Play(bool withChildren) { Play(); if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) if (p != this) p.Play(); }
 		public void Stop() { _until = -1; }
 		public void Clear() {}
-		public void Simulate(float t) {}
 	}
 
 	public struct Ray
@@ -140,9 +121,7 @@ namespace UnityEngine
 	{
 		public Vector2 velocity;
 		public bool isKinematic;
-		public float gravityScale = 1, angularVelocity;
-		public void AddForce(Vector2 f) { velocity += f; }
-	}
+			}
 	public class Collision2D
 	{
 		public GameObject gameObject;

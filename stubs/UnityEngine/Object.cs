@@ -8,7 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
 	public class Object
@@ -18,9 +17,7 @@ namespace UnityEngine
 		internal bool destroyed;
 		string _name = "";
 		public virtual string name { get { return _name; } set { _name = value; } }
-		public HideFlags hideFlags;
 
-		public int GetInstanceID() { return _id; }
 		public override int GetHashCode() { return _id; }
 		public override bool Equals(object o) { return ReferenceEquals(this, o) || (o == null && destroyed); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
@@ -95,7 +92,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return active; } }
 		public bool activeInHierarchy { get { return !destroyed && active && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy); } }
-		public bool isStatic;
 
 		public void SetActive(bool value)
 		{
@@ -104,7 +100,6 @@ namespace UnityEngine
 			active = value;
 			if (was != activeInHierarchy) Engine.ActivationChanged(this, !was);
 		}
-		[Obsolete] public void SetActiveRecursively(bool v) { SetActive(v); }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type t)
@@ -207,7 +202,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.AllObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
 	}
 
 	public class Component : Object
@@ -272,7 +266,6 @@ namespace UnityEngine
 	{
 		internal List<Coroutine> coroutines = new List<Coroutine>();
 		internal List<KeyValuePair<string, float>> invokes = new List<KeyValuePair<string, float>>();
-		public bool useGUILayout;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 		public Coroutine StartCoroutine(string method) { return StartCoroutine((IEnumerator)Engine.FindMethod(GetType(), method).Invoke(this, null)); }
@@ -284,7 +277,6 @@ namespace UnityEngine
 		public void Invoke(string method, float time) { invokes.Add(new KeyValuePair<string, float>(method, Time.time + time)); }
 		public void CancelInvoke() { invokes.Clear(); }
 		public void CancelInvoke(string method) { invokes.RemoveAll(i => i.Key == method); }
-		public bool IsInvoking(string method) { return invokes.Any(i => i.Key == method); }
 		public static void print(object o) { Debug.Log(o); }
 	}
 }

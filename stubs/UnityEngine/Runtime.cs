@@ -18,7 +18,6 @@ namespace UnityEngine
 	{
 		/// <summary>Set false to keep Debug.Log quiet (warnings and errors still print).</summary>
 		public static bool logEnabled = Engine.Setting("GAME_LOG", "1") != "0";
-		public static bool isDebugBuild { get { return true; } }
 		public static void Log(object m) { if (logEnabled) Console.WriteLine(m); }
 		public static void Log(object m, Object context) { Log(m); }
 		public static void LogWarning(object m) { Console.WriteLine("Warning: " + m); }
@@ -27,7 +26,6 @@ namespace UnityEngine
 		public static void LogError(object m, Object context) { LogError(m); }
 		public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
 		public static void Break() {}
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) {}
 	}
 
 	public class YieldInstruction {}
@@ -82,7 +80,6 @@ namespace UnityEngine
 		public static void Save() { File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(Values)); }
 		static void Set(string key, string v) { Values[key] = v; Save(); }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void SetInt(string key, int v) { Set(key, v.ToString()); }
 		public static void SetFloat(string key, float v) { Set(key, v.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
@@ -95,9 +92,7 @@ namespace UnityEngine
 		public static string GetString(string key, string d) { string v; return Values.TryGetValue(key, out v) ? v : d; }
 	}
 
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
 	public enum SystemLanguage { English, French, German, Spanish, Italian, Portuguese, Russian, Japanese, Korean, Chinese, ChineseSimplified, ChineseTraditional, Dutch, Unknown }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
@@ -106,16 +101,10 @@ namespace UnityEngine
 		{
 			get { string p = Path.GetFullPath(Engine.Setting("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-data"))); Directory.CreateDirectory(p); return p; }
 		}
-		public static string temporaryCachePath { get { return persistentDataPath; } }
 		public static string loadedLevelName = "Boot";
-		public static RuntimePlatform platform = RuntimePlatform.Android;
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
-		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static string version = "1.0";
-		public static int targetFrameRate = 30;
-		public static bool runInBackground;
-		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		/// <summary>Set by Quit; the example stops on it.</summary>
 		public static bool quitRequested;
 		public static List<string> openedURLs = new List<string>();
@@ -128,9 +117,7 @@ namespace UnityEngine
 		public static void CaptureScreenshot(string file) { File.WriteAllBytes(Path.Combine(persistentDataPath, file), new byte[0]); }
 	}
 
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323, Mouse1 = 324 }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public struct Touch { public int fingerId; public Vector2 position, deltaPosition; public TouchPhase phase; }
+	public enum KeyCode { None = 0, Escape = 27 }
 
 	/// <summary>Input: keys and the pointer as the example (the player's hands) sets them for a frame.</summary>
 	public static class Input
@@ -138,46 +125,33 @@ namespace UnityEngine
 		public static HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysHeld = new HashSet<KeyCode>();
 		public static Vector3 mousePosition;
 		public static bool[] mouseDown = new bool[3], mouseHeld = new bool[3];
-		public static int touchCount { get { return 0; } }
-		public static Touch GetTouch(int i) { return new Touch(); }
 		public static bool GetKeyDown(KeyCode k) { return keysDown.Contains(k); }
 		public static bool GetKeyDown(string k) { KeyCode c; return Enum.TryParse(k, true, out c) && keysDown.Contains(c); }
 		public static bool GetKey(KeyCode k) { return keysHeld.Contains(k) || keysDown.Contains(k); }
-		public static bool GetKeyUp(KeyCode k) { return false; }
 		public static bool GetMouseButtonDown(int b) { return mouseDown[b]; }
 		public static bool GetMouseButton(int b) { return mouseHeld[b] || mouseDown[b]; }
-		public static bool GetMouseButtonUp(int b) { return false; }
 		public static bool GetButtonDown(string name) { return false; }
 		public static bool GetButton(string name) { return false; }
 		public static float GetAxis(string name) { return 0; }
-		public static bool multiTouchEnabled = true;
 	}
 
 	public static class Screen
 	{
 		public static int width = 1280, height = 720;
-		public static float dpi = 160;
-		public static bool fullScreen = true;
-		public static int sleepTimeout;
 	}
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public enum DeviceType { Unknown, Handheld, Console, Desktop }
 	public static class SystemInfo
 	{
 		public static string deviceUniqueIdentifier { get { return Engine.Setting("GAME_DEVICE_ID", "device-" + Environment.MachineName); } }
 		public static string deviceModel = "Stand-in device";
-		public static string deviceName = "Stand-in";
 		public static DeviceType deviceType = DeviceType.Handheld;
-		public static string operatingSystem = "Android OS (stand-in)";
-		public static int systemMemorySize = 2048;
 	}
 
 	public struct LayerMask
 	{
 		public int value;
 		public static int GetMask(params string[] names) { return names.Length == 0 ? 0 : -1; }
-		public static int NameToLayer(string n) { return 0; }
 		public static implicit operator int(LayerMask m) { return m.value; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 	}

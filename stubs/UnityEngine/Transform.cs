@@ -30,12 +30,6 @@ namespace UnityEngine
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int i) { return children[i]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-		public int GetSiblingIndex() { return _parent == null ? 0 : _parent.children.IndexOf(this); }
-		public void SetSiblingIndex(int i) { if (_parent != null) { _parent.children.Remove(this); _parent.children.Insert(System.Math.Min(i, _parent.children.Count), this); } }
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.parent = null; }
 
 		/// <summary>Finds a child by name, or by a path of names joined with '/'.</summary>
 		public Transform Find(string path)
@@ -48,7 +42,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string path) { return Find(path); }
 		internal string Path() { return _parent == null ? name : _parent.Path() + "/" + name; }
 
 		public Vector3 lossyScale { get { return _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale); } }
@@ -63,7 +56,6 @@ namespace UnityEngine
 			set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
@@ -74,7 +66,6 @@ namespace UnityEngine
 			Vector3 s = lossyScale, l = Quaternion.Inverse(rotation) * (p - position);
 			return new Vector3(s.x == 0 ? 0 : l.x / s.x, s.y == 0 ? 0 : l.y / s.y, s.z == 0 ? 0 : l.z / s.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public void Translate(Vector3 d) { localPosition += d; }
 		public void Translate(float x, float y, float z) { localPosition += new Vector3(x, y, z); }
 		public void Rotate(Vector3 e) { localRotation = localRotation * Quaternion.Euler(e); }
