@@ -48,6 +48,7 @@ public static class Program
 			case "tap":
 				GameObject target = Find(arg);
 				if (target == null) Console.WriteLine("no object " + arg);
+				else if (!UICamera.IsDrawn(target)) Console.WriteLine("nothing to hit at " + arg + ": it is not drawn");
 				else Tap(target);
 				break;
 			case "type":
@@ -123,8 +124,10 @@ public static class Program
 
 	static void Print(Transform t, int depth, StringBuilder text)
 	{
-		UIRect rect = t.GetComponent<UIRect>();
-		if (!t.gameObject.activeSelf || (rect != null && (rect.alpha <= 0 || (rect is UIPanel && !rect.enabled)))) return;	// nothing drawn
+		if (!UICamera.Draws(t))
+		{
+			return;
+		}
 		text.Append(new string(' ', depth * 2)).Append(t.name);
 		UILabel label = t.GetComponent<UILabel>();
 		UISprite sprite = t.GetComponent<UISprite>();

@@ -51,7 +51,31 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	static bool Allowed(GameObject target) { return (onCustomInput == null || onCustomInput()) && target != null && target.activeInHierarchy; }
+	static bool Allowed(GameObject target) { return (onCustomInput == null || onCustomInput()) && target != null && IsDrawn(target); }
+
+	/// <summary>NGUI hits only what is drawn: the object and its parents are active, and none is a disabled or transparent widget or panel.</summary>
+	public static bool IsDrawn(GameObject target)
+	{
+		if (!target.activeInHierarchy)
+		{
+			return false;
+		}
+		for (Transform t = target.transform; t != null; t = t.parent)
+		{
+			if (!Draws(t))
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>The object itself is drawn: active, and not a disabled or transparent widget or panel.</summary>
+	public static bool Draws(Transform t)
+	{
+		UIRect rect = t.GetComponent<UIRect>();
+		return t.gameObject.activeSelf && (rect == null || (rect.enabled && rect.alpha > 0));
+	}
 
 	static bool Touch(GameObject target, Vector2 delta, bool click)
 	{

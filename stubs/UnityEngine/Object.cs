@@ -185,7 +185,8 @@ namespace UnityEngine
 				if (m == null) continue;
 				ParameterInfo[] ps = m.GetParameters();
 				if (ps.Length > 1) continue;
-				object result = m.Invoke(c, ps.Length == 0 ? null : new object[] { value });
+				object result = null;
+				Engine.Guard(() => result = m.Invoke(c, ps.Length == 0 ? null : new object[] { value }));
 				if (result is IEnumerator && c is MonoBehaviour) ((MonoBehaviour)c).StartCoroutine((IEnumerator)result);
 				any = true;
 			}
