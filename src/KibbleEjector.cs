@@ -20,7 +20,7 @@ public class KibbleEjector : MonoBehaviour
 	
 	void Update()
 	{
-		if( Time.time >= _rechargeTime )
+		if( _numTaps <= 0 && Time.time >= _rechargeTime )
 		{
 			Recharge();
 		}

@@ -208,7 +208,7 @@ public class PickupTests : RoomPlayTest
 	static Kibble Of(string type) { return Array.Find(Kibbles(), k => k.GetComponentInChildren<SpriteRenderer>().sprite == KibbleManager.GetInstance().GetDef(type).kibbleSprite); }
 
 	[Fact]
-	public void Kibble_IsCollectedOnATap_OnItsTimeout_OrAtOnceOnARoomChange_AndTappablesEjectIt()
+	public void Kibble_IsCollectedOnATap_OnItsTimeout_OrAtOnceOnARoomChange_AndATappableEjectsAtMostMaxTapsPerRecharge()
 	{
 		ToActivities();
 		StartTea();
@@ -235,10 +235,22 @@ public class PickupTests : RoomPlayTest
 		Tap("Location");
 		Until(() => Program.Find("Tappable") != null, "the tappable");
 		int grind = Count("Inv_GrindCurrency"), energy = Count("Inv_Energy");
-		Tap("Tappable");
-		Assert.NotEmpty(Kibbles());
+		KibbleEjector tappable = Program.Find("Tappable").GetComponent<KibbleEjector>();
+		tappable.rechargeDelay = 1;
+		for (int round = 0; round < 20; round++)
+		{
+			Assert.InRange(Ejected(tappable.gameObject, 6), 1, tappable.maxTaps);	// then nothing until the delay has passed
+			Engine.RunFrames(31);
+		}
 		CollectKibble();
 		Assert.True(Count("Inv_GrindCurrency") > grind || Count("Inv_Energy") > energy);
+	}
+
+	static int Ejected(GameObject tappable, int taps)
+	{
+		int before = Kibbles().Length;
+		for (int i = 0; i < taps; i++) Program.Tap(tappable);
+		return Kibbles().Length - before;
 	}
 
 	[Fact]
