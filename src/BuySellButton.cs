@@ -121,10 +121,6 @@ public class BuySellButton : MonoBehaviour
       }
     }
 
-    // The stylist bonus is worked out from the list price, before any sale changes _price.
-    int stylistReward = GameSettings.GetInstance().GetStylistReward(_price, _currency);
-    oBonusAmount.text = "+" + Utils.FormatLargeInteger(stylistReward);
-
     MTXManager.SaleDef saleDef = MTXManager.GetInstance().GetCurrentSaleInfo(itemID);
     if(saleDef != null)
     {
@@ -169,6 +165,10 @@ public class BuySellButton : MonoBehaviour
         Debug.LogWarning("Unable to apply the sale for " + itemID + " because sale text is empty");
       }
     }
+
+    // The stylist bonus is worked out from the price paid, after any sale.
+    int stylistReward = GameSettings.GetInstance().GetStylistReward(_price, _currency);
+    oBonusAmount.text = "+" + Utils.FormatLargeInteger(stylistReward);
 
     ClothingAssistant clothing = GetComponent<ClothingAssistant>();
     clothing.ClearAllSockets();

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using com.adjust.sdk;
@@ -15,9 +14,6 @@ public class SdkTests : GameTest
 		Adjust.Events.Clear();
 		Tenjin.Events.Clear();
 		Tenjin.Transactions.Clear();
-		IAP.PurchaseSucceeds = false;
-		IAP.Products.Clear();
-		IAP.Purchases.Clear();
 		EtceteraAndroid.Scheduled.Clear();
 	}
 
@@ -54,40 +50,6 @@ public class SdkTests : GameTest
 		Assert.Equal("q10", (string)saved[0]["parameters"]["QuestId"]);
 		Assert.Equal("Quest Begin", (string)saved[149]["eventname"]);
 		Assert.Equal("q159", (string)saved[149]["parameters"]["QuestId"]);
-	}
-
-	[Fact]
-	public void Purchase_UnpaidFailsAndGrantsNothing_PaidGrantsTheCurrency()
-	{
-		IAP.Products.Add(new IAPProduct { productId = "grind_small", price = "1.99", currencyCode = "USD", formattedPrice = "$1.99" });
-		Managers(typeof(InventoryManager), typeof(EventCollector), typeof(FlurryListener), typeof(StoreKitListener));
-		Engine.Step();	// billing supported, then the product list
-		var results = new List<string>();
-		StoreKitListener.PurchaseFailsDelegate failed = (cancelled, error) => results.Add("failed");
-		StoreKitListener.PurchaseSucceedsDelegate succeeded = () => results.Add("paid");
-		StoreKitListener.purchaseFailsEvent += failed;
-		StoreKitListener.purchaseSucceedsEvent += succeeded;
-		try
-		{
-			StoreKitListener.Purchase("Grind_Small");
-			Engine.Step();
-			Assert.Equal(new[] { "failed" }, results);
-			Assert.Equal(0, InventoryManager.GetInstance().GetItemCount("Inv_GrindCurrency"));
-			Assert.Contains(FlurryAnalytics.Events, e => e.name == "IAP Fail");
-
-			IAP.PurchaseSucceeds = true;
-			StoreKitListener.Purchase("Grind_Small");
-			Engine.Step();
-			Assert.Equal(new[] { "failed", "paid" }, results);
-			Assert.Equal(new[] { "grind_small", "grind_small" }, IAP.Purchases);
-			Assert.Equal(2560, InventoryManager.GetInstance().GetItemCount("Inv_GrindCurrency"));
-			Assert.Contains(Tenjin.Transactions, t => t.productId == "Grind_Small" && t.currencyCode == "USD");
-		}
-		finally
-		{
-			StoreKitListener.purchaseFailsEvent -= failed;
-			StoreKitListener.purchaseSucceedsEvent -= succeeded;
-		}
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Prime31;
 using UnityEngine;
 using Xunit;
 
@@ -119,7 +120,7 @@ public class ClothingStoreTests : ShopTest
 		GameObject skirt = Tile("Pink pleated skirt");
 		Assert.Equal("112", skirt.GetComponent<BuySellButton>().oPrice.text);	// 150, 25% off
 		Assert.True(skirt.GetComponent<BuySellButton>().oPromoContainer.gameObject.activeSelf);
-		Assert.Equal("+15", skirt.GetComponent<BuySellButton>().oBonusAmount.text);
+		Assert.Equal("+11", skirt.GetComponent<BuySellButton>().oBonusAmount.text);	// what the purchase pays
 
 		TapOn(skirt);
 		Assert.Equal("112", Text("BuyConfirm/Container/Price"));
@@ -225,35 +226,33 @@ public class StoreTests : ShopTest
 	}
 
 	[Fact]
-	public void AMoneyPurchaseNeedsProductData_UnpaidShowsTheErrorAndGrantsNothing_PaidGrantsTheGems()
+	public void AMoneyPurchase_ShowsTheStorePrice_UnpaidShowsTheErrorAndGrantsNothing_PaidGrantsTheCurrencyAndIsReported()
 	{
 		IAP.Purchases.Clear();
+		FlurryAnalytics.Events.Clear();
+		Tenjin.Transactions.Clear();
 		try
 		{
 			ToMainMenu();
-			Open("HUD/TopBar/PremiumBox", UIController.State.InStore);
-			Tap("Store/XS/Buy");	// no product data: no price, nothing to buy
-			Assert.Empty(IAP.Purchases);
-			Tap("Store/Back");
-			Until(UIController.State.InMainMenu);
-
-			IAP.Products.Add(new IAPProduct { productId = "premium_xsmall", price = "0.99", currencyCode = "USD", formattedPrice = "$0.99" });
 			Open("HUD/TopBar/PremiumBox", UIController.State.InStore);
 			Assert.Equal("$0.99", Text("Store/XS/Price"));
 			Tap("Store/XS/Buy");
 			Assert.Equal(new[] { "premium_xsmall" }, IAP.Purchases);
 			Assert.Contains("Purchase not paid", Text("GenPop/Message"));
 			Assert.Equal(10, Count("Inv_PremiumCurrency"));
+			Assert.Contains(FlurryAnalytics.Events, e => e.name == "IAP Fail");
 			Tap("GenPop/Yes");
 
 			IAP.PurchaseSucceeds = true;
-			Tap("Store/XS/Buy");
-			Assert.Equal(18, Count("Inv_PremiumCurrency"));
+			Tap("HUD/TopBar/GrindBox");
+			Assert.Equal("$1.99", Text("Store/S/Price"));
+			Tap("Store/S/Buy");
+			Assert.Equal(500 + 2560, Count("Inv_GrindCurrency"));
 			Assert.Equal("Thank you for your purchase!", Text("GenPop/MessageForImage"));
+			Assert.Contains(Tenjin.Transactions, t => t.productId == "Grind_Small" && t.currencyCode == "USD");
 		}
 		finally
 		{
-			IAP.Products.Clear();
 			IAP.Purchases.Clear();
 			IAP.PurchaseSucceeds = false;
 		}

@@ -1,7 +1,9 @@
-// Stand-in for the in-app billing plugin (IAP, IAPProduct, GooglePurchase). A purchase answers unpaid and
-// the product data is empty unless a test sets PurchaseSucceeds / Products itself. Answers come on a later frame.
+// Stand-in for the in-app billing plugin (IAP, IAPProduct, GooglePurchase). Product data answers the requested
+// SKUs that the store console's catalogue (Catalogue.txt) lists; every purchase answers unpaid unless a test's own
+// call sets PurchaseSucceeds. Answers come on a later frame.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 public class IAPProduct
@@ -20,7 +22,7 @@ public class GooglePurchase
 public static class IAP
 {
 	public static bool PurchaseSucceeds = false;
-	public static List<IAPProduct> Products = new List<IAPProduct>();
+	static List<IAPProduct> _catalogue;
 	public static List<string> Purchases = new List<string>();
 	public static List<GooglePurchase> androidPurchasedItems = new List<GooglePurchase>();
 	public static string LicenseKey;
@@ -32,9 +34,39 @@ public static class IAP
 		Engine.Post(() => GoogleIABManager.OnBillingSetup(androidPublicKey));
 	}
 
+	static List<IAPProduct> Catalogue
+	{
+		get
+		{
+			if (_catalogue == null)
+			{
+				_catalogue = new List<IAPProduct>();
+				using (StreamReader reader = new StreamReader(typeof(IAP).Assembly.GetManifestResourceStream("Billing.Catalogue.txt")))
+				{
+					string line;
+					while ((line = reader.ReadLine()) != null)
+					{
+						string[] fields = line.Split('\t');
+						if (line.StartsWith("#") || fields.Length < 4)
+						{
+							continue;
+						}
+						IAPProduct product = new IAPProduct();
+						product.productId = fields[0];
+						product.price = fields[1];
+						product.currencyCode = fields[2];
+						product.formattedPrice = fields[3];
+						_catalogue.Add(product);
+					}
+				}
+			}
+			return _catalogue;
+		}
+	}
+
 	public static void requestProductData(string[] iosProductIdentifiers, string[] androidSkus, Action<List<IAPProduct>> completionHandler)
 	{
-		List<IAPProduct> found = Products.FindAll(p => Array.IndexOf(androidSkus, p.productId) >= 0);
+		List<IAPProduct> found = Catalogue.FindAll(p => Array.IndexOf(androidSkus, p.productId) >= 0);
 		Debug.Log("IAP: requestProductData " + string.Join(",", androidSkus) + " -> " + found.Count + " products");
 		Engine.Post(() => completionHandler(found));
 	}
@@ -57,7 +89,7 @@ public static class IAP
 		{
 			error = "Purchase not paid";
 		}
-		else if (!Products.Exists(p => p.productId == productId))
+		else if (!Catalogue.Exists(p => p.productId == productId))
 		{
 			error = "Item unavailable: " + productId;
 		}
