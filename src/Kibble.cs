@@ -274,7 +274,10 @@ public class Kibble : MonoBehaviour
 	private void UpdateFlyToHUD()
 	{
 		SetHudTarget();
-		if( !gameObject.activeSelf ) return;	// SetHudTarget found no target and credited it
+		if( !gameObject.activeSelf )
+		{
+			return;	// SetHudTarget found no target and credited it
+		}
 		
 		Vector3 position = transform.position;
 
