@@ -41,13 +41,11 @@ namespace com.adjust.sdk
 
 	public static class Adjust
 	{
-		public static AdjustConfig Config;
 		public static bool Enabled = true;
 		public static List<AdjustEvent> Events = new List<AdjustEvent>();
 
 		public static void start(AdjustConfig adjustConfig)
 		{
-			Config = adjustConfig;
 			Debug.Log("Adjust: start " + adjustConfig.appToken + " " + adjustConfig.environment);
 		}
 

@@ -14,11 +14,9 @@ namespace BestHTTP
 	public enum HTTPMethods
 	{
 		Get,
-		Head,
 		Post,
 		Put,
-		Delete,
-		Patch
+		Delete
 	}
 
 	public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);

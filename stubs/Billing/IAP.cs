@@ -25,11 +25,9 @@ public static class IAP
 	static List<IAPProduct> _catalogue;
 	public static List<string> Purchases = new List<string>();
 	public static List<GooglePurchase> androidPurchasedItems = new List<GooglePurchase>();
-	public static string LicenseKey;
 
 	public static void init(string androidPublicKey)
 	{
-		LicenseKey = androidPublicKey;
 		Debug.Log("IAP: init");
 		Engine.Post(() => GoogleIABManager.OnBillingSetup(androidPublicKey));
 	}

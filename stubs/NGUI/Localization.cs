@@ -100,6 +100,4 @@ public static class Localization
 		Dictionary<string, string> texts = Current;
 		return key != null && texts != null && texts.TryGetValue(key, out text) ? text : key;
 	}
-
-	public static bool Exists(string key) { Dictionary<string, string> texts = Current; return key != null && texts != null && texts.ContainsKey(key); }
 }

@@ -20,11 +20,7 @@ public class EventDelegate
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
-
-	public Style style = Style.Once;
 	public float delay, duration = 1;
-	public bool ignoreTimeScale = true;
 	public int tweenGroup;
 	public GameObject eventReceiver;
 	public string callWhenFinished;
@@ -33,20 +29,15 @@ public abstract class UITweener : MonoBehaviour
 	float mFactor, mDirection = 1, mStartTime;
 	bool mStarted;
 
-	/// <summary>How far along the tween is, 0 (from) to 1 (to).</summary>
-
 	protected abstract void OnUpdate(float factor);
 
 	void Update()
 	{
-		float now = ignoreTimeScale ? RealTime.time : Time.time;
+		float now = RealTime.time;
 		if (!mStarted) { mStarted = true; mStartTime = now + delay; }
 		if (now < mStartTime) return;
-		float dt = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
-		mFactor += duration > 0 ? mDirection * dt / duration : mDirection;
-		if (style == Style.Loop && mFactor > 1) mFactor -= Mathf.Floor(mFactor);
-		else if (style == Style.PingPong && (mFactor > 1 || mFactor < 0)) { mFactor = mFactor > 1 ? 2 - mFactor : -mFactor; mDirection = -mDirection; }
-		if (style == Style.Once && (mDirection > 0 ? mFactor >= 1 : mFactor <= 0))
+		mFactor += duration > 0 ? mDirection * RealTime.deltaTime / duration : mDirection;
+		if (mDirection > 0 ? mFactor >= 1 : mFactor <= 0)
 		{
 			mFactor = Mathf.Clamp01(mFactor);
 			OnUpdate(mFactor);

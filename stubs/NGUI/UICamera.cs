@@ -1,12 +1,12 @@
-// Stand-in for NGUI's UICamera: delivers the player's input (the example's taps and keys) to the object
-// touched as NGUI's event messages (OnPress, OnSelect, OnDrag, OnClick, OnKey). onCustomInput, when set,
+// Stand-in for NGUI's UICamera: delivers the player's input (the example's taps) to the object
+// touched as NGUI's event messages (OnPress, OnSelect, OnClick). onCustomInput, when set,
 // is asked once per input and blocks it by answering false; input aimed at nothing goes to fallThrough.
 using System.Collections.Generic;
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
-	public enum ClickNotification { None, Always, BasedOnDelta }
+	public enum ClickNotification { None, Always }
 
 	/// <summary>What NGUI knows of one mouse button or finger.</summary>
 	public class MouseOrTouch
@@ -36,22 +36,6 @@ public class UICamera : MonoBehaviour
 		return t;
 	}
 
-	/// <summary>A tap on target (null: on nothing): OnPress(true), OnSelect, OnPress(false), OnClick. False when the input was blocked or nobody was there.</summary>
-	public static bool Tap(GameObject target) { return Touch(target, Vector2.zero, true); }
-
-	/// <summary>A press on target, a drag by delta, and a release: OnPress(true), OnSelect, OnDrag(delta), OnPress(false).</summary>
-	public static bool Drag(GameObject target, Vector2 delta) { return Touch(target, delta, false); }
-
-	/// <summary>A key press, sent to the selected object, else to fallThrough.</summary>
-	public static bool Key(KeyCode key)
-	{
-		GameObject target = selectedObject != null && selectedObject.activeInHierarchy ? selectedObject : fallThrough;
-		if (!Allowed(target)) return false;
-		target.SendMessage("OnKey", key, SendMessageOptions.DontRequireReceiver);
-		return true;
-	}
-
-	static bool Allowed(GameObject target) { return (onCustomInput == null || onCustomInput()) && target != null && IsDrawn(target); }
 
 	/// <summary>NGUI hits only what is drawn: the object and its parents are active, and none is a disabled or transparent widget or panel.</summary>
 	public static bool IsDrawn(GameObject target)
@@ -77,10 +61,11 @@ public class UICamera : MonoBehaviour
 		return t.gameObject.activeSelf && (rect == null || (rect.enabled && rect.alpha > 0));
 	}
 
-	static bool Touch(GameObject target, Vector2 delta, bool click)
+	/// <summary>A tap on target (null: on nothing): OnPress(true), OnSelect, OnPress(false), OnClick. False when the input was blocked or nobody was there.</summary>
+	public static bool Tap(GameObject target)
 	{
 		if (target == null) target = fallThrough;
-		if (!Allowed(target)) return false;
+		if ((onCustomInput != null && !onCustomInput()) || target == null || !IsDrawn(target)) return false;
 		currentTouchID = -1;
 		MouseOrTouch t = GetTouch(currentTouchID, true);
 		t.pos = Input.mousePosition;
@@ -97,20 +82,9 @@ public class UICamera : MonoBehaviour
 			target.SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
 		}
 		t.touchBegan = false;
-		if (!click)
-		{
-			t.dragged = target;
-			t.dragStarted = true;
-			t.delta = t.totalDelta = delta;
-			t.pos += delta;
-			target.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
-		}
 		target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-		if (click)
-		{
-			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-			t.clickTime = RealTime.time;
-		}
+		target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		t.clickTime = RealTime.time;
 		t.pressed = null;
 		t.pressStarted = false;
 		return true;

@@ -40,20 +40,16 @@ public class UIWidget : UIRect
 	public virtual void MakePixelPerfect() {}
 }
 
-public abstract class UIBasicSprite : UIWidget
-{
-	[SerializeField] float mFillAmount = 1;
-	public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
-}
-
-public class UISprite : UIBasicSprite
+public class UISprite : UIWidget
 {
 	public string spriteName;
+	[SerializeField] float mFillAmount = 1;
+	public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
 	/// <summary>There is no atlas here: any named sprite counts as present.</summary>
 	public bool isValid { get { return !string.IsNullOrEmpty(spriteName); } }
 }
 
-public class UITexture : UIBasicSprite
+public class UITexture : UIWidget
 {
 	public Texture mainTexture;
 	public override void MakePixelPerfect() { if (mainTexture != null) SetDimensions(mainTexture.width, mainTexture.height); }
@@ -74,9 +70,7 @@ public class UIPanel : UIRect
 	public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 }
 
-public abstract class UIWidgetContainer : MonoBehaviour {}
-
-public class UIGrid : UIWidgetContainer {}
+public class UIGrid : MonoBehaviour {}
 
 public class UIScrollView : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 // Stand-in for the Prime31 Etcetera Android plugin: keeps the local notifications the game schedules.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,11 +9,7 @@ namespace Prime31
 		public class Notification
 		{
 			public long secondsFromNow;
-			public DateTime fireTime;
 			public string title;
-			public string subtitle;
-			public string tickerText;
-			public string extraData;
 			public int requestCode;
 		}
 
@@ -24,11 +19,7 @@ namespace Prime31
 		{
 			Notification n = new Notification();
 			n.secondsFromNow = secondsFromNow;
-			n.fireTime = DateTime.Now.AddSeconds(secondsFromNow);
 			n.title = title;
-			n.subtitle = subtitle;
-			n.tickerText = tickerText;
-			n.extraData = extraData;
 			n.requestCode = requestCode;
 			Scheduled.Add(n);
 			Debug.Log("EtceteraAndroid: notification " + requestCode + " in " + secondsFromNow + "s: " + title + " / " + subtitle);

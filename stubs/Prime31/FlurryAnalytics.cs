@@ -9,22 +9,14 @@ namespace Prime31
 		public class LoggedEvent
 		{
 			public string name;
-			public bool timed;
 			public Dictionary<string, string> parameters;
 		}
 
 		public static List<LoggedEvent> Events = new List<LoggedEvent>();
-		public static Dictionary<string, string> UserCookies = new Dictionary<string, string>();
-		public static string ApiKey;
 		public static bool SessionStarted;
-		public static bool LogEnabled;
-		public static string UserID;
-		public static int Age;
-		public static long ContinueSessionMillis;
 
 		public static void startSession(string apiKey, bool enableCrashReporting)
 		{
-			ApiKey = apiKey;
 			SessionStarted = true;
 			Debug.Log("Flurry: startSession " + apiKey + " crashReporting=" + enableCrashReporting);
 		}
@@ -37,37 +29,31 @@ namespace Prime31
 
 		public static void setLogEnabled(bool enable)
 		{
-			LogEnabled = enable;
 			Debug.Log("Flurry: setLogEnabled " + enable);
 		}
 
 		public static void setUserID(string userId)
 		{
-			UserID = userId;
 			Debug.Log("Flurry: setUserID " + userId);
 		}
 
 		public static void setAge(int age)
 		{
-			Age = age;
 			Debug.Log("Flurry: setAge " + age);
 		}
 
 		public static void addUserCookie(string key, string value)
 		{
-			UserCookies[key] = value;
 			Debug.Log("Flurry: addUserCookie " + key + "=" + value);
 		}
 
 		public static void clearUserCookies()
 		{
-			UserCookies.Clear();
 			Debug.Log("Flurry: clearUserCookies");
 		}
 
 		public static void setContinueSessionMillis(long milliseconds)
 		{
-			ContinueSessionMillis = milliseconds;
 			Debug.Log("Flurry: setContinueSessionMillis " + milliseconds);
 		}
 
@@ -90,7 +76,6 @@ namespace Prime31
 		{
 			LoggedEvent e = new LoggedEvent();
 			e.name = eventName;
-			e.timed = isTimed;
 			e.parameters = parameters == null ? null : new Dictionary<string, string>(parameters);
 			Events.Add(e);
 			string text = "Flurry: logEvent " + eventName + (isTimed ? " (timed)" : "");

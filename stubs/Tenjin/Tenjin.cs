@@ -8,8 +8,6 @@ public class Tenjin
 	{
 		public string productId;
 		public string currencyCode;
-		public int quantity;
-		public double unitPrice;
 	}
 
 	static Dictionary<string, Tenjin> _instances = new Dictionary<string, Tenjin>();
@@ -17,16 +15,12 @@ public class Tenjin
 	public static List<string> Events = new List<string>();
 	public static List<TenjinTransaction> Transactions = new List<TenjinTransaction>();
 
-	public string apiKey;
-	public bool connected;
-
 	public static Tenjin getInstance(string apiKey)
 	{
 		Tenjin instance;
 		if (!_instances.TryGetValue(apiKey, out instance))
 		{
 			instance = new Tenjin();
-			instance.apiKey = apiKey;
 			_instances[apiKey] = instance;
 		}
 		return instance;
@@ -34,8 +28,7 @@ public class Tenjin
 
 	public void Connect()
 	{
-		connected = true;
-		Debug.Log("Tenjin: Connect " + apiKey);
+		Debug.Log("Tenjin: Connect");
 	}
 
 	public void SendEvent(string eventName)
@@ -49,8 +42,6 @@ public class Tenjin
 		TenjinTransaction t = new TenjinTransaction();
 		t.productId = productId;
 		t.currencyCode = currencyCode;
-		t.quantity = quantity;
-		t.unitPrice = unitPrice;
 		Transactions.Add(t);
 		Debug.Log("Tenjin: Transaction " + productId + " " + quantity + " x " + unitPrice + " " + currencyCode);
 	}

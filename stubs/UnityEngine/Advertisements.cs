@@ -1,7 +1,6 @@
 // Stand-in for the Unity Ads service (UnityEngine.Advertisements): a shown video reports its result
-// through the callback on a later frame. NextResult is what the viewer does (a test may set it).
+// through the callback on a later frame: the viewer watches it to the end.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
@@ -19,8 +18,6 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		public static ShowResult NextResult = ShowResult.Finished;
-		public static List<string> Shown = new List<string>();
 		static bool _showing;
 
 		public static bool IsReady(string zoneId)
@@ -31,11 +28,10 @@ namespace UnityEngine.Advertisements
 		public static void Show(string zoneId, ShowOptions options)
 		{
 			bool shown = IsReady(zoneId);
-			ShowResult result = shown ? NextResult : ShowResult.Failed;
+			ShowResult result = shown ? ShowResult.Finished : ShowResult.Failed;
 			if (shown)
 			{
 				_showing = true;
-				Shown.Add(zoneId);
 			}
 			Debug.Log("Advertisement: Show " + zoneId + " -> " + result);
 			Engine.Post(() =>

@@ -19,17 +19,14 @@ namespace UnityEngine
 	{
 		public int width = 1, height = 1;
 	}
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	/// <summary>A texture holds the bytes it was made from; it draws nothing.</summary>
 	public class Texture2D : Texture
 	{
 		public byte[] data = new byte[0];
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) {}
 		public bool LoadImage(byte[] bytes) { data = bytes; return bytes != null && bytes.Length > 0; }
 		public byte[] EncodeToPNG() { return data; }
-		public void Apply() {}
 	}
 
 	public class Sprite : Object
@@ -41,16 +38,13 @@ namespace UnityEngine
 		public static Sprite Create(Texture2D t, Rect r, Vector2 pivot, float pixelsPerUnit) { return Create(t, r, pivot); }
 	}
 
-	public class AudioClip : Object { public float length = 1; }
-	public class Shader : Object { public static Shader Find(string n) { return new Shader { name = n }; } }
+	public class AudioClip : Object {}
 	public class Material : Object
 	{
-		public Shader shader;
 		public Color color = Color.white;
 		public Texture mainTexture;
 		public Material() {}
-		public Material(Shader s) { shader = s; }
-		public Material(Material m) { shader = m.shader; color = m.color; mainTexture = m.mainTexture; }
+		public Material(Material m) { color = m.color; mainTexture = m.mainTexture; }
 		public void SetFloat(string n, float f) {}
 		public Color GetColor(string n) { return color; }
 	}

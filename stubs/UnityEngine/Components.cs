@@ -19,7 +19,7 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		public Material material = new Material(), sharedMaterial;
+		public Material material = new Material();
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
 		public Bounds bounds;
@@ -53,8 +53,7 @@ namespace UnityEngine
 	{
 		public float speed = 1;
 		public Dictionary<string, object> parameters = new Dictionary<string, object>();
-		public List<string> triggers = new List<string>();
-		public void SetTrigger(string n) { triggers.Add(n); }
+		public void SetTrigger(string n) {}
 		public void SetFloat(string n, float v) { parameters[n] = v; }
 		public void Play(string state) {}
 		public void StartPlayback() {}
@@ -110,7 +109,6 @@ namespace UnityEngine
 	public class Collider : Component { public bool enabled = true; }
 	public class BoxCollider : Collider { public Vector3 size = Vector3.one, center; }
 	public class Collider2D : Component { public bool enabled = true; }
-	public class BoxCollider2D : Collider2D { public Vector2 size = Vector2.one; }
 	public static class Physics
 	{
 		public static bool Raycast(Ray ray, out RaycastHit hit) { hit = new RaycastHit(); return false; }

@@ -32,13 +32,6 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) { return o != null; }
 
 		public static Object Instantiate(Object original) { return Engine.Clone(original, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object o = Engine.Clone(original, null);
-			Transform t = o is GameObject ? ((GameObject)o).transform : ((Component)o).transform;
-			t.position = position; t.rotation = rotation;
-			return o;
-		}
 		public static Object Instantiate(Object original, Transform parent) { return Engine.Clone(original, parent); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent); }
@@ -113,7 +106,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type t) { return components.FirstOrDefault(c => t.IsInstanceOfType(c) && !c.destroyed); }
-		public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed); }
 		public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
 		public Component[] GetComponents(Type t) { return components.Where(c => t.IsInstanceOfType(c) && !c.destroyed).ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
@@ -133,17 +125,6 @@ namespace UnityEngine
 			list.AddRange(go.GetComponents(t));
 			foreach (Transform c in go.transform.children.ToArray()) Collect(c.gameObject, t, inactive, list);
 		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parent)
-			{
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null && !c.Equals(null)) return c;
-			}
-			return default(T);
-		}
-
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string method, object value) { SendMessage(method, value, SendMessageOptions.RequireReceiver); }
@@ -161,15 +142,6 @@ namespace UnityEngine
 			bool any = false;
 			for (Transform t = transform; t != null; t = t.parent) any |= Deliver(t.gameObject, method, value);
 			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
-		}
-		public void BroadcastMessage(string method) { BroadcastMessage(method, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string method, object value) { BroadcastMessage(method, value, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string method, SendMessageOptions options) { BroadcastMessage(method, null, options); }
-		public void BroadcastMessage(string method, object value, SendMessageOptions options)
-		{
-			bool any = false;
-			foreach (GameObject go in GetComponentsInChildren<Transform>().Select(t => t.gameObject)) any |= Deliver(go, method, value);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + method + " has no receiver!");
 		}
 
 		/// <summary>Calls the named method on each active MonoBehaviour of go; true when one had it.</summary>
@@ -214,15 +186,12 @@ namespace UnityEngine
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public Component GetComponent(Type t) { return go.GetComponent(t); }
-		public Component GetComponent(string t) { return go.GetComponent(t); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return go.GetComponentsInChildren(t, includeInactive); }
-		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-		public bool CompareTag(string t) { return go.CompareTag(t); }
 		public void SendMessage(string m) { go.SendMessage(m); }
 		public void SendMessage(string m, object v) { go.SendMessage(m, v); }
 		public void SendMessage(string m, object v, SendMessageOptions o) { go.SendMessage(m, v, o); }
@@ -231,10 +200,6 @@ namespace UnityEngine
 		public void SendMessageUpwards(string m, object v) { go.SendMessageUpwards(m, v); }
 		public void SendMessageUpwards(string m, object v, SendMessageOptions o) { go.SendMessageUpwards(m, v, o); }
 		public void SendMessageUpwards(string m, SendMessageOptions o) { go.SendMessageUpwards(m, o); }
-		public void BroadcastMessage(string m) { go.BroadcastMessage(m); }
-		public void BroadcastMessage(string m, object v) { go.BroadcastMessage(m, v); }
-		public void BroadcastMessage(string m, object v, SendMessageOptions o) { go.BroadcastMessage(m, v, o); }
-		public void BroadcastMessage(string m, SendMessageOptions o) { go.BroadcastMessage(m, o); }
 	}
 
 	public class Behaviour : Component
@@ -270,14 +235,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 		public Coroutine StartCoroutine(string method) { return StartCoroutine((IEnumerator)Engine.FindMethod(GetType(), method).Invoke(this, null)); }
-		public Coroutine StartCoroutine(string method, object value) { return StartCoroutine((IEnumerator)Engine.FindMethod(GetType(), method).Invoke(this, new[] { value })); }
-		public void StopCoroutine(Coroutine c) { if (c != null) { c.done = true; coroutines.Remove(c); } }
-		public void StopCoroutine(IEnumerator e) { foreach (Coroutine c in coroutines.Where(c => c.stack.Contains(e)).ToArray()) StopCoroutine(c); }
-		public void StopCoroutine(string method) { foreach (Coroutine c in coroutines.Where(c => c.stack.Count > 0 && c.stack.Last().GetType().Name.Contains("<" + method + ">")).ToArray()) StopCoroutine(c); }
-		public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) StopCoroutine(c); }
+		public void StopAllCoroutines() { foreach (Coroutine c in coroutines) c.done = true; coroutines.Clear(); }
 		public void Invoke(string method, float time) { invokes.Add(new KeyValuePair<string, float>(method, Time.time + time)); }
-		public void CancelInvoke() { invokes.Clear(); }
-		public void CancelInvoke(string method) { invokes.RemoveAll(i => i.Key == method); }
-		public static void print(object o) { Debug.Log(o); }
 	}
 }

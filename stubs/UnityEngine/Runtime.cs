@@ -34,7 +34,6 @@ namespace UnityEngine
 		internal float seconds, until;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public sealed class WaitForEndOfFrame : YieldInstruction {}
 	public abstract class CustomYieldInstruction : System.Collections.IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -49,17 +48,11 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute {}
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute {}
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) {} }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute {}
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) {} }
 	[AttributeUsage(AttributeTargets.Field)] public class PropertyAttribute : Attribute {}
 	public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string t) {} }
-	public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string t) {} }
-	public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() {} public SpaceAttribute(float h) {} }
-	public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) {} }
-	public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() {} public TextAreaAttribute(int a, int b) {} }
-	public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() {} }
 
 	/// <summary>Player preferences, kept as JSON in PlayerPrefs.json under persistentDataPath.</summary>
 	public static class PlayerPrefs
@@ -92,7 +85,7 @@ namespace UnityEngine
 		public static string GetString(string key, string d) { string v; return Values.TryGetValue(key, out v) ? v : d; }
 	}
 
-	public enum SystemLanguage { English, French, German, Spanish, Italian, Portuguese, Russian, Japanese, Korean, Chinese, ChineseSimplified, ChineseTraditional, Dutch, Unknown }
+	public enum SystemLanguage { English }
 
 	public static class Application
 	{
@@ -103,8 +96,6 @@ namespace UnityEngine
 		}
 		public static string loadedLevelName = "Boot";
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
-		public static bool isPlaying { get { return true; } }
-		public static string version = "1.0";
 		/// <summary>Set by Quit; the example stops on it.</summary>
 		public static bool quitRequested;
 		public static List<string> openedURLs = new List<string>();
@@ -122,14 +113,14 @@ namespace UnityEngine
 	/// <summary>Input: keys and the pointer as the example (the player's hands) sets them for a frame.</summary>
 	public static class Input
 	{
-		public static HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysHeld = new HashSet<KeyCode>();
+		public static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		public static Vector3 mousePosition;
-		public static bool[] mouseDown = new bool[3], mouseHeld = new bool[3];
+		public static bool[] mouseDown = new bool[3];
 		public static bool GetKeyDown(KeyCode k) { return keysDown.Contains(k); }
 		public static bool GetKeyDown(string k) { KeyCode c; return Enum.TryParse(k, true, out c) && keysDown.Contains(c); }
-		public static bool GetKey(KeyCode k) { return keysHeld.Contains(k) || keysDown.Contains(k); }
+		public static bool GetKey(KeyCode k) { return keysDown.Contains(k); }
 		public static bool GetMouseButtonDown(int b) { return mouseDown[b]; }
-		public static bool GetMouseButton(int b) { return mouseHeld[b] || mouseDown[b]; }
+		public static bool GetMouseButton(int b) { return mouseDown[b]; }
 		public static bool GetButtonDown(string name) { return false; }
 		public static bool GetButton(string name) { return false; }
 		public static float GetAxis(string name) { return 0; }
