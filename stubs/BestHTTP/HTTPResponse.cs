@@ -12,9 +12,10 @@ namespace BestHTTP
 		public string Message { get; private set; }
 		public byte[] Data { get; private set; }
 
+		/// <summary>The bucket's GETs, the only requests that ask, answer 200 when the file is there.</summary>
 		public bool IsSuccess
 		{
-			get { return (StatusCode >= 200 && StatusCode < 300) || StatusCode == 304; }
+			get { return StatusCode == 200; }
 		}
 
 		public string DataAsText

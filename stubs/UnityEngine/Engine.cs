@@ -239,7 +239,7 @@ namespace UnityEngine
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
+				Debug.LogError("StartCoroutine: " + owner.name + " is inactive, so the coroutine does not run");
 				return null;
 			}
 			Coroutine c = new Coroutine { owner = owner };
@@ -284,7 +284,7 @@ namespace UnityEngine
 		// Instantiate
 		internal static Object Clone(Object original, Transform parent)
 		{
-			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+			if (original == null) throw new ArgumentException("Instantiate: there is no object to copy");
 			Component comp = original as Component;
 			GameObject source = comp != null ? comp.gameObject : (GameObject)original;
 			var map = new Dictionary<Object, Object>();

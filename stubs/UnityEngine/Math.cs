@@ -20,7 +20,7 @@ namespace UnityEngine
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
 		public override bool Equals(object o) { return o is Vector2 && this == (Vector2)o; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
+		public override int GetHashCode() { return HashCode.Combine(x, y); }
 		public override string ToString() { return "(" + x + ", " + y + ")"; }
 	}
 
@@ -37,17 +37,17 @@ namespace UnityEngine
 		public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
-		public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
+		public Vector3 normalized { get { float m = magnitude; return m > 0 ? this / m : zero; } }
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator *(float d, Vector3 a) { return a * d; }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
+		public static bool operator ==(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Vector3 && this == (Vector3)o; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
+		public override int GetHashCode() { return HashCode.Combine(x, y, z); }
 		public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
 		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
 		public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
@@ -57,17 +57,17 @@ namespace UnityEngine
 		public static float Angle(Vector3 a, Vector3 b)
 		{
 			float d = (float)Math.Sqrt(a.sqrMagnitude * b.sqrMagnitude);
-			return d < 1e-15f ? 0 : (float)Math.Acos(Mathf.Clamp(Dot(a, b) / d, -1, 1)) * Mathf.Rad2Deg;
+			return d == 0 ? 0 : (float)Math.Acos(Mathf.Clamp(Dot(a, b) / d, -1, 1)) * Mathf.Rad2Deg;
 		}
 		public void Normalize() { this = normalized; }
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime, float maxSpeed) { return SmoothDamp(current, target, ref velocity, smoothTime); }
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime)
+		/// <summary>Eases towards target, about 95 % of the way in smoothTime: a frame covers 3 deltaTime / smoothTime of what is left, at no more than maxSpeed a second (velocity).</summary>
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime, float maxSpeed)
 		{
-			float vx = velocity.x, vy = velocity.y, vz = velocity.z;
-			Vector3 r = new Vector3(Mathf.SmoothDamp(current.x, target.x, ref vx, smoothTime), Mathf.SmoothDamp(current.y, target.y, ref vy, smoothTime), Mathf.SmoothDamp(current.z, target.z, ref vz, smoothTime));
-			velocity = new Vector3(vx, vy, vz);
-			return r;
+			velocity = (target - current) * 3 / Mathf.Max(smoothTime, 3 * Time.deltaTime);
+			if (velocity.magnitude > maxSpeed) velocity = velocity.normalized * maxSpeed;
+			return current + velocity * Time.deltaTime;
 		}
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime) { return SmoothDamp(current, target, ref velocity, smoothTime, float.PositiveInfinity); }
 	}
 
 	public struct Quaternion
@@ -121,7 +121,7 @@ namespace UnityEngine
 		public static bool operator !=(Color x, Color y) { return !(x == y); }
 		public override bool Equals(object o) { return o is Color && this == (Color)o; }
 		public override int GetHashCode() { return r.GetHashCode() ^ g.GetHashCode() ^ b.GetHashCode() ^ a.GetHashCode(); }
-		public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
+		public override string ToString() { return "(" + r + ", " + g + ", " + b + ", " + a + ")"; }
 	}
 
 	public struct Rect
@@ -169,19 +169,13 @@ namespace UnityEngine
 		public static float Clamp01(float v) { return Clamp(v, 0, 1); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static bool Approximately(float a, float b) { return Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b))); }
-		public static float SmoothDamp(float current, float target, ref float velocity, float smoothTime, float maxSpeed) { return SmoothDamp(current, target, ref velocity, smoothTime); }
-		public static float SmoothDamp(float current, float target, ref float velocity, float smoothTime)
+		/// <summary>Eases towards target, about 95 % of the way in smoothTime: a frame covers 3 deltaTime / smoothTime of what is left, at no more than maxSpeed a second (velocity).</summary>
+		public static float SmoothDamp(float current, float target, ref float velocity, float smoothTime, float maxSpeed)
 		{
-			smoothTime = Math.Max(0.0001f, smoothTime);
-			float omega = 2f / smoothTime, dt = Time.deltaTime;
-			float xx = omega * dt, exp = 1f / (1f + xx + 0.48f * xx * xx + 0.235f * xx * xx * xx);
-			float change = current - target;
-			float temp = (velocity + omega * change) * dt;
-			velocity = (velocity - omega * temp) * exp;
-			float output = target + (change + temp) * exp;
-			if ((target - current > 0) == (output > target)) { output = target; velocity = 0; }
-			return output;
+			velocity = Clamp((target - current) * 3 / Max(smoothTime, 3 * Time.deltaTime), -maxSpeed, maxSpeed);
+			return current + velocity * Time.deltaTime;
 		}
+		public static float SmoothDamp(float current, float target, ref float velocity, float smoothTime) { return SmoothDamp(current, target, ref velocity, smoothTime, float.PositiveInfinity); }
 	}
 
 	public static class Random

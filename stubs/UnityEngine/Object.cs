@@ -69,7 +69,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") {}
 		public GameObject(string name, params Type[] types)
 		{
 			this.name = name;
@@ -132,7 +131,7 @@ namespace UnityEngine
 		public void SendMessage(string method, object value, SendMessageOptions options)
 		{
 			if (!Deliver(this, method, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + method + " has no receiver!");
+				Debug.LogError("SendMessage " + method + ": no script on " + name + " takes it");
 		}
 		public void SendMessageUpwards(string method) { SendMessageUpwards(method, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessageUpwards(string method, object value) { SendMessageUpwards(method, value, SendMessageOptions.RequireReceiver); }
@@ -141,7 +140,7 @@ namespace UnityEngine
 		{
 			bool any = false;
 			for (Transform t = transform; t != null; t = t.parent) any |= Deliver(t.gameObject, method, value);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
+			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + method + ": no script on " + name + " or above takes it");
 		}
 
 		/// <summary>Calls the named method on each active MonoBehaviour of go; true when one had it.</summary>

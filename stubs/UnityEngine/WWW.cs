@@ -25,7 +25,7 @@ namespace UnityEngine
 				if (File.Exists(path))
 					_bytes = File.ReadAllBytes(path);
 				else
-					error = "Couldn't open file " + path;
+					error = "no file " + path;
 				isDone = true;
 				return;
 			}
@@ -35,7 +35,7 @@ namespace UnityEngine
 		private void OnFinished(HTTPRequest request, HTTPResponse response)
 		{
 			if (response == null)
-				error = "Cannot connect to destination host";
+				error = "no answer from " + url;
 			else if (!response.IsSuccess)
 				error = response.StatusCode + " " + response.Message;
 			else
