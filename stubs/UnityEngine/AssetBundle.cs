@@ -27,10 +27,14 @@ namespace UnityEngine
 					foreach (ZipArchiveEntry entry in zip.Entries)
 					{
 						if (entry.Name.Length == 0)
+						{
 							continue;
+						}
 						MemoryStream content = new MemoryStream();
 						using (Stream s = entry.Open())
+						{
 							s.CopyTo(content);
+						}
 						bundle._files[Path.GetFileNameWithoutExtension(entry.Name).ToLowerInvariant()] = new KeyValuePair<string, byte[]>(entry.Name, content.ToArray());
 					}
 				}
@@ -56,7 +60,9 @@ namespace UnityEngine
 				{
 					Object asset = Load(Path.GetFileNameWithoutExtension(file.Key), null);
 					if (first == null)
+					{
 						first = asset;
+					}
 				}
 			}
 			return new AssetBundleRequest(first);
@@ -72,20 +78,30 @@ namespace UnityEngine
 		private Object Load(string name, Type type)
 		{
 			if (_files == null || name == null)
+			{
 				return null;
+			}
 			string key = name.ToLowerInvariant();
 			Object asset;
 			if (_loaded.TryGetValue(key, out asset) && (type == null || type.IsInstanceOfType(asset)))
+			{
 				return asset;
+			}
 
 			KeyValuePair<string, byte[]> file;
 			asset = _files.TryGetValue(key, out file) ? Resources.FromFile(file.Key, file.Value, type ?? typeof(Object)) : null;
 			if (asset != null && type != null && !type.IsInstanceOfType(asset))
+			{
 				asset = null;
+			}
 			if (asset == null && type != null)
+			{
 				asset = Resources.Placeholder(name, type);	// blank art; null for a view or text
+			}
 			if (asset == null)
+			{
 				return null;
+			}
 			asset.name = name;
 			_loaded[key] = asset;
 			return asset;

@@ -23,9 +23,13 @@ namespace UnityEngine
 			{
 				string path = LocalPath(url);
 				if (File.Exists(path))
+				{
 					_bytes = File.ReadAllBytes(path);
+				}
 				else
+				{
 					error = "no file " + path;
+				}
 				isDone = true;
 				return;
 			}
@@ -35,11 +39,17 @@ namespace UnityEngine
 		private void OnFinished(HTTPRequest request, HTTPResponse response)
 		{
 			if (response == null)
+			{
 				error = "no answer from " + url;
+			}
 			else if (!response.IsSuccess)
+			{
 				error = response.StatusCode + " " + response.Message;
+			}
 			else
+			{
 				_bytes = response.Data;
+			}
 			isDone = true;
 		}
 
@@ -48,9 +58,13 @@ namespace UnityEngine
 		{
 			string path = url.Substring("file://".Length);
 			while (path.StartsWith("//"))
+			{
 				path = path.Substring(1);
+			}
 			if (path.Length > 2 && path[0] == '/' && path[2] == ':')
+			{
 				path = path.Substring(1);
+			}
 			return path;
 		}
 
@@ -79,7 +93,9 @@ namespace UnityEngine
 			get
 			{
 				if (_assetBundle == null && _bytes != null)
+				{
 					_assetBundle = AssetBundle.FromBytes(_bytes, Path.GetFileName(url));
+				}
 				return _assetBundle;
 			}
 		}
