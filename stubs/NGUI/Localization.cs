@@ -15,35 +15,60 @@ public static class Localization
 	static string mLanguage;
 	static bool mTriedResources;
 
-
 	public static string language
 	{
 		get { return mLanguage ?? PlayerPrefs.GetString("Language", mTexts.Count > 0 ? mTexts.Keys.First() : "English"); }
 		set
 		{
-			if (mLanguage == value) return;
+			if (mLanguage == value)
+			{
+				return;
+			}
 			mLanguage = value;
 			PlayerPrefs.SetString("Language", value);
-			if (onLocalize != null) onLocalize();
+			if (onLocalize != null)
+			{
+				onLocalize();
+			}
 		}
 	}
 
 	/// <summary>Reads the CSV; merge keeps what was loaded before, else it is replaced.</summary>
 	public static bool LoadCSV(byte[] bytes, bool merge)
 	{
-		if (bytes == null) return false;
+		if (bytes == null)
+		{
+			return false;
+		}
 		List<List<string>> rows = Parse(new UTF8Encoding(false).GetString(bytes).TrimStart('\uFEFF'));
-		if (rows.Count == 0 || rows[0].Count < 2) return false;
-		if (!merge) mTexts.Clear();
+		if (rows.Count == 0 || rows[0].Count < 2)
+		{
+			return false;
+		}
+		if (!merge)
+		{
+			mTexts.Clear();
+		}
 		List<string> header = rows[0];
 		for (int c = 1; c < header.Count; c++)
 		{
 			Dictionary<string, string> texts;
-			if (!mTexts.TryGetValue(header[c], out texts)) mTexts[header[c]] = texts = new Dictionary<string, string>();
+			if (!mTexts.TryGetValue(header[c], out texts))
+			{
+				mTexts[header[c]] = texts = new Dictionary<string, string>();
+			}
 			foreach (List<string> row in rows.Skip(1))
-				if (row.Count > c && row[0].Length > 0) texts[row[0]] = row[c];
+			{
+				if (row.Count > c && row[0].Length > 0)
+				{
+					texts[row[0]] = row[c];
+				}
+			}
 		}
-		if (onLocalize != null) onLocalize();
+		if (onLocalize != null)
+		{
+			onLocalize();
+		}
 		return true;
 	}
 
@@ -58,23 +83,53 @@ public static class Localization
 			char ch = s[i];
 			if (quoted)
 			{
-				if (ch != '"') field.Append(ch);
-				else if (i + 1 < s.Length && s[i + 1] == '"') { field.Append('"'); i++; }
-				else quoted = false;
+				if (ch != '"')
+				{
+					field.Append(ch);
+				}
+				else if (i + 1 < s.Length && s[i + 1] == '"')
+				{
+					field.Append('"');
+					i++;
+				}
+				else
+				{
+					quoted = false;
+				}
 			}
-			else if (ch == '"') quoted = true;
-			else if (ch == ',') { row.Add(field.ToString()); field.Clear(); }
+			else if (ch == '"')
+			{
+				quoted = true;
+			}
+			else if (ch == ',')
+			{
+				row.Add(field.ToString());
+				field.Clear();
+			}
 			else if (ch == '\n' || ch == '\r')
 			{
-				if (ch == '\r' && i + 1 < s.Length && s[i + 1] == '\n') i++;
-				row.Add(field.ToString()); field.Clear();
-				if (row.Count > 1 || row[0].Length > 0) rows.Add(row);
+				if (ch == '\r' && i + 1 < s.Length && s[i + 1] == '\n')
+				{
+					i++;
+				}
+				row.Add(field.ToString());
+				field.Clear();
+				if (row.Count > 1 || row[0].Length > 0)
+				{
+					rows.Add(row);
+				}
 				row = new List<string>();
 			}
-			else field.Append(ch);
+			else
+			{
+				field.Append(ch);
+			}
 		}
 		row.Add(field.ToString());
-		if (row.Count > 1 || row[0].Length > 0) rows.Add(row);
+		if (row.Count > 1 || row[0].Length > 0)
+		{
+			rows.Add(row);
+		}
 		return rows;
 	}
 
@@ -87,7 +142,10 @@ public static class Localization
 			{
 				mTriedResources = true;
 				TextAsset asset = Resources.Load<TextAsset>("Localization");
-				if (asset != null) LoadCSV(asset.bytes, false);
+				if (asset != null)
+				{
+					LoadCSV(asset.bytes, false);
+				}
 			}
 			Dictionary<string, string> texts;
 			return mTexts.TryGetValue(language, out texts) ? texts : null;

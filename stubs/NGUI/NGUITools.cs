@@ -28,7 +28,10 @@ public static class NGUITools
 	{
 		volume *= soundVolume;
 		AudioListener listener = Object.FindObjectOfType<AudioListener>();
-		if (clip == null || volume <= 0 || listener == null) return null;
+		if (clip == null || volume <= 0 || listener == null)
+		{
+			return null;
+		}
 		AudioSource source = listener.GetComponent<AudioSource>() ?? listener.gameObject.AddComponent<AudioSource>();
 		source.PlayOneShot(clip, volume);
 		return source;

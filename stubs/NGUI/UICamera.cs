@@ -6,7 +6,10 @@ using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
-	public enum ClickNotification { None, Always }
+	public enum ClickNotification
+	{
+		None, Always
+	}
 
 	/// <summary>What NGUI knows of one mouse button or finger.</summary>
 	public class MouseOrTouch
@@ -32,10 +35,12 @@ public class UICamera : MonoBehaviour
 	public static MouseOrTouch GetTouch(int id, bool createIfMissing)
 	{
 		MouseOrTouch t;
-		if (!mTouches.TryGetValue(id, out t) && createIfMissing) mTouches[id] = t = new MouseOrTouch();
+		if (!mTouches.TryGetValue(id, out t) && createIfMissing)
+		{
+			mTouches[id] = t = new MouseOrTouch();
+		}
 		return t;
 	}
-
 
 	/// <summary>NGUI hits only what is drawn: the object and its parents are active, and none is a disabled or transparent widget or panel.</summary>
 	public static bool IsDrawn(GameObject target)
@@ -64,8 +69,14 @@ public class UICamera : MonoBehaviour
 	/// <summary>A tap on target (null: on nothing): OnPress(true), OnSelect, OnPress(false), OnClick. False when the input was blocked or nobody was there.</summary>
 	public static bool Tap(GameObject target)
 	{
-		if (target == null) target = fallThrough;
-		if ((onCustomInput != null && !onCustomInput()) || target == null || !IsDrawn(target)) return false;
+		if (target == null)
+		{
+			target = fallThrough;
+		}
+		if ((onCustomInput != null && !onCustomInput()) || target == null || !IsDrawn(target))
+		{
+			return false;
+		}
 		currentTouchID = -1;
 		MouseOrTouch t = GetTouch(currentTouchID, true);
 		t.pos = Input.mousePosition;
@@ -77,7 +88,10 @@ public class UICamera : MonoBehaviour
 		target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		if (selectedObject != target)
 		{
-			if (selectedObject != null) selectedObject.SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
+			if (selectedObject != null)
+			{
+				selectedObject.SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
+			}
 			selectedObject = target;
 			target.SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
 		}

@@ -11,7 +11,11 @@ public abstract class UIRect : MonoBehaviour
 		public Transform target;
 		public float relative;
 		public int absolute;
-		public AnchorPoint(float relative) { this.relative = relative; }
+
+		public AnchorPoint(float relative)
+		{
+			this.relative = relative;
+		}
 	}
 
 	AnchorPoint mLeft = new AnchorPoint(0), mRight = new AnchorPoint(1), mBottom = new AnchorPoint(0), mTop = new AnchorPoint(1);
@@ -23,7 +27,11 @@ public abstract class UIRect : MonoBehaviour
 	/// <summary>Anchors all four sides to the target's edges.</summary>
 	public void SetAnchor(Transform t)
 	{
-		foreach (AnchorPoint a in new[] { mLeft, mRight, mBottom, mTop }) { a.target = t; a.absolute = 0; }
+		foreach (AnchorPoint a in new[] { mLeft, mRight, mBottom, mTop })
+		{
+			a.target = t;
+			a.absolute = 0;
+		}
 		mLeft.relative = mBottom.relative = 0;
 		mRight.relative = mTop.relative = 1;
 	}
@@ -34,17 +42,32 @@ public class UIWidget : UIRect
 	public Color color = Color.white;
 	public int width = 100, height = 100, depth;
 
-	public override float alpha { get { return color.a; } set { color.a = Mathf.Clamp01(value); } }
+	public override float alpha
+	{
+		get { return color.a; }
+		set { color.a = Mathf.Clamp01(value); }
+	}
 
-	public void SetDimensions(int w, int h) { width = w; height = h; }
+	public void SetDimensions(int w, int h)
+	{
+		width = w;
+		height = h;
+	}
+
 	public virtual void MakePixelPerfect() {}
 }
 
 public class UISprite : UIWidget
 {
 	public string spriteName;
+
 	[SerializeField] float mFillAmount = 1;
-	public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
+	public float fillAmount
+	{
+		get { return mFillAmount; }
+		set { mFillAmount = Mathf.Clamp01(value); }
+	}
+
 	/// <summary>There is no atlas here: any named sprite counts as present.</summary>
 	public bool isValid { get { return !string.IsNullOrEmpty(spriteName); } }
 }
@@ -52,13 +75,25 @@ public class UISprite : UIWidget
 public class UITexture : UIWidget
 {
 	public Texture mainTexture;
-	public override void MakePixelPerfect() { if (mainTexture != null) SetDimensions(mainTexture.width, mainTexture.height); }
+
+	public override void MakePixelPerfect()
+	{
+		if (mainTexture != null)
+		{
+			SetDimensions(mainTexture.width, mainTexture.height);
+		}
+	}
 }
 
 public class UILabel : UIWidget
 {
 	[SerializeField] string mText = "";
-	public string text { get { return mText; } set { mText = value ?? ""; } }
+	public string text
+	{
+		get { return mText; }
+		set { mText = value ?? ""; }
+	}
+
 	/// <summary>Prepares the text settings for measuring; nothing is measured here.</summary>
 	public void UpdateNGUIText() {}
 }
@@ -67,7 +102,12 @@ public class UIPanel : UIRect
 {
 	[SerializeField] float mAlpha = 1;
 	public int depth;
-	public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
+
+	public override float alpha
+	{
+		get { return mAlpha; }
+		set { mAlpha = Mathf.Clamp01(value); }
+	}
 }
 
 public class UIGrid : MonoBehaviour {}
@@ -98,10 +138,20 @@ public class UIInput : MonoBehaviour
 			foreach (char c in value ?? "")
 			{
 				char k = onValidate == null ? c : onValidate(v, v.Length, c);
-				if (k != '\0') v += k;
+				if (k != '\0')
+				{
+					v += k;
+				}
 			}
 			mValue = v;
-			if (label != null) { if (mDefaultText == null) mDefaultText = label.text; label.text = v.Length == 0 ? mDefaultText : v; }
+			if (label != null)
+			{
+				if (mDefaultText == null)
+				{
+					mDefaultText = label.text;
+				}
+				label.text = v.Length == 0 ? mDefaultText : v;
+			}
 		}
 	}
 }
