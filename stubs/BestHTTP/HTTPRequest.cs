@@ -59,11 +59,15 @@ namespace BestHTTP
 		{
 			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(_method.ToString().ToUpperInvariant()), Target(Uri));
 			if (RawData != null)
+			{
 				message.Content = new ByteArrayContent(RawData);
+			}
 			foreach (KeyValuePair<string, string> header in _headers)
 			{
 				if (message.Headers.TryAddWithoutValidation(header.Key, header.Value))
+				{
 					continue;
+				}
 				if (message.Content != null)
 				{
 					message.Content.Headers.Remove(header.Key);
@@ -98,7 +102,9 @@ namespace BestHTTP
 			Engine.Post(() =>
 			{
 				if (sent == _sent && generation == Engine.Generation && _callback != null)	// not for a game that was reset
+				{
 					_callback(this, response);
+				}
 			});
 		}
 
@@ -106,7 +112,9 @@ namespace BestHTTP
 		private static Uri Target(Uri uri)
 		{
 			if (!string.Equals(uri.Host, MappedHost, StringComparison.OrdinalIgnoreCase))
+			{
 				return uri;
+			}
 			string host = Engine.Setting("GAME_SERVER_HOST", "127.0.0.1");
 			string port = Engine.Setting("GAME_SERVER_PORT", "8761");
 			return new Uri("http://" + host + ":" + port + uri.PathAndQuery);

@@ -19,7 +19,9 @@ namespace Daldavia
 		{
 			string path = FilePath;
 			if (!File.Exists(path))
+			{
 				return null;
+			}
 			string id = File.ReadAllText(path);
 			return id.Length == 0 ? null : id;
 		}

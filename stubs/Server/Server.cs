@@ -142,7 +142,9 @@ public class Server : IDisposable
 		Game game = p.Length >= 4 && p[2] == "games" ? Find(p[3]) : null;
 
 		if (method == "GET" && path == "api/v1/clock")
+		{
 			return Json(new { time = DateTimeOffset.UtcNow.ToUnixTimeSeconds() }, 200, out body);
+		}
 
 		if (p.Length == 4 && p[0] == "api" && p[2] == "pairs")
 		{
@@ -156,7 +158,9 @@ public class Server : IDisposable
 			{
 				Game target = Find(JsonNode.Parse(input)["game_id"]?.GetValue<string>());
 				if (target == null)
+				{
 					return 404;
+				}
 				_pairs[p[3]] = target.id;
 				return 200;
 			}
@@ -187,12 +191,16 @@ public class Server : IDisposable
 			{
 				Game found = Find(id);
 				if (found == null || found.state == null)
+				{
 					continue;
+				}
 				JsonNode state = JsonNode.Parse(found.state);
 				JsonObject entry = new JsonObject();
 				entry["game_id"] = found.id;
 				foreach (string section in query.GetValues("sections") ?? new string[0])
+				{
 					entry[section] = state[section]?.DeepClone();
+				}
 				list.Add(entry);
 			}
 			return Json(new JsonObject { ["games"] = list }, 200, out body);
@@ -201,13 +209,21 @@ public class Server : IDisposable
 		if (p.Length == 5 && p[0] == "api" && p[2] == "games")
 		{
 			if (game == null)
+			{
 				return 404;
+			}
 			if (method == "GET" && p[4] == "ally_code")
+			{
 				return Json(new { ally_code = game.allyCode }, 200, out body);
+			}
 			if (method == "GET" && p[4] == "storage")
+			{
 				return Json(new { url = StorageUrl(game, self), expiration = Expiration() }, 200, out body);
+			}
 			if (method == "GET" && p[4] == "gifts")
+			{
 				return Json(new { gifts = game.gifts }, 200, out body);
+			}
 			if (method == "DELETE" && p[4] == "gifts")
 			{
 				List<string> ids = new List<string>(JsonSerializer.Deserialize<Dictionary<string, string[]>>(input)["gifts"]);
@@ -223,7 +239,9 @@ public class Server : IDisposable
 			{
 				List<string> ids = FindByAllyCode(code.ToLowerInvariant());
 				if (ids.Count > 0)
+				{
 					matches.Add(new { ally_code = code.ToLowerInvariant(), games = ids });
+				}
 			}
 			return matches.Count == 0 ? 404 : Json(new { ally_codes = matches }, 200, out body);
 		}
@@ -235,7 +253,9 @@ public class Server : IDisposable
 			{
 				Game target = Find(id);
 				if (target == null)
+				{
 					continue;
+				}
 				Dictionary<string, string> gift = new Dictionary<string, string>(content);
 				gift["gift_id"] = Guid.NewGuid().ToString("N");
 				target.gifts.Add(gift);
@@ -247,7 +267,9 @@ public class Server : IDisposable
 		{
 			Game owner = Find(p[1]);
 			if (owner == null)
+			{
 				return 404;
+			}
 			if (method == "PUT")
 			{
 				owner.state = input;
@@ -256,7 +278,9 @@ public class Server : IDisposable
 			if (method == "GET")
 			{
 				if (owner.state == null)
+				{
 					return 404;
+				}
 				body = Encoding.UTF8.GetBytes(owner.state);
 				return 200;
 			}
@@ -269,7 +293,9 @@ public class Server : IDisposable
 		}
 
 		if (method == "GET" && p.Length >= 2 && Array.IndexOf(p, "..") < 0)
+		{
 			return Bucket(String.Join("/", p, 1, p.Length - 1), out body);
+		}
 
 		return 404;
 	}
@@ -289,7 +315,9 @@ public class Server : IDisposable
 		{
 			StringBuilder manifest = new StringBuilder("# bundles: name_md5\n");
 			foreach (KeyValuePair<string, byte[]> bundle in Bundles())
+			{
 				manifest.Append("name: " + bundle.Key + "\n");
+			}
 			body = Encoding.UTF8.GetBytes(manifest.ToString());
 			return 200;
 		}
@@ -310,7 +338,9 @@ public class Server : IDisposable
 		List<KeyValuePair<string, byte[]>> bundles = new List<KeyValuePair<string, byte[]>>();
 		string root = Path.Combine(_cdn, "bundles");
 		if (!Directory.Exists(root))
+		{
 			return bundles;
+		}
 		string[] folders = Directory.GetDirectories(root);
 		Array.Sort(folders, StringComparer.Ordinal);
 		foreach (string folder in folders)
@@ -356,7 +386,9 @@ public class Server : IDisposable
 		foreach (Game game in _games.Values)
 		{
 			if (game.allyCode == code)
+			{
 				ids.Add(game.id);
+			}
 		}
 		return ids;
 	}
@@ -368,10 +400,14 @@ public class Server : IDisposable
 		{
 			char[] code = new char[8];
 			for (int i = 0; i < code.Length; i++)
+			{
 				code[i] = letters[_random.Next(letters.Length)];
+			}
 			string s = new string(code);
 			if (FindByAllyCode(s).Count == 0)
+			{
 				return s;
+			}
 		}
 	}
 
