@@ -29,7 +29,10 @@ public static class Program
 			while (!Application.quitRequested && (line = Console.ReadLine()) != null)
 			{
 				line = line.Trim();
-				if (line.Length == 0 || line.StartsWith("#")) continue;
+				if (line.Length == 0 || line.StartsWith("#"))
+				{
+					continue;
+				}
 				Console.WriteLine("> " + line);
 				Command(line);
 			}
@@ -44,29 +47,56 @@ public static class Program
 		string verb = line.Split(' ')[0], arg = line.Substring(verb.Length).Trim();
 		switch (verb)
 		{
-			case "wait": Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); return;
+			case "wait":
+				Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+				return;
 			case "tap":
 				GameObject target = Find(arg);
-				if (target == null) Console.WriteLine("no object " + arg);
-				else if (!UICamera.IsDrawn(target)) Console.WriteLine("nothing to hit at " + arg + ": it is not drawn");
-				else Tap(target);
+				if (target == null)
+				{
+					Console.WriteLine("no object " + arg);
+				}
+				else if (!UICamera.IsDrawn(target))
+				{
+					Console.WriteLine("nothing to hit at " + arg + ": it is not drawn");
+				}
+				else
+				{
+					Tap(target);
+				}
 				break;
 			case "type":
 				int space = arg.IndexOf(' ');
 				GameObject field = Find(space < 0 ? arg : arg.Substring(0, space));
-				if (field == null || field.GetComponent<UIInput>() == null) Console.WriteLine("no input field " + arg);
-				else field.GetComponent<UIInput>().value = space < 0 ? "" : arg.Substring(space + 1);
+				if (field == null || field.GetComponent<UIInput>() == null)
+				{
+					Console.WriteLine("no input field " + arg);
+				}
+				else
+				{
+					field.GetComponent<UIInput>().value = space < 0 ? "" : arg.Substring(space + 1);
+				}
 				break;
 			case "back":
 				Input.keysDown.Add(KeyCode.Escape);
 				Frame();
 				Input.keysDown.Clear();
 				break;
-			case "screen": Console.Write(PrintScreen()); return;
-			case "pause": Engine.SendToAll("OnApplicationPause", true); break;
-			case "resume": Engine.SendToAll("OnApplicationPause", false); break;
-			case "quit": Application.Quit(); return;
-			default: Console.WriteLine("unknown command " + verb); return;
+			case "screen":
+				Console.Write(PrintScreen());
+				return;
+			case "pause":
+				Engine.SendToAll("OnApplicationPause", true);
+				break;
+			case "resume":
+				Engine.SendToAll("OnApplicationPause", false);
+				break;
+			case "quit":
+				Application.Quit();
+				return;
+			default:
+				Console.WriteLine("unknown command " + verb);
+				return;
 		}
 		Run(0.5f);
 	}
@@ -89,7 +119,10 @@ public static class Program
 			DateTime next = DateTime.UtcNow.AddSeconds(Engine.FrameTime);
 			Frame();
 			TimeSpan left = next - DateTime.UtcNow;
-			if (left > TimeSpan.Zero) System.Threading.Thread.Sleep(left);
+			if (left > TimeSpan.Zero)
+			{
+				System.Threading.Thread.Sleep(left);
+			}
 		}
 	}
 
@@ -98,7 +131,10 @@ public static class Program
 		Engine.Step();
 		UIController ui = UIController.GetInstance();
 		string state = ui == null ? null : ui.currentState.ToString();
-		if (state != _lastState && state != null) Console.WriteLine("[UIController] " + state);
+		if (state != _lastState && state != null)
+		{
+			Console.WriteLine("[UIController] " + state);
+		}
 		_lastState = state;
 	}
 
@@ -106,19 +142,30 @@ public static class Program
 	public static GameObject Find(string path)
 	{
 		int n = 1, hash = path.LastIndexOf('#');
-		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n)) path = path.Substring(0, hash);
+		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n))
+		{
+			path = path.Substring(0, hash);
+		}
 		return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => ("/" + PathOf(t)).EndsWith("/" + path))
 			.Select(t => t.gameObject).Skip(n - 1).FirstOrDefault();
 	}
 
-	static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+	static string PathOf(Transform t)
+	{
+		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+	}
 
 	/// <summary>The renderer's stand-in: the active UI (the UI root and the widgets out in the world), with label texts and sprite names.</summary>
 	public static string PrintScreen()
 	{
 		var text = new StringBuilder();
 		foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
-			if (root.name == "UI Root" || root.GetComponentInChildren<UIWidget>() != null) Print(root, 0, text);
+		{
+			if (root.name == "UI Root" || root.GetComponentInChildren<UIWidget>() != null)
+			{
+				Print(root, 0, text);
+			}
+		}
 		return text.ToString();
 	}
 
@@ -131,9 +178,18 @@ public static class Program
 		text.Append(new string(' ', depth * 2)).Append(t.name);
 		UILabel label = t.GetComponent<UILabel>();
 		UISprite sprite = t.GetComponent<UISprite>();
-		if (label != null && label.enabled) text.Append(" \"").Append(label.text.Replace("\n", "\\n")).Append('"');
-		if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName)) text.Append(" [").Append(sprite.spriteName).Append(']');
+		if (label != null && label.enabled)
+		{
+			text.Append(" \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+		}
+		if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName))
+		{
+			text.Append(" [").Append(sprite.spriteName).Append(']');
+		}
 		text.Append('\n');
-		foreach (Transform child in t) Print(child, depth + 1, text);
+		foreach (Transform child in t)
+		{
+			Print(child, depth + 1, text);
+		}
 	}
 }

@@ -90,21 +90,37 @@ public static class Scene
 		controller.RootPanelIntro = Panel("Intro", ui);
 		controller.HUDScreen = View("HUD", controller.RootPanelHUD.transform);
 
-		foreach (GameObject go in _made) go.SetActive(true);
+		foreach (GameObject go in _made)
+		{
+			go.SetActive(true);
+		}
 	}
 
 	static GameObject Make(string name, Transform parent, params Type[] components)
 	{
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
-		if (parent != null) go.transform.SetParent(parent, false);
-		foreach (Type t in components) go.AddComponent(t);
+		if (parent != null)
+		{
+			go.transform.SetParent(parent, false);
+		}
+		foreach (Type t in components)
+		{
+			go.AddComponent(t);
+		}
 		_made.Add(go);
 		return go;
 	}
 
-	static MeshRenderer Renderer(string name, GameObject parent) { return Make(name, parent.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>(); }
-	static UIPanel Panel(string name, GameObject parent) { return Make(name, parent.transform, typeof(UIPanel)).GetComponent<UIPanel>(); }
+	static MeshRenderer Renderer(string name, GameObject parent)
+	{
+		return Make(name, parent.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+	}
+
+	static UIPanel Panel(string name, GameObject parent)
+	{
+		return Make(name, parent.transform, typeof(UIPanel)).GetComponent<UIPanel>();
+	}
 
 	/// <summary>A part of the scene kept as a view beside this file (example/*.view), placed under parent.</summary>
 	static GameObject View(string name, Transform parent)
