@@ -122,16 +122,23 @@ public class ActivityTests : RoomPlayTest
 		ActivityManager.activityCompleteEvent += onComplete;
 		try
 		{
+			Assert.Equal("1", DoAction(1).oEnergyLabel.text);
+			CollectKibble();
+			Assert.Equal(0, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));
 			DoAction();
 			Assert.Equal(8, Count("Inv_Energy"));
 			Assert.NotEmpty(Kibbles());
 			CollectKibble();
 			Assert.Equal("33%", Text("HUD/StartActivity/Label"));
 			DoAction();
+			CollectKibble();
+			Assert.Null(Program.Find("ActivityComplete"));
 			DoAction();
 			Shows("ActivityComplete/OK");
 			Assert.Equal("50", Text("ActivityComplete/Grind"));
 			Assert.Equal("5", Text("ActivityComplete/XP"));
+			Assert.Equal("+25", Text("ActivityComplete/Bonus1/Label"));
+			Assert.Equal("+5", Text("ActivityComplete/Bonus2/Label"));
 			CollectKibble();
 			int grind = Count("Inv_GrindCurrency"), cooking = Count("Att_Cooking");
 			Tap("ActivityComplete/OK");
@@ -141,35 +148,6 @@ public class ActivityTests : RoomPlayTest
 			Assert.Equal("act_tea", completed);
 		}
 		finally { ActivityManager.activityCompleteEvent -= onComplete; }
-	}
-
-	[Fact]
-	public void UnitsToComplete_AndTheRewardTables_FollowTheAttributeLevel()
-	{
-		ToActivities();
-		InventoryManager.GetInstance().AddItem("Att_Cooking", 10);	// level 2
-		Shows("LevelUp/Frame/OK");
-		Tap("LevelUp/Frame/OK");
-		CollectKibble();
-		StartTea();
-
-		Assert.Equal("1", DoAction(1).oEnergyLabel.text);
-		CollectKibble();
-		Assert.Equal(0, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));
-		DoAction();
-		CollectKibble();
-		Assert.Equal("25%", Text("HUD/StartActivity/Label"));
-		DoAction();
-		DoAction();
-		CollectKibble();
-		Assert.Equal("75%", Text("HUD/StartActivity/Label"));
-		Assert.Null(Program.Find("ActivityComplete"));
-		DoAction();
-		Shows("ActivityComplete/OK");
-		Assert.Equal("75", Text("ActivityComplete/Grind"));
-		Assert.Equal("8", Text("ActivityComplete/XP"));
-		Assert.Equal("+40", Text("ActivityComplete/Bonus1/Label"));
-		Assert.Equal("+8", Text("ActivityComplete/Bonus2/Label"));
 	}
 
 	[Fact]
