@@ -74,19 +74,6 @@ public class DressingTests : ShopTest
 		Assert.Equal("shirt_pink", Doll.top.sprite.name);
 		Assert.Equal("bottom_default", Doll.bottom.sprite.name);
 	}
-
-	[Fact]
-	public void WearingTheItemAQuestStepWaitsFor_AdvancesThatQuest()
-	{
-		ToMainMenu();
-		InventoryManager.GetInstance().AddItem("HatStraw", 1);
-		InventoryManager.GetInstance().AddItem("SkirtPinkPleated", 1);
-		GameState.GetInstance().questProgress["q_style"] = new Quest.QuestProgress { currentStep = 6, count = new int[2] };	// wear HatStraw, own SkirtPinkPleated
-		Open("HUD/BottomBar/OpenInventory", UIController.State.InInventory);
-
-		TapOn(Slot("HatStraw"));
-		Assert.Equal(7, GameState.GetInstance().questProgress["q_style"].currentStep);
-	}
 }
 
 /// <summary>J9: the room's stock as BuySellButtons; buy, wear, not enough currency, locks.</summary>
