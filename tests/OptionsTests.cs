@@ -188,8 +188,10 @@ public class BackAndPopupTests : OptionsPlayTest
 
 			Back();	// the title asks to quit; back on the popup is No
 			Assert.Equal("Leave the game?", Text("GenPop/Message"));
+			Assert.Equal(0f, Time.timeScale);	// the game waits under the popup
 			Back();
 			Assert.Null(Program.Find("GenPop"));
+			Assert.Equal(1f, Time.timeScale);
 			Back();
 			Tap("GenPop/No");
 			Assert.Null(Program.Find("GenPop"));

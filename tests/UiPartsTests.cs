@@ -26,37 +26,23 @@ public class UiPartsTests : GameTest
 	}
 
 	[Fact]
-	public void GenPop_YesAndNoReachTheCallback_AndUnloadThePopup()
+	public void GenPop_BackConfirmsAOneButtonPopup()
 	{
 		GameObject ui = new GameObject("UI Root");
 		UIController controller = ui.AddComponent<UIController>();
 		controller.enabled = false;	// no boot: only its popup service is used
 		controller.RootPanelPopup = new GameObject("Popup").AddComponent<UIPanel>();
+		ui.AddComponent<InputManager>();
 		var answers = new List<bool>();
 
-		foreach (string button in new[] { "Yes", "No" })
-		{
-			controller.LoadPopup("STR_T", "STR_M", "STR_YES", "STR_NO", null, GenPop.Type.GREEN, answers.Add);
-			GameObject popup = controller.RootPanelPopup.transform.GetChild(0).gameObject;
-			Engine.Step();
-			Assert.Equal(0f, Time.timeScale);
-			UICamera.Tap(popup.transform.Find(button).gameObject);
-			Engine.Step();
-			Assert.True(popup == null);
-			Assert.Equal(0, controller.RootPanelPopup.transform.childCount);
-			Assert.Equal(1f, Time.timeScale);
-		}
-		ui.AddComponent<InputManager>();
-		foreach (string no in new[] { "STR_NO", null })	// back answers No where there is a No, else Yes
-		{
-			controller.LoadPopup("STR_T", "STR_M", "STR_YES", no, null, GenPop.Type.GREEN, answers.Add);
-			Engine.Step();
-			Input.keysDown.Add(KeyCode.Escape);
-			Engine.Step();
-			Input.keysDown.Clear();
-			Engine.Step();
-		}
-		Assert.Equal(new[] { true, false, false, true }, answers);
+		controller.LoadPopup("STR_T", "STR_M", "STR_YES", null, null, GenPop.Type.GREEN, answers.Add);
+		Engine.Step();
+		Input.keysDown.Add(KeyCode.Escape);
+		Engine.Step();
+		Input.keysDown.Clear();
+		Engine.Step();
+		Assert.Equal(new[] { true }, answers);
+		Assert.Equal(0, controller.RootPanelPopup.transform.childCount);
 	}
 
 	[Fact]
