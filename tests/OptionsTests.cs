@@ -159,6 +159,20 @@ public class AnalyticsTests : OptionsPlayTest
 			Assert.Equal(new[] { "Quest Begin", "Tutorial Activity Start" },
 				posted["items"].Select(i => (string)i["eventname"]).Distinct().OrderBy(n => n, StringComparer.Ordinal));
 			Until(() => JArray.Parse(File.ReadAllText(saved)).Count == 0, "the posted events cleared");
+
+			json["event1"] = "";	// Flurry, the collector and Adjust off, Tenjin on
+			json["event2"] = "";
+			json["event3"] = "";
+			json["event4"] = "tenjin";
+			File.WriteAllText(settings, json.ToString());
+			FlurryAnalytics.Events.Clear();
+			Adjust.Events.Clear();
+			Start(UIController.State.InTitle);	// the new settings are downloaded; the tutorial starts again
+			Assert.Equal(new[] { "Tutorial Activity Start" }, Tenjin.Events);
+			Assert.Empty(FlurryAnalytics.Events);
+			Assert.Empty(Adjust.Events);
+			Engine.RunFrames(31 * 30);
+			Assert.Empty(JArray.Parse(File.ReadAllText(saved)));
 		});
 	}
 }

@@ -1,6 +1,4 @@
 using System.IO;
-using System.Linq;
-using com.adjust.sdk;
 using Newtonsoft.Json.Linq;
 using Prime31;
 using UnityEngine;
@@ -10,10 +8,6 @@ public class SdkTests : GameTest
 {
 	public SdkTests()
 	{
-		FlurryAnalytics.Events.Clear();
-		Adjust.Events.Clear();
-		Tenjin.Events.Clear();
-		Tenjin.Transactions.Clear();
 		EtceteraAndroid.Scheduled.Clear();
 	}
 
@@ -22,22 +16,6 @@ public class SdkTests : GameTest
 	{
 		Engine.RunFrames(31 * 30);
 		return JArray.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "Events")));
-	}
-
-	[Fact]
-	public void Analytics_GoOnlyToTheServicesTheSettingsEnable()
-	{
-		Managers(typeof(EventCollector), typeof(FlurryListener));
-		FlurryListener.onEnergyEmpty();	// all four on
-		LoadSettings(s => { s["event1"] = ""; s["event3"] = ""; });
-		FlurryListener.onEnergyEmpty();	// Flurry and Adjust off
-		LoadSettings(s => { s["event1"] = ""; s["event2"] = ""; s["event3"] = ""; s["event4"] = ""; });
-		FlurryListener.onEnergyEmpty();	// all off
-
-		Assert.Equal(new[] { "Energy Empty" }, FlurryAnalytics.Events.Select(e => e.name));
-		Assert.Equal(new[] { "dl3rkm" }, Adjust.Events.Select(e => e.eventToken));
-		Assert.Equal(new[] { "Energy Empty", "Energy Empty" }, Tenjin.Events);
-		Assert.Equal(2, SavedEvents().Count);
 	}
 
 	[Fact]

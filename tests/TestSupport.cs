@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -39,13 +38,11 @@ public abstract class GameTest : IDisposable
 		Localization.language = "English";
 	}
 
-	/// <summary>economy/Settings handed to GameSettings' bundle callback, as BundleManager does; edit changes fields first.</summary>
-	public static void LoadSettings(Action<JObject> edit = null)
+	/// <summary>economy/Settings handed to GameSettings' bundle callback, as BundleManager does.</summary>
+	public static void LoadSettings()
 	{
-		JObject json = JObject.Parse(File.ReadAllText(Bundles("economy/Settings.json")));
-		if (edit != null) edit(json);
 		typeof(GameSettings).GetMethod("DefinitionSuccess", BindingFlags.Instance | BindingFlags.NonPublic)
-			.Invoke(GameSettings.GetInstance(), new object[] { 0, "economy", "Settings", new TextAsset(json.ToString()) });
+			.Invoke(GameSettings.GetInstance(), new object[] { 0, "economy", "Settings", new TextAsset(File.ReadAllText(Bundles("economy/Settings.json"))) });
 	}
 
 	/// <summary>A managers object in the scene's order: GameState (kept from loading a game), GameSettings with the bundle's settings, then the given managers.</summary>
