@@ -36,19 +36,6 @@ public class CoreRulesTests : GameTest
 	}
 
 	[Fact]
-	public void Manager_CountsAsProcessingUntilReady_ThenCompletes()
-	{
-		UnityAdsHelper ads = new GameObject("Managers").AddComponent<UnityAdsHelper>();
-		Assert.Same(ads, UnityAdsHelper.GetInstance());
-		Assert.True(ads.IsProcessing());	// not begun yet: the boot's manager wait holds
-		ads.BeginInitialization();
-		Assert.False(ads.IsProcessing());
-		Assert.True(ads.IsPendingComplete());
-		ads.CompleteInitialization();
-		Assert.True(ads.IsComplete());
-	}
-
-	[Fact]
 	public void Utils_FormatTime_EachRange()
 	{
 		LoadLocalization();

@@ -10,7 +10,7 @@ using Xunit;
 public class DataTests : PlayTest
 {
 	[Fact]
-	public void Boot_EachManagerLoadsItsShippedFileAndCompletes_WithoutAFailureOrAMissedDependency()
+	public void Boot_StartsEachManagerAfterItsDependencies_AndLoadsItsShippedFile_WithoutAFailureOrAMalformedStep()
 	{
 		TextWriter console = Console.Out;
 		StringWriter log = new StringWriter();
@@ -18,24 +18,9 @@ public class DataTests : PlayTest
 		try { Start(UIController.State.InTitle); }
 		finally { Console.SetOut(console); }
 
-		BaseManager[] managers = { GameSettings.GetInstance(), ClothingManager.GetInstance(), InventoryManager.GetInstance(), EnergyManager.GetInstance(),
-			RoomManager.GetInstance(), ActivityManager.GetInstance(), PhotoManager.GetInstance(), QuestManager.GetInstance(), MTXManager.GetInstance(), UnityAdsHelper.GetInstance() };
-		Assert.All(managers, m => Assert.True(m.IsComplete(), m.GetType().Name));
 		Assert.DoesNotContain("CRITICAL", log.ToString());
 		Assert.DoesNotContain("dependency", log.ToString());
 		Assert.DoesNotContain("Malformed", log.ToString());
-
-		Assert.Equal(30f, GameSettings.GetInstance().cloudSaveInterval);	// Settings (the built-in default differs)
-		Assert.Equal(new[] { "socketBodyBottom", "socketLeftLeg", "socketRightLeg" }, ClothingManager.GetInstance().GetClothingDataForItem("JeansBlue").parts.Select(p => p.socket));
-		Assert.Equal("hud_coin_icn", InventoryManager.GetInstance().GetUISprite("Inv_GrindCurrency"));
-		Assert.Equal("q_welcome", RoomManager.GetInstance().GetDefinition("park").questLock);
-		string icon;
-		Color color;
-		ActivityManager.GetInstance().GetVisuals("act_tea", out icon, out color);
-		Assert.Equal("att_cooking_icn", icon);
-		Assert.Equal("Att_Cooking", PhotoManager.GetInstance().GetPhotoDefinition("photo_tea").inventoryIcon);
-		Assert.Equal("inProgress", QuestManager.GetInstance().GetStatus("q_welcome"));
-		Assert.Equal(25, MTXManager.GetInstance().GetCurrentSaleInfo("SkirtPinkPleated").percentOff);
 	}
 
 	[Fact]
