@@ -55,10 +55,10 @@ public abstract class PlayTest : GameTest
 		Until(until);
 	}
 
-	/// <summary>Switches to another device: its own data folder and keychain.</summary>
-	protected static void UseDevice(string name)
+	/// <summary>Switches to another device: its own data folder (in the test's, so it goes with it) and keychain.</summary>
+	protected void UseDevice(string name)
 	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"), name));
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(_dataDir, name));
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", Guid.NewGuid().ToString("N"));
 	}
 

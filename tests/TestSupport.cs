@@ -8,7 +8,7 @@ using UnityEngine;
 /// <summary>Each test starts on an empty engine with a fresh data folder, and leaves nothing behind.</summary>
 public abstract class GameTest : IDisposable
 {
-	readonly string _dataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+	protected readonly string _dataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
 	protected GameTest()
 	{
@@ -25,6 +25,7 @@ public abstract class GameTest : IDisposable
 	{
 		var thrown = Engine.Exceptions.ToArray();
 		Engine.Reset();
+		Localization.language = "English";	// a new device's, whatever the test switched to
 		try { Directory.Delete(_dataDir, true); } catch (IOException) {}
 		Xunit.Assert.Empty(thrown);	// no script threw
 	}
