@@ -8,12 +8,12 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>J16–J19: options, news of the day, analytics, back key and popups, played from the start.</summary>
-public abstract class OptionsPlayTest : PlayTest
+public class OptionsTests : PlayTest
 {
-	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
 
 	/// <summary>The Escape key for one frame, as the example's `back`, then a second of frames.</summary>
-	protected static void Back()
+	static void Back()
 	{
 		Input.keysDown.Add(KeyCode.Escape);
 		Engine.Step();
@@ -21,17 +21,14 @@ public abstract class OptionsPlayTest : PlayTest
 		Engine.RunUntil(() => false, 30);
 	}
 
-	protected static void OpenOptions()
+	static void OpenOptions()
 	{
 		Tap("HUD/BottomBar/OpenOptionBar");
 		Tap("HUD/BottomBar/OptionBar/OpenOptions");
 		Until(UIController.State.InOptions);
 	}
-}
 
-/// <summary>J16: options.</summary>
-public class OptionsTests : OptionsPlayTest
-{
+	// J16: options.
 	[Fact]
 	public void SoundMusicLanguageAndOptOut_AreKeptAcrossARestart_ReDownloadAndResetRebootTheGame()
 	{
@@ -93,11 +90,8 @@ public class OptionsTests : OptionsPlayTest
 		}
 		finally { FlurryListener.SetOptOut(false); }
 	}
-}
 
-/// <summary>J17: news of the day.</summary>
-public class NewsOfTheDayTests : OptionsPlayTest
-{
+	// J17: news of the day.
 	[Fact]
 	public void News_ShowsFromTheMainMenuInTheLanguageInForce_OncePerItem_AndIsFetchedAgainOnResume()
 	{
@@ -126,11 +120,8 @@ public class NewsOfTheDayTests : OptionsPlayTest
 			Assert.Null(Program.Find("NewsOfTheDay/Texture"));	// no image: hidden
 		});
 	}
-}
 
-/// <summary>J18: analytics from play.</summary>
-public class AnalyticsTests : OptionsPlayTest
-{
+	// J18: analytics from play.
 	[Fact]
 	public void EventsOfPlay_ReachTheServicesTheSettingsEnable_AndAreSavedAndPostedToTheEventServer()
 	{
@@ -175,11 +166,8 @@ public class AnalyticsTests : OptionsPlayTest
 			Assert.Empty(JArray.Parse(File.ReadAllText(saved)));
 		});
 	}
-}
 
-/// <summary>J19: the back key and GenPop.</summary>
-public class BackAndPopupTests : OptionsPlayTest
-{
+	// J19: the back key and GenPop.
 	[Fact]
 	public void Back_ReachesTheTopScreensHandler_AndGenPopsYesAndNoCallTheirCallback()
 	{

@@ -4,26 +4,26 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>J5–J7 are played in london_home on a first run, once Grandma's two lines are tapped through (q_welcome's activity step).</summary>
-public abstract class RoomPlayTest : PlayTest
+public class PlayTests : PlayTest
 {
-	protected static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
-	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-	protected static Kibble[] Kibbles() { return UnityEngine.Object.FindObjectsOfType<Kibble>(); }
-	protected static ActionButton[] ActionButtons() { return UnityEngine.Object.FindObjectsOfType<ActionButton>(); }
+	static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
+	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	static Kibble[] Kibbles() { return UnityEngine.Object.FindObjectsOfType<Kibble>(); }
+	static ActionButton[] ActionButtons() { return UnityEngine.Object.FindObjectsOfType<ActionButton>(); }
 
-	protected static void TapObject(GameObject target)
+	static void TapObject(GameObject target)
 	{
 		Program.Tap(target);
 		Engine.RunUntil(() => false, 30);
 	}
 
-	protected static void ToActivities()
+	static void ToActivities()
 	{
 		ToMainMenu();
 		for (int i = 0; i < 4; i++) Tap("DialogueBubble/Bubble");
 	}
 
-	protected static void StartTea()
+	static void StartTea()
 	{
 		Tap("HUD/StartActivity");
 		Tap("ActivityButton/Frame");
@@ -31,7 +31,7 @@ public abstract class RoomPlayTest : PlayTest
 	}
 
 	/// <summary>Taps the open action button's action (else unfolds the first one) the given number of times (0: until the action is done).</summary>
-	protected static ActionButton DoAction(int taps = 0)
+	static ActionButton DoAction(int taps = 0)
 	{
 		ActionButton button = Array.Find(ActionButtons(), b => b.oActionButton.gameObject.activeSelf);
 		if (button == null) TapObject((button = ActionButtons()[0]).transform.Find("Tint").gameObject);
@@ -41,19 +41,16 @@ public abstract class RoomPlayTest : PlayTest
 	}
 
 	/// <summary>Runs until the object shows, and three seconds more while it plays in.</summary>
-	protected static void Shows(string path)
+	static void Shows(string path)
 	{
 		Until(() => Program.Find(path) != null, path);
 		Engine.RunFrames(90);
 	}
 
 	/// <summary>Lets every kibble in the world fly in or time out.</summary>
-	protected static void CollectKibble() { Until(() => Kibbles().Length == 0, "every kibble collected"); }
-}
+	static void CollectKibble() { Until(() => Kibbles().Length == 0, "every kibble collected"); }
 
-/// <summary>J5: energy.</summary>
-public class EnergyTests : RoomPlayTest
-{
+	// J5: energy.
 	[Fact]
 	public void Actions_SpendEnergy_TheHudShowsItsTimer_TheFullReminderIsRescheduled_AndARestartCreditsTheTimeAway()
 	{
@@ -102,11 +99,8 @@ public class EnergyTests : RoomPlayTest
 		InventoryManager.GetInstance().AddItem("Att_Sports", 30);
 		Assert.Equal(12, energy.maxEnergy);
 	}
-}
 
-/// <summary>J6: activities.</summary>
-public class ActivityTests : RoomPlayTest
-{
+	// J6: activities.
 	[Fact]
 	public void AnActivity_StartsFromItsButton_SpendsEnergyPerTap_FillsTheBar_AndPaysItsRewardsOnYes()
 	{
@@ -178,11 +172,8 @@ public class ActivityTests : RoomPlayTest
 		Until(UIController.State.InStore);
 		Assert.Equal("Energy", Text("Store/Title"));
 	}
-}
 
-/// <summary>J7: pickups and level-ups.</summary>
-public class PickupTests : RoomPlayTest
-{
+	// J7: pickups and level-ups.
 	static Kibble Of(string type) { return Array.Find(Kibbles(), k => k.GetComponentInChildren<SpriteRenderer>().sprite == KibbleManager.GetInstance().GetDef(type).kibbleSprite); }
 
 	[Fact]

@@ -6,14 +6,14 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Wardrobe, clothing store and store, played through the HUD's buttons on the example's scene.</summary>
-public abstract class ShopTest : PlayTest
+public class ShopTests : PlayTest
 {
-	protected static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
-	protected static string Worn(string socket) { return GameState.GetInstance().GetSocket(socket); }
-	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-	protected static bool Shows(string path) { return Program.Find(path) != null; }
+	static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
+	static string Worn(string socket) { return GameState.GetInstance().GetSocket(socket); }
+	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	static bool Shows(string path) { return Program.Find(path) != null; }
 
-	protected static void TapOn(GameObject target)
+	static void TapOn(GameObject target)
 	{
 		Assert.NotNull(target);
 		Program.Tap(target);
@@ -21,7 +21,7 @@ public abstract class ShopTest : PlayTest
 	}
 
 	/// <summary>A HUD button that slides a screen in: the state, then input back on once it is in.</summary>
-	protected static void Open(string button, UIController.State state)
+	static void Open(string button, UIController.State state)
 	{
 		Tap(button);
 		Until(state);
@@ -29,18 +29,15 @@ public abstract class ShopTest : PlayTest
 	}
 
 	/// <summary>The saved game is in that room when the player starts again and reaches the main menu.</summary>
-	protected static void RestartIn(string room)
+	static void RestartIn(string room)
 	{
 		GameState.GetInstance().currentRoom = room;
 		Start(UIController.State.InTitle);
 		Tap("Title");
 		Until(UIController.State.InMainMenu);
 	}
-}
 
-/// <summary>J8: the wardrobe dresses the character through ClothingAssistant and the Paperdoll.</summary>
-public class DressingTests : ShopTest
-{
+	// J8: the wardrobe dresses the character through ClothingAssistant and the Paperdoll.
 	static GameObject Slot(string item)
 	{
 		return UnityEngine.Object.FindObjectsOfType<ButtonInventory>().Select(b => b.gameObject).FirstOrDefault(b => b.GetComponent<ClothingAssistant>().GetItemKey() == item);
@@ -74,11 +71,8 @@ public class DressingTests : ShopTest
 		Assert.Equal("shirt_pink", Doll.top.sprite.name);
 		Assert.Equal("bottom_default", Doll.bottom.sprite.name);
 	}
-}
 
-/// <summary>J9: the room's stock as BuySellButtons; buy, wear, not enough currency, locks.</summary>
-public class ClothingStoreTests : ShopTest
-{
+	// J9: the room's stock as BuySellButtons; buy, wear, not enough currency, locks.
 	static IEnumerable<BuySellButton> Tiles() { return UnityEngine.Object.FindObjectsOfType<BuySellButton>(); }
 
 	static GameObject Tile(string name)
@@ -181,11 +175,8 @@ public class ClothingStoreTests : ShopTest
 		Tap("TabBar/Clothing");
 		Assert.Contains("Blue jeans", Stock());
 	}
-}
 
-/// <summary>J10: the store's tabs, energy for gems, money purchases through the billing stand-in, rewarded videos.</summary>
-public class StoreTests : ShopTest
-{
+	// J10: the store's tabs, energy for gems, money purchases through the billing stand-in, rewarded videos.
 	[Fact]
 	public void EnergyIsBoughtWithGemsOnlyAfterTheConfirmation_AndTooFewGemsLeadToTheGemTab()
 	{

@@ -5,30 +5,30 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>J11–J14, J21 played as a player: the quests from the start, through the map and rooms, NPC bubbles, mail, photos and tutorials.</summary>
-public abstract class WorldTest : PlayTest
+public class WorldTests : PlayTest
 {
-	protected static GameState State { get { return GameState.GetInstance(); } }
-	protected static QuestManager Quests { get { return QuestManager.GetInstance(); } }
-	protected static string Room { get { return RoomManager.GetInstance().CurrentRoom; } }
-	protected static int Step(string quest) { return State.questProgress[quest].currentStep; }
-	protected static bool Shown(string path) { return Program.Find(path) != null; }
-	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	static GameState State { get { return GameState.GetInstance(); } }
+	static QuestManager Quests { get { return QuestManager.GetInstance(); } }
+	static string Room { get { return RoomManager.GetInstance().CurrentRoom; } }
+	static int Step(string quest) { return State.questProgress[quest].currentStep; }
+	static bool Shown(string path) { return Program.Find(path) != null; }
+	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
 
 	/// <summary>Taps the NPC's bubble: a tap on the icon shows the line, a tap on the line advances the quest.</summary>
-	protected static void Talk(int taps)
+	static void Talk(int taps)
 	{
 		for (int i = 0; i < taps; i++) Tap("DialogueBubble/Bubble");
 	}
 
 	/// <summary>The map's pin for a room (placed where the map's definition puts it).</summary>
-	protected static Location Pin(string room)
+	static Location Pin(string room)
 	{
 		Vector3 pos = RoomManager.GetInstance().GetDefinition("london_map").locations.First(l => l.room == room).pos;
 		return UnityEngine.Object.FindObjectsOfType<Location>().First(l => l.transform.position == pos);
 	}
 
 	/// <summary>From a room, the HUD's city button, then the room's pin on the map.</summary>
-	protected static void GoTo(string room)
+	static void GoTo(string room)
 	{
 		Tap("HUD/OpenMap");
 		Until(() => RoomManager.GetInstance().IsMap(), "the map");
@@ -37,7 +37,7 @@ public abstract class WorldTest : PlayTest
 	}
 
 	/// <summary>Taps the store tile (found by its name) or the wardrobe slot that shows the item.</summary>
-	protected static void TapItem(string item)
+	static void TapItem(string item)
 	{
 		string name = Localization.Get(ClothingManager.GetInstance().GetClothingDataForItem(item).display);
 		Program.Tap(UnityEngine.Object.FindObjectsOfType<BuySellButton>().Where(b => b.oName.text == name).Select(b => b.gameObject)
@@ -46,7 +46,7 @@ public abstract class WorldTest : PlayTest
 	}
 
 	/// <summary>Taps the actions that unfold, and the kibble they eject, until the quest step moves or the activity completes.</summary>
-	protected static void DoActions(string quest)
+	static void DoActions(string quest)
 	{
 		int step = Step(quest);
 		for (int i = 0; i < 60 && Step(quest) == step && !Shown("ActivityComplete/OK"); i++)
@@ -54,14 +54,14 @@ public abstract class WorldTest : PlayTest
 	}
 
 	/// <summary>Closes the popups that wait for their animations first (ActivityComplete, LevelUp).</summary>
-	protected static void Close(string button)
+	static void Close(string button)
 	{
 		Engine.RunUntil(() => false, 2);	// shown before it is tapped
 		for (int i = 0; i < 10 && Shown(button); i++) Tap(button);
 	}
 
 	/// <summary>A new player's first quest: Grandma's two lines, the activity tutorial, a cup of tea, up to the photo it awards.</summary>
-	protected static void PlayWelcome()
+	static void PlayWelcome()
 	{
 		ToMainMenu();
 		Talk(3);
@@ -73,7 +73,7 @@ public abstract class WorldTest : PlayTest
 	}
 
 	/// <summary>Closes the awarded photo and the album it was shown in.</summary>
-	protected static void LeaveAlbum()
+	static void LeaveAlbum()
 	{
 		Tap("PhotoPop/Container/Close");
 		Tap("PhotoAlbum/Back");
@@ -81,7 +81,7 @@ public abstract class WorldTest : PlayTest
 	}
 
 	/// <summary>Closes UnlockPop on the room it shows, back to the main menu.</summary>
-	protected static void NextUnlock()
+	static void NextUnlock()
 	{
 		Until(UIController.State.InUnlocks);
 		Tap("UnlockPop/Next");
@@ -89,7 +89,7 @@ public abstract class WorldTest : PlayTest
 	}
 
 	/// <summary>Any tap sends the mailman away with the letter; OK reads it.</summary>
-	protected static void ReadMail()
+	static void ReadMail()
 	{
 		Until(() => Shown("Mail/Mailman/Bubble"), "the mailman");
 		Tap("Mail/Scrim");
@@ -97,7 +97,7 @@ public abstract class WorldTest : PlayTest
 	}
 
 	/// <summary>Runs a test on other quests than the shipped ones: the JSON is served as economy/Quests.</summary>
-	protected static void WithQuests(string json, Action test)
+	static void WithQuests(string json, Action test)
 	{
 		WithOwnServer((server, cdn) =>
 		{
@@ -105,11 +105,8 @@ public abstract class WorldTest : PlayTest
 			test();
 		});
 	}
-}
 
-/// <summary>J11: the city map, its locations and the rooms they load.</summary>
-public class MapTests : WorldTest
-{
+	// J11: the city map, its locations and the rooms they load.
 	[Fact]
 	public void TheCityButtonShowsTheMap_WithLockedPlacesShutAndAPointerAtTheQuest_AndAnOpenPlaceLoadsItsRoom()
 	{
@@ -159,11 +156,8 @@ public class MapTests : WorldTest
 		Start(UIController.State.InTitle);
 		Assert.Equal("park", Room);
 	}
-}
 
-/// <summary>J12: quests begin on their prerequisites, step on the game's events, show in the HUD and are kept in the save.</summary>
-public class QuestTests : WorldTest
-{
+	// J12: quests begin on their prerequisites, step on the game's events, show in the HUD and are kept in the save.
 	[Fact]
 	public void TheQuestChain_StepsOnTheGamesEventsFromTheFirstQuestToTheLast_AndSurvivesARestart()
 	{
@@ -337,11 +331,8 @@ public class QuestTests : WorldTest
 			Assert.True(Shown("HUD/TopBar/GrindBox"));
 		});
 	}
-}
 
-/// <summary>J13: an NPC's quest lines in its bubble, and quest mail.</summary>
-public class DialogueTests : WorldTest
-{
+	// J13: an NPC's quest lines in its bubble, and quest mail.
 	[Fact]
 	public void AnNpcWithAQuestLine_ShowsItsBubble_WhoseTapsShowEachLineAndAdvanceTheQuest()
 	{
@@ -382,11 +373,8 @@ public class DialogueTests : WorldTest
 			Until(() => !Shown("Mail"), "the letter gone");
 		});
 	}
-}
 
-/// <summary>J14: a quest's photo reward, PhotoPop and the album.</summary>
-public class PhotoTests : WorldTest
-{
+	// J14: a quest's photo reward, PhotoPop and the album.
 	[Fact]
 	public void AQuestPhoto_IsSavedWithTheOutfitAndPoses_PopsInTheAlbum_WhereItIsSelectedAndZoomed()
 	{
@@ -443,11 +431,8 @@ public class PhotoTests : WorldTest
 			Assert.Equal("2 of 2", Text("PhotoAlbum/PageNumber"));
 		});
 	}
-}
 
-/// <summary>J21: the tutorial steps of the quests and their overlays.</summary>
-public class TutorialTests : WorldTest
-{
+	// J21: the tutorial steps of the quests and their overlays.
 	[Fact]
 	public void ATutorialStep_LoadsItsOverlayAtItsHudButton_WhichGoesWhenThePlayerDoesTheAction()
 	{
