@@ -11,12 +11,21 @@ public class ContentTests : PlayTest
 {
 	static readonly DateTime Old = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-	static string Data(string file) { return Path.Combine(Application.persistentDataPath, file); }
+	static string Data(string file)
+	{
+		return Path.Combine(Application.persistentDataPath, file);
+	}
 
 	/// <summary>The bundle files the local manifest (_version.txt) names.</summary>
-	static string[] Manifest() { return File.ReadAllLines(Data("_version.txt")).Select(l => l.Substring("name: ".Length)).ToArray(); }
+	static string[] Manifest()
+	{
+		return File.ReadAllLines(Data("_version.txt")).Select(l => l.Substring("name: ".Length)).ToArray();
+	}
 
-	static string Cached(string key) { return Manifest().Single(n => BundleManager.GetBundleKey(n) == key); }
+	static string Cached(string key)
+	{
+		return Manifest().Single(n => BundleManager.GetBundleKey(n) == key);
+	}
 
 	/// <summary>The message of the popup the boot stops on, once the game state's requests are over (none is left to reach a later start).</summary>
 	static string PopupMessage()
@@ -99,7 +108,10 @@ public class ContentTests : PlayTest
 			Start(UIController.State.InTitle);
 			string[] first = Manifest();
 			Assert.Equal(new[] { "coach", "credits", "economy", "grandma", "localization", "tailor" }, first.Select(BundleManager.GetBundleKey).OrderBy(k => k));
-			foreach (string name in first) File.SetLastWriteTimeUtc(Data(name), Old);
+			foreach (string name in first)
+			{
+				File.SetLastWriteTimeUtc(Data(name), Old);
+			}
 
 			File.AppendAllText(Path.Combine(cdn, "bundles", "credits", "English.txt"), "\nNew credits");
 			Directory.CreateDirectory(Path.Combine(cdn, "bundles", "extra"));
@@ -111,13 +123,18 @@ public class ContentTests : PlayTest
 			Assert.Equal(7, second.Length);
 			Assert.False(File.Exists(Data(first.Single(n => n.StartsWith("credits_")))));
 			foreach (string name in second)
+			{
 				Assert.Equal(first.Contains(name), File.GetLastWriteTimeUtc(Data(name)) == Old);	// only what changed or is new was fetched
+			}
 			string credits = null;
 			BundleManager.GetInstance().RequestAsync("credits", "English", typeof(TextAsset), (id, bundle, file, asset) => credits = ((TextAsset)asset).text, null);
 			Until(() => credits != null, "the credits");
 			Assert.EndsWith("New credits", credits);
 
-			foreach (string name in second) File.SetLastWriteTimeUtc(Data(name), Old);
+			foreach (string name in second)
+			{
+				File.SetLastWriteTimeUtc(Data(name), Old);
+			}
 			Start(UIController.State.InTitle);
 			versions = GameObject.Find("CDN").GetComponent<VersionParser>();
 			Assert.False(GameObject.Find("CDN").GetComponent<DownloadManager>().IsDownloadRequired(versions.PendingDownloads, versions.CachedDownloads));

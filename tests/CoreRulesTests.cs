@@ -6,16 +6,44 @@ using Xunit;
 
 public class CoreRulesTests : GameTest
 {
-	public enum Step { Idle, Walk }
+	public enum Step
+	{
+		Idle,
+		Walk
+	}
 
 	public class Machine : FiniteStateMachine<Step>
 	{
 		public List<string> Log = new List<string>();
 		public bool leave;
-		IEnumerator Idle_Start() { Log.Add("Idle_Start"); yield return null; Log.Add("Idle_Start resumed"); }
-		void Idle_Update() { Log.Add("Idle_Update"); if (leave) { currentState = Step.Walk; Log.Add("asked"); } }
-		IEnumerator Idle_End() { Log.Add("Idle_End"); yield break; }
-		void Walk_Start() { Log.Add("Walk_Start"); }
+
+		IEnumerator Idle_Start()
+		{
+			Log.Add("Idle_Start");
+			yield return null;
+			Log.Add("Idle_Start resumed");
+		}
+
+		void Idle_Update()
+		{
+			Log.Add("Idle_Update");
+			if (leave)
+			{
+				currentState = Step.Walk;
+				Log.Add("asked");
+			}
+		}
+
+		IEnumerator Idle_End()
+		{
+			Log.Add("Idle_End");
+			yield break;
+		}
+
+		void Walk_Start()
+		{
+			Log.Add("Walk_Start");
+		}
 	}
 
 	[Fact]

@@ -15,8 +15,14 @@ public class DataTests : PlayTest
 		TextWriter console = Console.Out;
 		StringWriter log = new StringWriter();
 		Console.SetOut(TextWriter.Synchronized(log));
-		try { Start(UIController.State.InTitle); }
-		finally { Console.SetOut(console); }
+		try
+		{
+			Start(UIController.State.InTitle);
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
 
 		Assert.DoesNotContain("CRITICAL", log.ToString());
 		Assert.DoesNotContain("dependency", log.ToString());
@@ -51,7 +57,10 @@ public class DataTests : PlayTest
 		string outfit = JObject.Parse(File.ReadAllText(Bundles("economy/Settings.json")))["startupOutfit"].ToString();
 		Dictionary<string, int> start = ((JObject)JObject.Parse(File.ReadAllText(Bundles("economy/Inventory.json")))["inventoryDefs"]).Properties()
 			.ToDictionary(p => p.Name, p => (int)p.Value["startAmount"]);
-		foreach (string item in new[] { "DefaultTop", "DefaultBottom", "DefaultBow", outfit }) start[item] = 1;
+		foreach (string item in new[] { "DefaultTop", "DefaultBottom", "DefaultBow", outfit })
+		{
+			start[item] = 1;
+		}
 
 		Start(UIController.State.InTitle);
 		for (int run = 0; run < 2; run++)

@@ -8,14 +8,31 @@ using Xunit;
 /// <summary>J15: friends and gifts between two games on the shared server, and the ally list GameState keeps encrypted.</summary>
 public class FriendTests : PlayTest
 {
-	static GameState State { get { return GameState.GetInstance(); } }
-	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-	static int Social() { return InventoryManager.GetInstance().GetItemCount("Inv_SocialCurrency"); }
+	static GameState State
+	{
+		get
+		{
+			return GameState.GetInstance();
+		}
+	}
+
+	static string Text(string path)
+	{
+		return Program.Find(path).GetComponent<UILabel>().text;
+	}
+
+	static int Social()
+	{
+		return InventoryManager.GetInstance().GetItemCount("Inv_SocialCurrency");
+	}
 
 	static void ToFriends()
 	{
 		ToMainMenu();
-		if (Program.Find("NewsOfTheDay/OK") != null) Tap("NewsOfTheDay/OK");
+		if (Program.Find("NewsOfTheDay/OK") != null)
+		{
+			Tap("NewsOfTheDay/OK");
+		}
 		Tap("HUD/TopBar/SocialBox");
 		Until(UIController.State.InFriends);
 	}
@@ -35,7 +52,10 @@ public class FriendTests : PlayTest
 		return text;
 	}
 
-	static string[] Device() { return new[] { Environment.GetEnvironmentVariable("GAME_DATA_DIR"), Environment.GetEnvironmentVariable("GAME_DEVICE_ID") }; }
+	static string[] Device()
+	{
+		return new[] { Environment.GetEnvironmentVariable("GAME_DATA_DIR"), Environment.GetEnvironmentVariable("GAME_DEVICE_ID") };
+	}
 
 	static void Device(string[] device)
 	{
@@ -133,7 +153,10 @@ public class FriendTests : PlayTest
 		Start(UIController.State.InTitle);
 		Assert.Equal(new[] { GameState._DEFAULT_FRIEND_ALLY_CODE, "abcd2345" }, State.GetAllies().Select(a => a.ally_code));
 
-		for (int i = 2; i < 20; i++) Assert.True(State.AddAlly("game" + i, "code" + i));
+		for (int i = 2; i < 20; i++)
+		{
+			Assert.True(State.AddAlly("game" + i, "code" + i));
+		}
 		Assert.False(State.AddAlly("game20", "code20"));
 		Assert.False(State.AddAlly("earlier", "other123"));	// the same game twice
 		Assert.True(State.RemoveAlly("earlier"));

@@ -26,11 +26,20 @@ public abstract class GameTest : IDisposable
 		var thrown = Engine.Exceptions.ToArray();
 		Engine.Reset();
 		Localization.language = "English";	// a new device's, whatever the test switched to
-		try { Directory.Delete(_dataDir, true); } catch (IOException) {}
+		try
+		{
+			Directory.Delete(_dataDir, true);
+		}
+		catch (IOException)
+		{
+		}
 		Xunit.Assert.Empty(thrown);	// no script threw
 	}
 
-	public static string Bundles(string file) { return Path.Combine(Engine.ProjectRoot, "cdn", "bundles", file); }
+	public static string Bundles(string file)
+	{
+		return Path.Combine(Engine.ProjectRoot, "cdn", "bundles", file);
+	}
 
 	/// <summary>The localization bundle's CSV, loaded as DownloadManager loads it, in English.</summary>
 	public static void LoadLocalization()
@@ -53,7 +62,10 @@ public abstract class GameTest : IDisposable
 		go.AddComponent<GameState>().enabled = false;
 		go.AddComponent<GameSettings>();
 		LoadSettings();
-		foreach (Type t in managers) go.AddComponent(t);
+		foreach (Type t in managers)
+		{
+			go.AddComponent(t);
+		}
 		Engine.Step();
 		return go;
 	}

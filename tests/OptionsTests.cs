@@ -10,7 +10,10 @@ using Xunit;
 /// <summary>J16–J19: options, news of the day, analytics, back key and popups, played from the start.</summary>
 public class OptionsTests : PlayTest
 {
-	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	static string Text(string path)
+	{
+		return Program.Find(path).GetComponent<UILabel>().text;
+	}
 
 	/// <summary>The Escape key for one frame, as the example's `back`, then a second of frames.</summary>
 	static void Back()
@@ -88,7 +91,10 @@ public class OptionsTests : PlayTest
 			Tap("Title");
 			Assert.Equal(UIController.State.InIntro, UI.currentState);
 		}
-		finally { FlurryListener.SetOptOut(false); }
+		finally
+		{
+			FlurryListener.SetOptOut(false);
+		}
 	}
 
 	// J17: news of the day.
@@ -97,7 +103,10 @@ public class OptionsTests : PlayTest
 	{
 		WithOwnServer((server, cdn) =>
 		{
-			for (int i = 0; i < 3; i++) Start(UIController.State.InTitle);	// the news waits for the 4th launch
+			for (int i = 0; i < 3; i++)
+			{
+				Start(UIController.State.InTitle);	// the news waits for the 4th launch
+			}
 			Localization.language = "French";
 			ToMainMenu();
 			Until(UIController.State.InNewsOfTheDay);
@@ -136,7 +145,10 @@ public class OptionsTests : PlayTest
 			File.WriteAllText(settings, json.ToString());
 
 			ToMainMenu();
-			for (int i = 0; i < 3; i++) Tap("DialogueBubble/Bubble");	// Grandma's lines, then q_welcome's tutorial starts
+			for (int i = 0; i < 3; i++)
+			{
+				Tap("DialogueBubble/Bubble");	// Grandma's lines, then q_welcome's tutorial starts
+			}
 			Assert.Contains(FlurryAnalytics.Events, e => e.name == "Quest Begin" && e.parameters["QuestId"] == "q_welcome");
 			Assert.Contains(FlurryAnalytics.Events, e => e.name == "Tutorial Activity Start");
 			Assert.Equal(new[] { "1f8c1a" }, Adjust.Events.Select(e => e.eventToken));
@@ -202,6 +214,9 @@ public class OptionsTests : PlayTest
 			Tap("GenPop/Yes");
 			Assert.True(Application.quitRequested);
 		}
-		finally { Application.quitRequested = false; }
+		finally
+		{
+			Application.quitRequested = false;
+		}
 	}
 }

@@ -11,7 +11,10 @@ public abstract class PlayTest : GameTest
 {
 	static readonly Server Shared = StartServer();
 
-	protected PlayTest() { Environment.SetEnvironmentVariable("GAME_SERVER_PORT", Shared.Port.ToString()); }
+	protected PlayTest()
+	{
+		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", Shared.Port.ToString());
+	}
 
 	static Server StartServer()
 	{
@@ -20,7 +23,13 @@ public abstract class PlayTest : GameTest
 		return server;
 	}
 
-	protected static UIController UI { get { return UIController.GetInstance(); } }
+	protected static UIController UI
+	{
+		get
+		{
+			return UIController.GetInstance();
+		}
+	}
 
 	/// <summary>Runs a test against a server of its own over a copy of cdn/ (the copy's folder is passed: change it to change what is served); the shared server is back afterwards.</summary>
 	protected static void WithOwnServer(Action<Server, string> test)
@@ -35,7 +44,10 @@ public abstract class PlayTest : GameTest
 		string port = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
 		Server server = Server.Start(0, cdn);
 		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", server.Port.ToString());
-		try { test(server, cdn); }
+		try
+		{
+			test(server, cdn);
+		}
 		finally
 		{
 			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port);
@@ -86,12 +98,18 @@ public abstract class PlayTest : GameTest
 	{
 		Start(UIController.State.InTitle);
 		Tap("Title");
-		if (UI.currentState == UIController.State.InIntro) SkipIntro();
+		if (UI.currentState == UIController.State.InIntro)
+		{
+			SkipIntro();
+		}
 		Until(UIController.State.InMainMenu);
 	}
 
 	static void SkipIntro()
 	{
-		for (int i = 0; i < 10 && UI.currentState == UIController.State.InIntro; i++) Tap("Intro/Intro");
+		for (int i = 0; i < 10 && UI.currentState == UIController.State.InIntro; i++)
+		{
+			Tap("Intro/Intro");
+		}
 	}
 }

@@ -6,10 +6,25 @@ using Xunit;
 /// <summary>J5–J7 are played in london_home on a first run, once Grandma's two lines are tapped through (q_welcome's activity step).</summary>
 public class PlayTests : PlayTest
 {
-	static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
-	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-	static Kibble[] Kibbles() { return UnityEngine.Object.FindObjectsOfType<Kibble>(); }
-	static ActionButton[] ActionButtons() { return UnityEngine.Object.FindObjectsOfType<ActionButton>(); }
+	static int Count(string item)
+	{
+		return InventoryManager.GetInstance().GetItemCount(item);
+	}
+
+	static string Text(string path)
+	{
+		return Program.Find(path).GetComponent<UILabel>().text;
+	}
+
+	static Kibble[] Kibbles()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Kibble>();
+	}
+
+	static ActionButton[] ActionButtons()
+	{
+		return UnityEngine.Object.FindObjectsOfType<ActionButton>();
+	}
 
 	static void TapObject(GameObject target)
 	{
@@ -20,7 +35,10 @@ public class PlayTests : PlayTest
 	static void ToActivities()
 	{
 		ToMainMenu();
-		for (int i = 0; i < 4; i++) Tap("DialogueBubble/Bubble");
+		for (int i = 0; i < 4; i++)
+		{
+			Tap("DialogueBubble/Bubble");
+		}
 	}
 
 	static void StartTea()
@@ -34,9 +52,15 @@ public class PlayTests : PlayTest
 	static ActionButton DoAction(int taps = 0)
 	{
 		ActionButton button = Array.Find(ActionButtons(), b => b.oActionButton.gameObject.activeSelf);
-		if (button == null) TapObject((button = ActionButtons()[0]).transform.Find("Tint").gameObject);
+		if (button == null)
+		{
+			button = ActionButtons()[0];
+			TapObject(button.transform.Find("Tint").gameObject);
+		}
 		for (int i = 0; (taps == 0 || i < taps) && button.gameObject.activeSelf && button.oActionButton.gameObject.activeSelf; i++)
+		{
 			TapObject(button.oActionButton.gameObject);
+		}
 		return button;
 	}
 
@@ -48,7 +72,10 @@ public class PlayTests : PlayTest
 	}
 
 	/// <summary>Lets every kibble in the world fly in or time out.</summary>
-	static void CollectKibble() { Until(() => Kibbles().Length == 0, "every kibble collected"); }
+	static void CollectKibble()
+	{
+		Until(() => Kibbles().Length == 0, "every kibble collected");
+	}
 
 	// J5: energy.
 	[Fact]
@@ -141,7 +168,10 @@ public class PlayTests : PlayTest
 			Assert.Equal(cooking + 5 + 5, Count("Att_Cooking"));
 			Assert.Equal("act_tea", completed);
 		}
-		finally { ActivityManager.activityCompleteEvent -= onComplete; }
+		finally
+		{
+			ActivityManager.activityCompleteEvent -= onComplete;
+		}
 	}
 
 	[Fact]
@@ -174,7 +204,10 @@ public class PlayTests : PlayTest
 	}
 
 	// J7: pickups and level-ups.
-	static Kibble Of(string type) { return Array.Find(Kibbles(), k => k.GetComponentInChildren<SpriteRenderer>().sprite == KibbleManager.GetInstance().GetDef(type).kibbleSprite); }
+	static Kibble Of(string type)
+	{
+		return Array.Find(Kibbles(), k => k.GetComponentInChildren<SpriteRenderer>().sprite == KibbleManager.GetInstance().GetDef(type).kibbleSprite);
+	}
 
 	[Fact]
 	public void Kibble_IsCollectedOnATap_OnItsTimeout_OrAtOnceOnARoomChange_AndATappableEjectsAtMostMaxTapsPerRecharge()
@@ -218,7 +251,10 @@ public class PlayTests : PlayTest
 	static int Ejected(GameObject tappable, int taps)
 	{
 		int before = Kibbles().Length;
-		for (int i = 0; i < taps; i++) Program.Tap(tappable);
+		for (int i = 0; i < taps; i++)
+		{
+			Program.Tap(tappable);
+		}
 		return Kibbles().Length - before;
 	}
 

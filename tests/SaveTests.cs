@@ -13,13 +13,19 @@ public class SaveTests : PlayTest
 	/// <summary>A GET to the server the game uses: the JSON answer, or null unless it succeeded.</summary>
 	static JObject Get(string url)
 	{
-		if (!url.StartsWith("http")) url = "http://127.0.0.1:" + Environment.GetEnvironmentVariable("GAME_SERVER_PORT") + url;
+		if (!url.StartsWith("http"))
+		{
+			url = "http://127.0.0.1:" + Environment.GetEnvironmentVariable("GAME_SERVER_PORT") + url;
+		}
 		HttpResponseMessage answer = Http.GetAsync(url).Result;
 		return answer.IsSuccessStatusCode ? JObject.Parse(answer.Content.ReadAsStringAsync().Result) : null;
 	}
 
 	/// <summary>The server's pairing of this device: game id, ally code and storage url.</summary>
-	static JObject Pairing(string device) { return Get("/api/v2/pairs/" + device); }
+	static JObject Pairing(string device)
+	{
+		return Get("/api/v2/pairs/" + device);
+	}
 
 	/// <summary>The state the paired game's cloud storage holds.</summary>
 	static JObject CloudSave(string device)
@@ -28,7 +34,10 @@ public class SaveTests : PlayTest
 		return pairing == null ? null : Get((string)pairing["url"]);
 	}
 
-	static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
+	static int Count(string item)
+	{
+		return InventoryManager.GetInstance().GetItemCount(item);
+	}
 
 	[Fact]
 	public void FirstRun_PairsTheDeviceAndSavesToTheCloud_SoAReinstallRestoresTheGameFromTheKeychainsId()

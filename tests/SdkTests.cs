@@ -22,7 +22,10 @@ public class SdkTests : GameTest
 	public void EventCollector_KeepsTheLast150Events_AndWritesThemToEvents()
 	{
 		Managers(typeof(EventCollector), typeof(FlurryListener));
-		for (int i = 0; i < 160; i++) FlurryListener.onQuestBegin("q" + i);
+		for (int i = 0; i < 160; i++)
+		{
+			FlurryListener.onQuestBegin("q" + i);
+		}
 		JArray saved = SavedEvents();
 		Assert.Equal(150, saved.Count);
 		Assert.Equal("q10", (string)saved[0]["parameters"]["QuestId"]);

@@ -8,10 +8,25 @@ using Xunit;
 /// <summary>Wardrobe, clothing store and store, played through the HUD's buttons on the example's scene.</summary>
 public class ShopTests : PlayTest
 {
-	static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
-	static string Worn(string socket) { return GameState.GetInstance().GetSocket(socket); }
-	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-	static bool Shows(string path) { return Program.Find(path) != null; }
+	static int Count(string item)
+	{
+		return InventoryManager.GetInstance().GetItemCount(item);
+	}
+
+	static string Worn(string socket)
+	{
+		return GameState.GetInstance().GetSocket(socket);
+	}
+
+	static string Text(string path)
+	{
+		return Program.Find(path).GetComponent<UILabel>().text;
+	}
+
+	static bool Shows(string path)
+	{
+		return Program.Find(path) != null;
+	}
 
 	static void TapOn(GameObject target)
 	{
@@ -43,7 +58,13 @@ public class ShopTests : PlayTest
 		return UnityEngine.Object.FindObjectsOfType<ButtonInventory>().Select(b => b.gameObject).FirstOrDefault(b => b.GetComponent<ClothingAssistant>().GetItemKey() == item);
 	}
 
-	static Paperdoll Doll { get { return ClothingManager.GetInstance().HelloKitty; } }
+	static Paperdoll Doll
+	{
+		get
+		{
+			return ClothingManager.GetInstance().HelloKitty;
+		}
+	}
 
 	[Fact]
 	public void ATapWearsOrTakesOffTheItem_AnEmptiedSocketGetsItsDefault_AndTheSavedOutfitIsWornAfterARestart()
@@ -73,7 +94,10 @@ public class ShopTests : PlayTest
 	}
 
 	// J9: the room's stock as BuySellButtons; buy, wear, not enough currency, locks.
-	static IEnumerable<BuySellButton> Tiles() { return UnityEngine.Object.FindObjectsOfType<BuySellButton>(); }
+	static IEnumerable<BuySellButton> Tiles()
+	{
+		return UnityEngine.Object.FindObjectsOfType<BuySellButton>();
+	}
 
 	static GameObject Tile(string name)
 	{
@@ -87,7 +111,10 @@ public class ShopTests : PlayTest
 		while (true)
 		{
 			names.AddRange(Tiles().Select(t => t.oName.gameObject.activeSelf ? t.oName.text : "locked"));
-			if (!Shows("InventoryBar/Next")) return names;
+			if (!Shows("InventoryBar/Next"))
+			{
+				return names;
+			}
 			Tap("InventoryBar/Next");
 		}
 	}

@@ -8,7 +8,11 @@ public class UiPartsTests : GameTest
 	public class Receiver : MonoBehaviour
 	{
 		public List<GameObject> Chosen = new List<GameObject>();
-		void OnChosen(GameObject button) { Chosen.Add(button); }
+
+		void OnChosen(GameObject button)
+		{
+			Chosen.Add(button);
+		}
 	}
 
 	[Fact]

@@ -7,17 +7,52 @@ using Xunit;
 /// <summary>J11–J14, J21 played as a player: the quests from the start, through the map and rooms, NPC bubbles, mail, photos and tutorials.</summary>
 public class WorldTests : PlayTest
 {
-	static GameState State { get { return GameState.GetInstance(); } }
-	static QuestManager Quests { get { return QuestManager.GetInstance(); } }
-	static string Room { get { return RoomManager.GetInstance().CurrentRoom; } }
-	static int Step(string quest) { return State.questProgress[quest].currentStep; }
-	static bool Shown(string path) { return Program.Find(path) != null; }
-	static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	static GameState State
+	{
+		get
+		{
+			return GameState.GetInstance();
+		}
+	}
+
+	static QuestManager Quests
+	{
+		get
+		{
+			return QuestManager.GetInstance();
+		}
+	}
+
+	static string Room
+	{
+		get
+		{
+			return RoomManager.GetInstance().CurrentRoom;
+		}
+	}
+
+	static int Step(string quest)
+	{
+		return State.questProgress[quest].currentStep;
+	}
+
+	static bool Shown(string path)
+	{
+		return Program.Find(path) != null;
+	}
+
+	static string Text(string path)
+	{
+		return Program.Find(path).GetComponent<UILabel>().text;
+	}
 
 	/// <summary>Taps the NPC's bubble: a tap on the icon shows the line, a tap on the line advances the quest.</summary>
 	static void Talk(int taps)
 	{
-		for (int i = 0; i < taps; i++) Tap("DialogueBubble/Bubble");
+		for (int i = 0; i < taps; i++)
+		{
+			Tap("DialogueBubble/Bubble");
+		}
 	}
 
 	/// <summary>The map's pin for a room (placed where the map's definition puts it).</summary>
@@ -50,14 +85,19 @@ public class WorldTests : PlayTest
 	{
 		int step = Step(quest);
 		for (int i = 0; i < 60 && Step(quest) == step && !Shown("ActivityComplete/OK"); i++)
+		{
 			Tap(Shown("Kibble/Touch") ? "Kibble/Touch" : Shown("ActionButton/Action") ? "ActionButton/Action" : "ActionButton/Tint");
+		}
 	}
 
 	/// <summary>Closes the popups that wait for their animations first (ActivityComplete, LevelUp).</summary>
 	static void Close(string button)
 	{
 		Engine.RunUntil(() => false, 2);	// shown before it is tapped
-		for (int i = 0; i < 10 && Shown(button); i++) Tap(button);
+		for (int i = 0; i < 10 && Shown(button); i++)
+		{
+			Tap(button);
+		}
 	}
 
 	/// <summary>A new player's first quest: Grandma's two lines, the activity tutorial, a cup of tea, up to the photo it awards.</summary>
@@ -175,7 +215,10 @@ public class WorldTests : PlayTest
 		DoActions("q_park");
 		Assert.Null(ActivityManager.GetInstance().CurrentActivityID);	// two actions, then stopped by the quest
 		Assert.Equal(7, Step("q_park"));	// waits for the kibble
-		for (int i = 0; i < 20 && Shown("Kibble/Touch"); i++) Tap("Kibble/Touch");
+		for (int i = 0; i < 20 && Shown("Kibble/Touch"); i++)
+		{
+			Tap("Kibble/Touch");
+		}
 		Assert.Equal(8, Step("q_park"));
 		Talk(2);
 		Until(() => Shown("PhotoPop/Container/Close"), "the photo award");
@@ -412,7 +455,10 @@ public class WorldTests : PlayTest
 		{
 			string photos = Path.Combine(cdn, "bundles", "economy", "Photos.json");
 			Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(photos)), list = (Newtonsoft.Json.Linq.JObject)json["list"];
-			for (int i = 1; i <= 10; i++) list.Add("photo_extra" + i, list["photo_park"].DeepClone());
+			for (int i = 1; i <= 10; i++)
+			{
+				list.Add("photo_extra" + i, list["photo_park"].DeepClone());
+			}
 			list.Add("photo_last", list["photo_tea"].DeepClone());	// the 15th: page 2
 			File.WriteAllText(photos, json.ToString());
 			File.WriteAllText(Path.Combine(cdn, "bundles", "economy", "Quests.json"), @"{'a_last': {'steps': [{'type': 'dialogue', 'character': 'Grandma', 'room': 'london_home', 'value': 'STR_Q_WELCOME_D1'},
