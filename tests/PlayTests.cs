@@ -143,14 +143,14 @@ public class PlayTests : PlayTest
 		ActivityManager.activityCompleteEvent += onComplete;
 		try
 		{
-			Assert.Equal("1", DoAction(1).oEnergyLabel.text);
-			CollectKibble();
-			Assert.Equal(0, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));
 			DoAction();
 			Assert.Equal(8, Count("Inv_Energy"));
 			Assert.NotEmpty(Kibbles());
 			CollectKibble();
 			Assert.Equal("33%", Text("HUD/StartActivity/Label"));
+			Assert.Equal("1", DoAction(1).oEnergyLabel.text);
+			CollectKibble();
+			Assert.Equal(1, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));	// half an action earns no unit
 			DoAction();
 			CollectKibble();
 			Assert.Null(Program.Find("ActivityComplete"));
