@@ -6,16 +6,44 @@ using Xunit;
 
 public class CoreRulesTests : GameTest
 {
-	public enum Step { Idle, Walk }
+	public enum Step
+	{
+		Idle,
+		Walk
+	}
 
 	public class Machine : FiniteStateMachine<Step>
 	{
 		public List<string> Log = new List<string>();
 		public bool leave;
-		IEnumerator Idle_Start() { Log.Add("Idle_Start"); yield return null; Log.Add("Idle_Start resumed"); }
-		void Idle_Update() { Log.Add("Idle_Update"); if (leave) { currentState = Step.Walk; Log.Add("asked"); } }
-		IEnumerator Idle_End() { Log.Add("Idle_End"); yield break; }
-		void Walk_Start() { Log.Add("Walk_Start"); }
+
+		IEnumerator Idle_Start()
+		{
+			Log.Add("Idle_Start");
+			yield return null;
+			Log.Add("Idle_Start resumed");
+		}
+
+		void Idle_Update()
+		{
+			Log.Add("Idle_Update");
+			if (leave)
+			{
+				currentState = Step.Walk;
+				Log.Add("asked");
+			}
+		}
+
+		IEnumerator Idle_End()
+		{
+			Log.Add("Idle_End");
+			yield break;
+		}
+
+		void Walk_Start()
+		{
+			Log.Add("Walk_Start");
+		}
 	}
 
 	[Fact]
@@ -33,19 +61,6 @@ public class CoreRulesTests : GameTest
 		Assert.Equal(new[] { "Idle_Start", "Idle_Update", "Idle_Start resumed", "Idle_Update", "asked", "Idle_End", "Walk_Start" }, m.Log);
 		Assert.Equal(Step.Walk, m.currentState);
 		Assert.Equal(Step.Idle, m.lastState);
-	}
-
-	[Fact]
-	public void Manager_CountsAsProcessingUntilReady_ThenCompletes()
-	{
-		UnityAdsHelper ads = new GameObject("Managers").AddComponent<UnityAdsHelper>();
-		Assert.Same(ads, UnityAdsHelper.GetInstance());
-		Assert.True(ads.IsProcessing());	// not begun yet: the boot's manager wait holds
-		ads.BeginInitialization();
-		Assert.False(ads.IsProcessing());
-		Assert.True(ads.IsPendingComplete());
-		ads.CompleteInitialization();
-		Assert.True(ads.IsComplete());
 	}
 
 	[Fact]

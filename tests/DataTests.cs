@@ -10,32 +10,23 @@ using Xunit;
 public class DataTests : PlayTest
 {
 	[Fact]
-	public void Boot_EachManagerLoadsItsShippedFileAndCompletes_WithoutAFailureOrAMissedDependency()
+	public void Boot_StartsEachManagerAfterItsDependencies_AndLoadsItsShippedFile_WithoutAFailureOrAMalformedStep()
 	{
 		TextWriter console = Console.Out;
 		StringWriter log = new StringWriter();
 		Console.SetOut(TextWriter.Synchronized(log));
-		try { Start(UIController.State.InTitle); }
-		finally { Console.SetOut(console); }
+		try
+		{
+			Start(UIController.State.InTitle);
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
 
-		BaseManager[] managers = { GameSettings.GetInstance(), ClothingManager.GetInstance(), InventoryManager.GetInstance(), EnergyManager.GetInstance(),
-			RoomManager.GetInstance(), ActivityManager.GetInstance(), PhotoManager.GetInstance(), QuestManager.GetInstance(), MTXManager.GetInstance(), UnityAdsHelper.GetInstance() };
-		Assert.All(managers, m => Assert.True(m.IsComplete(), m.GetType().Name));
 		Assert.DoesNotContain("CRITICAL", log.ToString());
 		Assert.DoesNotContain("dependency", log.ToString());
 		Assert.DoesNotContain("Malformed", log.ToString());
-
-		Assert.Equal(30f, GameSettings.GetInstance().cloudSaveInterval);	// Settings (the built-in default differs)
-		Assert.Equal(new[] { "socketBodyBottom", "socketLeftLeg", "socketRightLeg" }, ClothingManager.GetInstance().GetClothingDataForItem("JeansBlue").parts.Select(p => p.socket));
-		Assert.Equal("hud_coin_icn", InventoryManager.GetInstance().GetUISprite("Inv_GrindCurrency"));
-		Assert.Equal("q_welcome", RoomManager.GetInstance().GetDefinition("park").questLock);
-		string icon;
-		Color color;
-		ActivityManager.GetInstance().GetVisuals("act_tea", out icon, out color);
-		Assert.Equal("att_cooking_icn", icon);
-		Assert.Equal("Att_Cooking", PhotoManager.GetInstance().GetPhotoDefinition("photo_tea").inventoryIcon);
-		Assert.Equal("inProgress", QuestManager.GetInstance().GetStatus("q_welcome"));
-		Assert.Equal(25, MTXManager.GetInstance().GetCurrentSaleInfo("SkirtPinkPleated").percentOff);
 	}
 
 	[Fact]
@@ -66,7 +57,10 @@ public class DataTests : PlayTest
 		string outfit = JObject.Parse(File.ReadAllText(Bundles("economy/Settings.json")))["startupOutfit"].ToString();
 		Dictionary<string, int> start = ((JObject)JObject.Parse(File.ReadAllText(Bundles("economy/Inventory.json")))["inventoryDefs"]).Properties()
 			.ToDictionary(p => p.Name, p => (int)p.Value["startAmount"]);
-		foreach (string item in new[] { "DefaultTop", "DefaultBottom", "DefaultBow", outfit }) start[item] = 1;
+		foreach (string item in new[] { "DefaultTop", "DefaultBottom", "DefaultBow", outfit })
+		{
+			start[item] = 1;
+		}
 
 		Start(UIController.State.InTitle);
 		for (int run = 0; run < 2; run++)

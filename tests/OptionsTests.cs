@@ -8,12 +8,15 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>J16–J19: options, news of the day, analytics, back key and popups, played from the start.</summary>
-public abstract class OptionsPlayTest : PlayTest
+public class OptionsTests : PlayTest
 {
-	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+	static string Text(string path)
+	{
+		return Program.Find(path).GetComponent<UILabel>().text;
+	}
 
 	/// <summary>The Escape key for one frame, as the example's `back`, then a second of frames.</summary>
-	protected static void Back()
+	static void Back()
 	{
 		Input.keysDown.Add(KeyCode.Escape);
 		Engine.Step();
@@ -21,17 +24,14 @@ public abstract class OptionsPlayTest : PlayTest
 		Engine.RunUntil(() => false, 30);
 	}
 
-	protected static void OpenOptions()
+	static void OpenOptions()
 	{
 		Tap("HUD/BottomBar/OpenOptionBar");
 		Tap("HUD/BottomBar/OptionBar/OpenOptions");
 		Until(UIController.State.InOptions);
 	}
-}
 
-/// <summary>J16: options.</summary>
-public class OptionsTests : OptionsPlayTest
-{
+	// J16: options.
 	[Fact]
 	public void SoundMusicLanguageAndOptOut_AreKeptAcrossARestart_ReDownloadAndResetRebootTheGame()
 	{
@@ -91,19 +91,22 @@ public class OptionsTests : OptionsPlayTest
 			Tap("Title");
 			Assert.Equal(UIController.State.InIntro, UI.currentState);
 		}
-		finally { FlurryListener.SetOptOut(false); }
+		finally
+		{
+			FlurryListener.SetOptOut(false);
+		}
 	}
-}
 
-/// <summary>J17: news of the day.</summary>
-public class NewsOfTheDayTests : OptionsPlayTest
-{
+	// J17: news of the day.
 	[Fact]
 	public void News_ShowsFromTheMainMenuInTheLanguageInForce_OncePerItem_AndIsFetchedAgainOnResume()
 	{
 		WithOwnServer((server, cdn) =>
 		{
-			for (int i = 0; i < 3; i++) Start(UIController.State.InTitle);	// the news waits for the 4th launch
+			for (int i = 0; i < 3; i++)
+			{
+				Start(UIController.State.InTitle);	// the news waits for the 4th launch
+			}
 			Localization.language = "French";
 			ToMainMenu();
 			Until(UIController.State.InNewsOfTheDay);
@@ -126,11 +129,8 @@ public class NewsOfTheDayTests : OptionsPlayTest
 			Assert.Null(Program.Find("NewsOfTheDay/Texture"));	// no image: hidden
 		});
 	}
-}
 
-/// <summary>J18: analytics from play.</summary>
-public class AnalyticsTests : OptionsPlayTest
-{
+	// J18: analytics from play.
 	[Fact]
 	public void EventsOfPlay_ReachTheServicesTheSettingsEnable_AndAreSavedAndPostedToTheEventServer()
 	{
@@ -145,7 +145,10 @@ public class AnalyticsTests : OptionsPlayTest
 			File.WriteAllText(settings, json.ToString());
 
 			ToMainMenu();
-			for (int i = 0; i < 3; i++) Tap("DialogueBubble/Bubble");	// Grandma's lines, then q_welcome's tutorial starts
+			for (int i = 0; i < 3; i++)
+			{
+				Tap("DialogueBubble/Bubble");	// Grandma's lines, then q_welcome's tutorial starts
+			}
 			Assert.Contains(FlurryAnalytics.Events, e => e.name == "Quest Begin" && e.parameters["QuestId"] == "q_welcome");
 			Assert.Contains(FlurryAnalytics.Events, e => e.name == "Tutorial Activity Start");
 			Assert.Equal(new[] { "1f8c1a" }, Adjust.Events.Select(e => e.eventToken));
@@ -159,13 +162,24 @@ public class AnalyticsTests : OptionsPlayTest
 			Assert.Equal(new[] { "Quest Begin", "Tutorial Activity Start" },
 				posted["items"].Select(i => (string)i["eventname"]).Distinct().OrderBy(n => n, StringComparer.Ordinal));
 			Until(() => JArray.Parse(File.ReadAllText(saved)).Count == 0, "the posted events cleared");
+
+			json["event1"] = "";	// Flurry, the collector and Adjust off, Tenjin on
+			json["event2"] = "";
+			json["event3"] = "";
+			json["event4"] = "tenjin";
+			File.WriteAllText(settings, json.ToString());
+			FlurryAnalytics.Events.Clear();
+			Adjust.Events.Clear();
+			Start(UIController.State.InTitle);	// the new settings are downloaded; the tutorial starts again
+			Assert.Equal(new[] { "Tutorial Activity Start" }, Tenjin.Events);
+			Assert.Empty(FlurryAnalytics.Events);
+			Assert.Empty(Adjust.Events);
+			Engine.RunFrames(31 * 30);
+			Assert.Empty(JArray.Parse(File.ReadAllText(saved)));
 		});
 	}
-}
 
-/// <summary>J19: the back key and GenPop.</summary>
-public class BackAndPopupTests : OptionsPlayTest
-{
+	// J19: the back key and GenPop.
 	[Fact]
 	public void Back_ReachesTheTopScreensHandler_AndGenPopsYesAndNoCallTheirCallback()
 	{
@@ -188,8 +202,10 @@ public class BackAndPopupTests : OptionsPlayTest
 
 			Back();	// the title asks to quit; back on the popup is No
 			Assert.Equal("Leave the game?", Text("GenPop/Message"));
+			Assert.Equal(0f, Time.timeScale);	// the game waits under the popup
 			Back();
 			Assert.Null(Program.Find("GenPop"));
+			Assert.Equal(1f, Time.timeScale);
 			Back();
 			Tap("GenPop/No");
 			Assert.Null(Program.Find("GenPop"));
@@ -198,6 +214,9 @@ public class BackAndPopupTests : OptionsPlayTest
 			Tap("GenPop/Yes");
 			Assert.True(Application.quitRequested);
 		}
-		finally { Application.quitRequested = false; }
+		finally
+		{
+			Application.quitRequested = false;
+		}
 	}
 }

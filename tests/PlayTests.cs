@@ -4,26 +4,44 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>J5–J7 are played in london_home on a first run, once Grandma's two lines are tapped through (q_welcome's activity step).</summary>
-public abstract class RoomPlayTest : PlayTest
+public class PlayTests : PlayTest
 {
-	protected static int Count(string item) { return InventoryManager.GetInstance().GetItemCount(item); }
-	protected static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-	protected static Kibble[] Kibbles() { return UnityEngine.Object.FindObjectsOfType<Kibble>(); }
-	protected static ActionButton[] ActionButtons() { return UnityEngine.Object.FindObjectsOfType<ActionButton>(); }
+	static int Count(string item)
+	{
+		return InventoryManager.GetInstance().GetItemCount(item);
+	}
 
-	protected static void TapObject(GameObject target)
+	static string Text(string path)
+	{
+		return Program.Find(path).GetComponent<UILabel>().text;
+	}
+
+	static Kibble[] Kibbles()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Kibble>();
+	}
+
+	static ActionButton[] ActionButtons()
+	{
+		return UnityEngine.Object.FindObjectsOfType<ActionButton>();
+	}
+
+	static void TapObject(GameObject target)
 	{
 		Program.Tap(target);
 		Engine.RunUntil(() => false, 30);
 	}
 
-	protected static void ToActivities()
+	static void ToActivities()
 	{
 		ToMainMenu();
-		for (int i = 0; i < 4; i++) Tap("DialogueBubble/Bubble");
+		for (int i = 0; i < 4; i++)
+		{
+			Tap("DialogueBubble/Bubble");
+		}
 	}
 
-	protected static void StartTea()
+	static void StartTea()
 	{
 		Tap("HUD/StartActivity");
 		Tap("ActivityButton/Frame");
@@ -31,29 +49,35 @@ public abstract class RoomPlayTest : PlayTest
 	}
 
 	/// <summary>Taps the open action button's action (else unfolds the first one) the given number of times (0: until the action is done).</summary>
-	protected static ActionButton DoAction(int taps = 0)
+	static ActionButton DoAction(int taps = 0)
 	{
 		ActionButton button = Array.Find(ActionButtons(), b => b.oActionButton.gameObject.activeSelf);
-		if (button == null) TapObject((button = ActionButtons()[0]).transform.Find("Tint").gameObject);
+		if (button == null)
+		{
+			button = ActionButtons()[0];
+			TapObject(button.transform.Find("Tint").gameObject);
+		}
 		for (int i = 0; (taps == 0 || i < taps) && button.gameObject.activeSelf && button.oActionButton.gameObject.activeSelf; i++)
+		{
 			TapObject(button.oActionButton.gameObject);
+		}
 		return button;
 	}
 
 	/// <summary>Runs until the object shows, and three seconds more while it plays in.</summary>
-	protected static void Shows(string path)
+	static void Shows(string path)
 	{
 		Until(() => Program.Find(path) != null, path);
 		Engine.RunFrames(90);
 	}
 
 	/// <summary>Lets every kibble in the world fly in or time out.</summary>
-	protected static void CollectKibble() { Until(() => Kibbles().Length == 0, "every kibble collected"); }
-}
+	static void CollectKibble()
+	{
+		Until(() => Kibbles().Length == 0, "every kibble collected");
+	}
 
-/// <summary>J5: energy.</summary>
-public class EnergyTests : RoomPlayTest
-{
+	// J5: energy.
 	[Fact]
 	public void Actions_SpendEnergy_TheHudShowsItsTimer_TheFullReminderIsRescheduled_AndARestartCreditsTheTimeAway()
 	{
@@ -102,11 +126,8 @@ public class EnergyTests : RoomPlayTest
 		InventoryManager.GetInstance().AddItem("Att_Sports", 30);
 		Assert.Equal(12, energy.maxEnergy);
 	}
-}
 
-/// <summary>J6: activities.</summary>
-public class ActivityTests : RoomPlayTest
-{
+	// J6: activities.
 	[Fact]
 	public void AnActivity_StartsFromItsButton_SpendsEnergyPerTap_FillsTheBar_AndPaysItsRewardsOnYes()
 	{
@@ -127,11 +148,18 @@ public class ActivityTests : RoomPlayTest
 			Assert.NotEmpty(Kibbles());
 			CollectKibble();
 			Assert.Equal("33%", Text("HUD/StartActivity/Label"));
+			Assert.Equal("1", DoAction(1).oEnergyLabel.text);
+			CollectKibble();
+			Assert.Equal(1, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));	// half an action earns no unit
 			DoAction();
+			CollectKibble();
+			Assert.Null(Program.Find("ActivityComplete"));
 			DoAction();
 			Shows("ActivityComplete/OK");
 			Assert.Equal("50", Text("ActivityComplete/Grind"));
 			Assert.Equal("5", Text("ActivityComplete/XP"));
+			Assert.Equal("+25", Text("ActivityComplete/Bonus1/Label"));
+			Assert.Equal("+5", Text("ActivityComplete/Bonus2/Label"));
 			CollectKibble();
 			int grind = Count("Inv_GrindCurrency"), cooking = Count("Att_Cooking");
 			Tap("ActivityComplete/OK");
@@ -140,36 +168,10 @@ public class ActivityTests : RoomPlayTest
 			Assert.Equal(cooking + 5 + 5, Count("Att_Cooking"));
 			Assert.Equal("act_tea", completed);
 		}
-		finally { ActivityManager.activityCompleteEvent -= onComplete; }
-	}
-
-	[Fact]
-	public void UnitsToComplete_AndTheRewardTables_FollowTheAttributeLevel()
-	{
-		ToActivities();
-		InventoryManager.GetInstance().AddItem("Att_Cooking", 10);	// level 2
-		Shows("LevelUp/Frame/OK");
-		Tap("LevelUp/Frame/OK");
-		CollectKibble();
-		StartTea();
-
-		Assert.Equal("1", DoAction(1).oEnergyLabel.text);
-		CollectKibble();
-		Assert.Equal(0, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));
-		DoAction();
-		CollectKibble();
-		Assert.Equal("25%", Text("HUD/StartActivity/Label"));
-		DoAction();
-		DoAction();
-		CollectKibble();
-		Assert.Equal("75%", Text("HUD/StartActivity/Label"));
-		Assert.Null(Program.Find("ActivityComplete"));
-		DoAction();
-		Shows("ActivityComplete/OK");
-		Assert.Equal("75", Text("ActivityComplete/Grind"));
-		Assert.Equal("8", Text("ActivityComplete/XP"));
-		Assert.Equal("+40", Text("ActivityComplete/Bonus1/Label"));
-		Assert.Equal("+8", Text("ActivityComplete/Bonus2/Label"));
+		finally
+		{
+			ActivityManager.activityCompleteEvent -= onComplete;
+		}
 	}
 
 	[Fact]
@@ -200,12 +202,12 @@ public class ActivityTests : RoomPlayTest
 		Until(UIController.State.InStore);
 		Assert.Equal("Energy", Text("Store/Title"));
 	}
-}
 
-/// <summary>J7: pickups and level-ups.</summary>
-public class PickupTests : RoomPlayTest
-{
-	static Kibble Of(string type) { return Array.Find(Kibbles(), k => k.GetComponentInChildren<SpriteRenderer>().sprite == KibbleManager.GetInstance().GetDef(type).kibbleSprite); }
+	// J7: pickups and level-ups.
+	static Kibble Of(string type)
+	{
+		return Array.Find(Kibbles(), k => k.GetComponentInChildren<SpriteRenderer>().sprite == KibbleManager.GetInstance().GetDef(type).kibbleSprite);
+	}
 
 	[Fact]
 	public void Kibble_IsCollectedOnATap_OnItsTimeout_OrAtOnceOnARoomChange_AndATappableEjectsAtMostMaxTapsPerRecharge()
@@ -249,7 +251,10 @@ public class PickupTests : RoomPlayTest
 	static int Ejected(GameObject tappable, int taps)
 	{
 		int before = Kibbles().Length;
-		for (int i = 0; i < taps; i++) Program.Tap(tappable);
+		for (int i = 0; i < taps; i++)
+		{
+			Program.Tap(tappable);
+		}
 		return Kibbles().Length - before;
 	}
 

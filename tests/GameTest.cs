@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -9,7 +8,7 @@ using UnityEngine;
 /// <summary>Each test starts on an empty engine with a fresh data folder, and leaves nothing behind.</summary>
 public abstract class GameTest : IDisposable
 {
-	readonly string _dataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+	protected readonly string _dataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
 	protected GameTest()
 	{
@@ -26,11 +25,21 @@ public abstract class GameTest : IDisposable
 	{
 		var thrown = Engine.Exceptions.ToArray();
 		Engine.Reset();
-		try { Directory.Delete(_dataDir, true); } catch (IOException) {}
+		Localization.language = "English";	// a new device's, whatever the test switched to
+		try
+		{
+			Directory.Delete(_dataDir, true);
+		}
+		catch (IOException)
+		{
+		}
 		Xunit.Assert.Empty(thrown);	// no script threw
 	}
 
-	public static string Bundles(string file) { return Path.Combine(Engine.ProjectRoot, "cdn", "bundles", file); }
+	public static string Bundles(string file)
+	{
+		return Path.Combine(Engine.ProjectRoot, "cdn", "bundles", file);
+	}
 
 	/// <summary>The localization bundle's CSV, loaded as DownloadManager loads it, in English.</summary>
 	public static void LoadLocalization()
@@ -39,13 +48,11 @@ public abstract class GameTest : IDisposable
 		Localization.language = "English";
 	}
 
-	/// <summary>economy/Settings handed to GameSettings' bundle callback, as BundleManager does; edit changes fields first.</summary>
-	public static void LoadSettings(Action<JObject> edit = null)
+	/// <summary>economy/Settings handed to GameSettings' bundle callback, as BundleManager does.</summary>
+	public static void LoadSettings()
 	{
-		JObject json = JObject.Parse(File.ReadAllText(Bundles("economy/Settings.json")));
-		if (edit != null) edit(json);
 		typeof(GameSettings).GetMethod("DefinitionSuccess", BindingFlags.Instance | BindingFlags.NonPublic)
-			.Invoke(GameSettings.GetInstance(), new object[] { 0, "economy", "Settings", new TextAsset(json.ToString()) });
+			.Invoke(GameSettings.GetInstance(), new object[] { 0, "economy", "Settings", new TextAsset(File.ReadAllText(Bundles("economy/Settings.json"))) });
 	}
 
 	/// <summary>A managers object in the scene's order: GameState (kept from loading a game), GameSettings with the bundle's settings, then the given managers.</summary>
@@ -55,7 +62,10 @@ public abstract class GameTest : IDisposable
 		go.AddComponent<GameState>().enabled = false;
 		go.AddComponent<GameSettings>();
 		LoadSettings();
-		foreach (Type t in managers) go.AddComponent(t);
+		foreach (Type t in managers)
+		{
+			go.AddComponent(t);
+		}
 		Engine.Step();
 		return go;
 	}
