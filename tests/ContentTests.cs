@@ -59,7 +59,8 @@ public class ContentTests : PlayTest
 		{
 			File.WriteAllText(Path.Combine(cdn, "android.txt"), "version=1\n+1.0.1\n");
 			Start(UIController.State.InDownloadConfig);
-			Assert.Equal(Localization.Get("STR_BLACKLIST_MESSAGE"), PopupMessage());
+			Assert.Equal("This version can no longer be played. Please update the game.", PopupMessage());
+			Assert.Equal("Update needed", Program.Find("GenPop/Title").GetComponent<UILabel>().text);
 			Application.openedURLs.Clear();
 			Tap("GenPop/Yes");
 			Assert.Single(Application.openedURLs);	// the store page
@@ -68,7 +69,7 @@ public class ContentTests : PlayTest
 	}
 
 	[Fact]
-	public void Offline_AFirstBootCanOnlyRetry_ButAfterAFullDownloadItContinuesOnTheCachedBundles()
+	public void Offline_AFirstBootSaysSoInWordsAndCanOnlyRetry_ButAfterAFullDownloadItContinuesOnTheCachedBundles()
 	{
 		string online = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -79,16 +80,18 @@ public class ContentTests : PlayTest
 		{
 			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", closed);
 			Start(UIController.State.InDownloadVersions);
-			Assert.Equal(Localization.Get("STR_BOOT_TEXT_NO_VERSION_1STBOOT"), PopupMessage());
+			Assert.Equal("A connection is needed to download the game content the first time.", PopupMessage());	// before any content, in words
+			Assert.Equal("No connection", Program.Find("GenPop/Title").GetComponent<UILabel>().text);
 			Assert.Null(Program.Find("GenPop/Yes"));	// no way on but a retry
 
 			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", online);
-			ToMainMenu();
+			Tap("GenPop/No");	// the server is up
+			Until(UIController.State.InTitle);
 			string game = GameState.GetInstance().gameID;
 
 			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", closed);
 			Start(UIController.State.InDownloadVersions);
-			Assert.Equal(Localization.Get("STR_BOOT_TEXT_NO_VERSION"), PopupMessage());
+			Assert.Equal("New content could not be checked. Play with the content you have?", PopupMessage());
 			Tap("GenPop/Yes");	// continue
 			Until(UIController.State.InTitle);
 			Assert.Equal(game, GameState.GetInstance().gameID);
@@ -155,7 +158,7 @@ public class ContentTests : PlayTest
 			File.WriteAllLines(manifest, Manifest().Select(n => "name: " + (n == credits ? "credits_" + new string('0', 32) : n)));
 
 			Start(UIController.State.InDownloadAssets);
-			Assert.Equal(Localization.Get("STR_BOOT_TEXT_NO_DATA_OFFLINE"), PopupMessage());
+			Assert.Equal("The game content could not be downloaded. Check your connection.", PopupMessage());
 			Assert.Equal(UIController.State.InDownloadAssets, UI.currentState);
 			Assert.Equal(credits, Cached("credits"));
 			Assert.True(File.Exists(Data(credits)));

@@ -18,6 +18,9 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", _dataDir);
 		Environment.SetEnvironmentVariable("GAME_DEVICE_ID", Guid.NewGuid().ToString("N"));
 		PlayerPrefs.Reload();
+		BindingFlags hidden = BindingFlags.Static | BindingFlags.NonPublic;	// NGUI's texts go with the process: none are loaded at a new start
+		((System.Collections.IDictionary)typeof(Localization).GetField("mTexts", hidden).GetValue(null)).Clear();
+		typeof(Localization).GetField("mTriedResources", hidden).SetValue(null, false);
 		Debug.logEnabled = Environment.GetEnvironmentVariable("GAME_LOG") == "1";
 	}
 
