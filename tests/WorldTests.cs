@@ -351,6 +351,38 @@ public class WorldTests : PlayTest
 	}
 
 	[Fact]
+	public void TheQuestsScreen_ListsEachQuestInProgress_WithItsTasksTickedAsDone_InTheLanguageInForce()
+	{
+		WithQuests(@"{'c_first': {'icon': 'quest_grandma', 'steps': [{'type': 'logState', 'value': 'STR_Q_WELCOME_LOG'},
+			{'type': 'task', 'tasks': [{'type': 'ownItem', 'value': 'BowGold', 'intMod': 1}, {'type': 'getItem', 'value': 'BowBlue', 'intMod': 2}]}]},
+			'c_next': {'icon': 'quest_coach', 'prereqs': [{'type': 'questStatus', 'value': 'c_first', 'strMod': 'complete'}], 'steps': [{'type': 'logState', 'value': 'STR_Q_PARK_LOG'},
+			{'type': 'task', 'tasks': [{'type': 'goto', 'value': 'park'}]}]}}", () =>
+		{
+			ToMainMenu();
+			InventoryManager.GetInstance().AddItem("BowGold", 1);
+			Tap("HUD/BottomBar/OpenQuests");
+			Until(UIController.State.InQuests);
+			QuestLog row = Assert.Single(Program.Find("Quests/ScrollView/Anchor").GetComponentsInChildren<QuestLog>());
+			Assert.Equal("Welcome home", row.oTitle.text);
+			Assert.Equal("Own Golden bow (x1)", row.oTaskLabels[0].text);
+			Assert.Equal("checkmark_icn", row.oTaskIcons[0].spriteName);
+			Assert.Equal("Get Blue bow: 0 of 2", row.oTaskLabels[1].text);
+			Assert.Equal("update_bg", row.oTaskIcons[1].spriteName);
+			Assert.False(row.oTasks[2].gameObject.activeSelf);
+			Tap("Quests/Back");
+			Until(UIController.State.InMainMenu);
+
+			InventoryManager.GetInstance().AddItem("BowBlue", 2);
+			Localization.language = "French";
+			Tap("HUD/BottomBar/OpenQuests");
+			Until(UIController.State.InQuests);
+			row = Assert.Single(Program.Find("Quests/ScrollView/Anchor").GetComponentsInChildren<QuestLog>());
+			Assert.Equal("Une journée au parc", row.oTitle.text);
+			Assert.StartsWith("Allez à ", row.oTaskLabels[0].text);
+		});
+	}
+
+	[Fact]
 	public void StepsRunInOrder_StateStepsPassAtOnce_WhileLinesMailAndRewardsWaitForThePlayer()
 	{
 		WithQuests(@"{'o_order': {'icon': 'quest_grandma', 'steps': [{'type': 'logState', 'value': 'STR_Q_WELCOME_LOG'}, {'type': 'hudState', 'value': 'currency', 'intMod': 0},
