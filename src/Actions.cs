@@ -134,8 +134,8 @@ public class Actions
 
         if (rewardID == "Inv_GrindCurrency")
         {
-            // Integer division runs before the multiply: 100/30 gives 3, then times 4 gives 12.
-            int currencyAmount = (int)(currencys[0]/units[0] * 2 * 2.0f);
+            // Float division, as GetActionReward: 100/30 times 4 gives 13.
+            int currencyAmount = (int)((float)currencys[0]/(float)units[0] * 2 * 2.0f);
             reward = new TapReward("Inv_GrindCurrency", 1, currencyAmount);
             
         }

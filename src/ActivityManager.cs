@@ -508,26 +508,25 @@ public class ActivityManager : BaseManager
             int level = GameSettings.GetInstance().GetLevelForAttribute(attributePoints);
 
             int[] currencies = GameSettings.GetInstance().activityEndCurrency;
-            // Level is clamped to 1..Length-1 and then indexed at level-1, so the last array
-            // element is never used. Example: a 5-entry array and level 7 give index 3. The same
-            // pattern repeats for every table below.
-            int clampedLevel = Mathf.Clamp(level, 1, currencies.Length - 1);
+            // Level is clamped to 1..Length and then indexed at level-1, so a level past the
+            // table takes its last entry. The same pattern repeats for every table below.
+            int clampedLevel = Mathf.Clamp(level, 1, currencies.Length);
             int currencySpawn = currencies[clampedLevel - 1];
             rewards.Add("Inv_GrindCurrency", currencySpawn);
 
             int[] exps = GameSettings.GetInstance().activityEndAttribute;
-            clampedLevel = Mathf.Clamp(level, 1, exps.Length - 1);
+            clampedLevel = Mathf.Clamp(level, 1, exps.Length);
             currencySpawn = exps[clampedLevel - 1];
             rewards.Add(activity.inventoryIcon, currencySpawn);
 
             // What we pass back as user rewards  
             int[] ucurre = GameSettings.GetInstance().activityCompleteCurrency;
-            clampedLevel = Mathf.Clamp(level, 1, ucurre.Length - 1);
+            clampedLevel = Mathf.Clamp(level, 1, ucurre.Length);
             currencySpawn = ucurre[clampedLevel - 1];
             gifts.Add("Inv_GrindCurrency", currencySpawn);
 
             int[] uexps = GameSettings.GetInstance().activityCompleteAttribute;
-            clampedLevel = Mathf.Clamp(level, 1, uexps.Length - 1);
+            clampedLevel = Mathf.Clamp(level, 1, uexps.Length);
             currencySpawn = uexps[clampedLevel - 1];
             gifts.Add(activity.inventoryIcon, currencySpawn);
 
@@ -684,7 +683,7 @@ public class ActivityManager : BaseManager
         // Example: with attribute level 2, the requirement is units[1]. A level of 0 or less
         // clamps to 1, giving units[0].
         int[] units = GameSettings.GetInstance().activityUnitsToComplete;
-        level = Mathf.Clamp(level, 1, units.Length - 1);
+        level = Mathf.Clamp(level, 1, units.Length);
         int required = units[level - 1];
 
         return required;

@@ -221,14 +221,14 @@ public class Utils
 	public static bool ParseDateTime(string source, out DateTime result, DateTime defaultDate)
 	{
 		bool flag = false;
-		// The default date is used only for null or empty input, which still returns false. A
-		// failed parse leaves DateTime.MinValue.
+		// The default date is used for null, empty or unreadable input, which returns false.
 		if (!string.IsNullOrEmpty(source))
 		{
 			flag = DateTime.TryParse(source, out result);
 			if (!flag)
 			{
 				Debug.LogError("ParseDateTime cannot parse " + source);
+				result = defaultDate;
 			}
 		}
 		else

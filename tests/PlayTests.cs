@@ -100,6 +100,11 @@ public class PlayTests : PlayTest
 		Engine.RunFrames(2);
 		Assert.Equal(4 + 3, Count("Inv_Energy"));
 		Assert.InRange(EnergyManager.GetInstance().timeToRecharge.TotalSeconds, 23, 26);
+
+		GameState.GetInstance().lastEnergy = "not a date";	// unreadable: counted from now
+		Start(UIController.State.InTitle);
+		Engine.RunFrames(2);
+		Assert.Equal(4 + 3, Count("Inv_Energy"));
 	}
 
 	[Fact]
@@ -175,6 +180,24 @@ public class PlayTests : PlayTest
 	}
 
 	[Fact]
+	public void AtTheTopAttributeLevel_AnActivityTakesTheLastEntryOfEachTable()
+	{
+		ToActivities();
+		GameState.GetInstance().inventory["Att_Cooking"] = 300;	// level 8 of 8
+		StartTea();
+		GameState.GetInstance().activityProgress["act_tea"].unitsEarned = 8;
+		DoAction();
+		CollectKibble();
+		Assert.Equal("90%", Text("HUD/StartActivity/Label"));
+		DoAction();
+		Shows("ActivityComplete/OK");
+		Assert.Equal("400", Text("ActivityComplete/Grind"));
+		Assert.Equal("40", Text("ActivityComplete/XP"));
+		Assert.Equal("+200", Text("ActivityComplete/Bonus1/Label"));
+		Assert.Equal("+40", Text("ActivityComplete/Bonus2/Label"));
+	}
+
+	[Fact]
 	public void LeavingForTheCity_PausesTheActivity_ComingHomeResumesIt_AndWithNoEnergyThePopupLeadsToTheEnergyStore()
 	{
 		ToActivities();
@@ -246,6 +269,8 @@ public class PlayTests : PlayTest
 		}
 		CollectKibble();
 		Assert.True(Count("Inv_GrindCurrency") > grind || Count("Inv_Energy") > energy);
+		InventoryManager.GetInstance().AddItem("Inv_Energy", 10);	// at the cap a tap gives coins: up to 20 / 3 x 4
+		Assert.Equal(26, Actions.GetTappableReward().rewardMax);
 	}
 
 	static int Ejected(GameObject tappable, int taps)
