@@ -75,13 +75,10 @@ public class ScreenFriends : ScreenBase
 
     void OnDestroy()
     {
-        // Gives the back button back to the base handler that Start swapped out.
+        // Gives the back button back to the screen beneath.
         _instanceExists = false;
 
         InputManager.backPressedEvent -= ActionBack;
-        // Handler swaps happen only in Start and OnDestroy, so base.ActionBack is subscribed
-        // whenever no ScreenFriends is live.
-        InputManager.backPressedEvent += base.ActionBack;
     }
     // MonoBehaviours
     void Start()

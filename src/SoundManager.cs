@@ -139,7 +139,7 @@ public class SoundManager : MonoBehaviour
 	{
 		// clamp the volume
 		musicVolume = Mathf.Clamp(volume, 0.0f, _maxMusicVolume);
-		// The raw value is stored, and a volume above 0.5 replaces the clamped one just below.
+		// The raw value is stored; a start reads it back clamped.
 		PlayerPrefs.SetFloat("Music", volume);
 		
 		MusicSource.volume = musicVolume;
@@ -147,7 +147,6 @@ public class SoundManager : MonoBehaviour
 		if (volume > 0)
 		{
 			MusicSource.mute = false;
-			MusicSource.volume = volume;
 		}
 		else
 		{

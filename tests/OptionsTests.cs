@@ -44,6 +44,9 @@ public class OptionsTests : PlayTest
 			Assert.Equal("options_checkmark_not_checked_icn", Program.Find("Options/Music/Check").GetComponent<UISprite>().spriteName);
 			Assert.Equal(0f, AudioListener.volume);
 			Assert.True(GameObject.Find("Audio (Music)").GetComponent<AudioSource>().mute);
+			Tap("Options/Music");
+			Assert.Equal(0.5f, GameObject.Find("Audio (Music)").GetComponent<AudioSource>().volume);	// on again, at the cap
+			Tap("Options/Music");
 
 			Tap("Options/Language");
 			Assert.Equal(new[] { "English", "Français" }, UnityEngine.Object.FindObjectsOfType<ButtonLanguage>().Select(b => b.Label.text));
@@ -186,6 +189,15 @@ public class OptionsTests : PlayTest
 		try
 		{
 			ToMainMenu();
+			Tap("HUD/TopBar/SocialBox");
+			Until(UIController.State.InFriends);
+			Back();
+			Until(UIController.State.InMainMenu);
+			Tap("HUD/TopBar/LevelIndicator");
+			Assert.NotNull(Program.Find("HUD/AttributeList"));
+			Back();	// the attribute list closes; the menu stays
+			Assert.Null(Program.Find("HUD/AttributeList"));
+			Assert.Equal(UIController.State.InMainMenu, UI.currentState);
 			Tap("HUD/BottomBar/OpenInventory");
 			Until(UIController.State.InInventory);
 			Engine.RunFrames(60);	// slid in
