@@ -30,10 +30,6 @@ public class FlurryListener : MonoBehaviour
         // would start for a player who opted out.
         GetOptOut();
         onStartSession(false, true, true);
-        // These read event3 and event4 at this moment; if they are still empty, that SDK is not
-        // started here.
-        StartAdjustSDK();
-        StartTenjinSDK();
     }
 
     private static void DebugLogging(string message)
@@ -487,7 +483,7 @@ public class FlurryListener : MonoBehaviour
         Adjust.trackEvent(adjustEvent);
     }
 
-    private void StartAdjustSDK()
+    public static void StartAdjustSDK()
     {
         if (!IsAdjustAllowed())
         {
@@ -536,7 +532,7 @@ public class FlurryListener : MonoBehaviour
         instance.Transaction (productId, currency, 1, amount);
     }
 
-    private void StartTenjinSDK()
+    public static void StartTenjinSDK()
     {
         if (!IsTenjinAllowed())
         {

@@ -636,6 +636,9 @@ public class GameSettings : BaseManager
 	{
         // Runs after the bundle callback, so the loaded event2 is used when the load succeeded.
         EventCollector.GetInstance().serverUrl = _data.event2;
+        // Adjust and Tenjin read event3 and event4, so they start once these are loaded.
+        FlurryListener.StartAdjustSDK();
+        FlurryListener.StartTenjinSDK();
 
         // A saved Language preference takes priority over the system language.
         if(!PlayerPrefs.HasKey("Language"))

@@ -1,4 +1,4 @@
-// Stand-in for the Adjust attribution SDK (com.adjust.sdk): records and prints what the game sends it.
+// Stand-in for the Adjust attribution SDK (com.adjust.sdk): once started, records and prints what the game sends it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -44,8 +44,11 @@ namespace com.adjust.sdk
 		public static bool Enabled = true;
 		public static List<AdjustEvent> Events = new List<AdjustEvent>();
 
+		static bool _started;
+
 		public static void start(AdjustConfig adjustConfig)
 		{
+			_started = true;
 			Debug.Log("Adjust: start " + adjustConfig.appToken + " " + adjustConfig.environment);
 		}
 
@@ -57,6 +60,11 @@ namespace com.adjust.sdk
 
 		public static void trackEvent(AdjustEvent adjustEvent)
 		{
+			if (!_started)
+			{
+				Debug.Log("Adjust: not started, dropped " + adjustEvent.eventToken);
+				return;
+			}
 			if (!Enabled)
 			{
 				Debug.Log("Adjust: disabled, dropped " + adjustEvent.eventToken);

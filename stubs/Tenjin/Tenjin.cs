@@ -1,4 +1,4 @@
-// Stand-in for the Tenjin attribution SDK: records and prints what the game sends it.
+// Stand-in for the Tenjin attribution SDK: once connected, records and prints what the game sends it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,6 +15,8 @@ public class Tenjin
 	public static List<string> Events = new List<string>();
 	public static List<TenjinTransaction> Transactions = new List<TenjinTransaction>();
 
+	bool _connected;
+
 	public static Tenjin getInstance(string apiKey)
 	{
 		Tenjin instance;
@@ -28,17 +30,28 @@ public class Tenjin
 
 	public void Connect()
 	{
+		_connected = true;
 		Debug.Log("Tenjin: Connect");
 	}
 
 	public void SendEvent(string eventName)
 	{
+		if (!_connected)
+		{
+			Debug.Log("Tenjin: not connected, dropped " + eventName);
+			return;
+		}
 		Events.Add(eventName);
 		Debug.Log("Tenjin: SendEvent " + eventName);
 	}
 
 	public void Transaction(string productId, string currencyCode, int quantity, double unitPrice)
 	{
+		if (!_connected)
+		{
+			Debug.Log("Tenjin: not connected, dropped " + productId);
+			return;
+		}
 		TenjinTransaction t = new TenjinTransaction();
 		t.productId = productId;
 		t.currencyCode = currencyCode;
