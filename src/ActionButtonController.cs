@@ -18,6 +18,7 @@ public class ActionButtonController : MonoBehaviour {
 	protected void Awake() {
 		if (_instance != null && _instance != this) {
 			Destroy(gameObject);
+			return;
 		}
 		
 		_instance = this;

@@ -28,6 +28,7 @@ public class ActivityButtonController : MonoBehaviour {
 	protected void Awake() {
 		if (_instance != null && _instance != this) {
 			Destroy(gameObject);
+			return;
 		}
 		
 		_instance = this;

@@ -95,12 +95,12 @@ public class ActivityManager : BaseManager
 
     protected void Awake()
     {
-        // A duplicate instance destroys its own GameObject, but execution still continues, so
-        // _instance is reassigned to the copy being destroyed and it still subscribes to the
-        // game-state event.
+        // A duplicate instance destroys its own GameObject and stops there, so _instance keeps
+        // the live manager and only it subscribes to the game-state event.
         if (_instance != null && _instance != this)
         {
             Destroy(gameObject);
+            return;
         }
     
         _instance = this;

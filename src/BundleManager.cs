@@ -43,11 +43,11 @@ public class BundleManager : BaseManager
 	protected void Awake() 
 	{
 		
-		// A second instance destroys its own object but still overwrites the singleton reference
-		// with itself.
+		// A second instance destroys its own object and leaves the singleton reference as it is.
 		if (_instance != null && _instance != this) 
 		{
 			Destroy(this.gameObject);
+			return;
 		}
 		_instance = this;
 	}

@@ -87,10 +87,10 @@ public class ClothingManager : BaseManager
 		
 	protected void Awake()
 	{
-		// A second copy destroys its GameObject, but the assignment below still points _instance
-		// at it.
+		// A second copy destroys its GameObject and leaves _instance on the live manager.
 		if (_instance != null && _instance != this) {
 			Destroy(this.gameObject);
+			return;
 		}
 			
 		_instance = this;

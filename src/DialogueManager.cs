@@ -23,6 +23,7 @@ public class DialogueManager : MonoBehaviour
 	{
 		if (_instance != null && _instance != this) {
 			Destroy(this.gameObject);
+			return;
 		}
 
 		_instance = this;

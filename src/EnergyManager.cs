@@ -56,6 +56,7 @@ public class EnergyManager : BaseManager
 		if (_instance != null && _instance != this)
 		{
 			Destroy(gameObject);
+			return;
 		}
 		_instance = this;
 	}

@@ -66,9 +66,9 @@ public class EventCollector : MonoBehaviour {
 	protected void Awake() {
 		//Enforce Singleton
 		if(_instance != null && _instance != this) {
-			// Destroy runs at the end of the frame, and _instance is still overwritten with the
-			// duplicate just below.
+			// Destroy runs at the end of the frame; the duplicate returns before taking _instance.
 			Destroy(this.gameObject);
+			return;
 		}
 		_instance = this;
 

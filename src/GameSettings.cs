@@ -613,6 +613,7 @@ public class GameSettings : BaseManager
 		if (_instance != null && _instance != this)
 		{
 			Destroy(gameObject);
+			return;
 		}
 		_instance = this;
 		

@@ -301,6 +301,7 @@ public class GameState : BaseManager
 		if (_instance != null && _instance != this)
 		{
 			Destroy(this.gameObject);
+			return;
 		}
 		_instance = this;
 		

@@ -20,6 +20,7 @@ public class InputManager : MonoBehaviour
 		if( _instance != null && _instance != this )
 		{
 			Destroy( this.gameObject );
+			return;
 		}
 
 		_instance = this;

@@ -23,6 +23,7 @@ public class InventoryManager : BaseManager
 		if( _instance != null && _instance != this )
 		{
 			Destroy( this.gameObject );
+			return;
 		}
 		
 		_instance = this;

@@ -27,6 +27,7 @@ public class KibbleManager : MonoBehaviour
 		if( _instance != null && _instance != this )
 		{
 			Destroy( this.gameObject );
+			return;
 		}
 		
 		_instance = this;

@@ -51,6 +51,7 @@ public class MTXManager : BaseManager
 		if (MTXManager._instance != null && MTXManager._instance != this)
 		{
 			UnityEngine.Object.Destroy(base.gameObject);
+			return;
 		}
 		MTXManager._instance = this;
 	}

@@ -89,6 +89,7 @@ public class NewsOfTheDayManager : MonoBehaviour
 		if (_instance != null && _instance != this)
 		{
 			Destroy(gameObject);
+			return;
 		}
 		_instance = this;
 	}

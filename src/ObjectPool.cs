@@ -44,6 +44,7 @@ public class ObjectPool : MonoBehaviour {
 		//Enforce singleton
 		if(_instance != null && _instance != this) {
 			Destroy(this.gameObject);
+			return;
 		}
 		_instance = this;
 	}

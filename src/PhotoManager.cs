@@ -20,6 +20,7 @@ public class PhotoManager : BaseManager {
 	protected void Awake() {
 		if (_instance != null && _instance != this) {
 			Destroy(gameObject);
+			return;
 		}
 		_instance = this;
 	}

@@ -121,6 +121,7 @@ public class RoomManager : BaseManager
 		// have we already been defined?
 		if ( _instance != null && _instance != this ) {
 			Destroy( this.gameObject );
+			return;
 		}
 		
 		// if no, set it up

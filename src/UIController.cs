@@ -118,7 +118,10 @@ public class UIController : FiniteStateMachine<UIController.State>
 	protected void Awake()
 	{
 		if(_instance != null && _instance != this)
+		{
             GameObject.Destroy(this.gameObject);
+            return;
+		}
 		_instance = this;
 	}
 	

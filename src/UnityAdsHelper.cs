@@ -22,6 +22,7 @@ public class UnityAdsHelper : BaseManager
 		if (_instance != null && _instance != this)
 		{
 			Destroy(gameObject);
+			return;
 		}
 		_instance = this;
 	}

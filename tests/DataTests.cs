@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -10,7 +11,7 @@ using Xunit;
 public class DataTests : PlayTest
 {
 	[Fact]
-	public void Boot_StartsEachManagerAfterItsDependencies_AndLoadsItsShippedFile_WithoutAFailureOrAMalformedStep()
+	public void Boot_StartsEachManagerAfterItsDependencies_AndLoadsItsShippedFile_WithoutAFailureOrAMalformedStep_WhileASecondCopyOfEachGoes()
 	{
 		TextWriter console = Console.Out;
 		StringWriter log = new StringWriter();
@@ -27,6 +28,29 @@ public class DataTests : PlayTest
 		Assert.DoesNotContain("CRITICAL", log.ToString());
 		Assert.DoesNotContain("dependency", log.ToString());
 		Assert.DoesNotContain("Malformed", log.ToString());
+
+		// A second copy of the scene's singletons (the scene loaded again) goes, and the live ones stay theirs.
+		Type[] singletons = { typeof(GameState), typeof(GameSettings), typeof(ClothingManager), typeof(InventoryManager),
+			typeof(EnergyManager), typeof(ActivityManager), typeof(QuestManager), typeof(MTXManager), typeof(UnityAdsHelper),
+			typeof(ActionButtonController), typeof(ActivityButtonController), typeof(KibbleManager), typeof(DialogueManager),
+			typeof(InputManager), typeof(EventCollector), typeof(NewsOfTheDayManager), typeof(ObjectPool), typeof(ConfigParser),
+			typeof(BundleManager), typeof(RoomManager), typeof(PhotoManager), typeof(UIController) };
+		Func<Type, object> instance = t => t.GetMethod("GetInstance").Invoke(null, null);
+		object[] live = singletons.Select(instance).ToArray();
+		IEnumerator Copy()
+		{
+			yield return null;	// made in a frame, as a scene's objects are
+			GameObject copy = new GameObject("Copy");
+			foreach (Type t in singletons)
+			{
+				copy.AddComponent(t);
+			}
+		}
+		UI.StartCoroutine(Copy());
+		Engine.RunFrames(2);
+		Assert.Equal(live, singletons.Select(instance));
+		Tap("Title");
+		Until(UIController.State.InIntro);
 	}
 
 	[Fact]
