@@ -51,7 +51,7 @@ public class Actions
         {
             Current += _rewards[i].weight;
 
-            if(Current >= outcome)
+            if(Current > outcome)
             {
                 dropOutcome = _rewards[i];
                 break;
@@ -119,7 +119,7 @@ public class Actions
             if (_rewards [i].rewardID != null) {
                 Current += _rewards [i].weight;
 
-                if (Current >= outcome) {
+                if (Current > outcome) {
                     dropOutcome = _rewards [i];
                     break;
                 }

@@ -79,9 +79,9 @@ public class ActivityComplete : MonoBehaviour {
 				}
 			}
 		}
-		string[] giftKeys = gifts.Keys.ToArray();
 		bool fullReward = unitsEarned >= ActivityManager.GetInstance().GetActivityUnitsForCompletion(def.inventoryIcon);
-		if (gifts != null && giftKeys.Length > 0) {
+		if (gifts != null && gifts.Count > 0) {
+			string[] giftKeys = gifts.Keys.ToArray();
 			//number of rewards is limited to 3
 			int numRewardsToShow = giftKeys.Length;
 			if (numRewardsToShow > 3) {

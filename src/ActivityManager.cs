@@ -231,7 +231,10 @@ public class ActivityManager : BaseManager
             _currentActivityID = activityID;
             GameState.GetInstance().currentActivity = _currentActivityID;
 
-            ActivityButtonController.GetInstance().RemoveAllActivityButtons();
+            if (ActivityButtonController.GetInstance() != null)
+            {
+                ActivityButtonController.GetInstance().RemoveAllActivityButtons();
+            }
 
             // -1 matches no slot, so the first fill may pick any action. After a completion it
             // holds the slot just finished, which keeps that slot from reappearing immediately.

@@ -77,6 +77,7 @@ public class EnergyManager : BaseManager
 		ValidateDependency(GameSettings.GetInstance());
 		ValidateDependency(InventoryManager.GetInstance());
 		
+		GameSettings.gameSettingsUpdatedEvent += OnGameSettingsUpdated;
 		OnGameSettingsUpdated();
 		
 		// make sure the date is valid

@@ -698,11 +698,11 @@ public class GameSettings : BaseManager
 	/// <summary>
 	/// Inverse of GetLevelForAttribute: level 1 or below needs 0 XP, level n needs
 	/// attributeLevels[n-2], levels past the table return the last threshold. With {100, 250, 500},
-	/// level 3 gives 250 and level 9 gives 500.
+	/// level 3 gives 250 and level 9 gives 500; a null table gives 0.
 	/// </summary>
 	public int GetXPForAttributeLevel(int level)
 	{
-        if (level <= 1)
+        if (level <= 1 || _data.attributeLevels == null)
             return 0;
         if (level > _data.attributeLevels.Length)
 			return _data.attributeLevels[_data.attributeLevels.Length - 1];

@@ -45,7 +45,7 @@ public class InventoryManager : BaseManager
 		ValidateDependency( ClothingManager.GetInstance() );
 		
 		// definitions is null when the bundle load failed. Starting amounts and default clothing
-		// are then not granted until a later game state update.
+		// are then not granted.
 		if( definitions != null )
 		{
 			RefreshInventory();
@@ -347,9 +347,9 @@ public class InventoryManager : BaseManager
 	{
 		_inventory = GameState.GetInstance().inventory;
 		
-		// Before initialization completes, definitions may not be loaded, so only the reference is
-		// swapped.
-		if( IsComplete() )
+		// Before initialization completes, definitions may not be loaded, and a failed load leaves
+		// them null, so only the reference is swapped.
+		if( IsComplete() && definitions != null )
 		{
 			RefreshInventory();
 		}

@@ -87,6 +87,10 @@ public class Kibble : MonoBehaviour
 	
 	void OnClick()
 	{
+		if( _isFlyingToHUD )
+		{
+			return;	// already collected and flying to the HUD
+		}
 		// Only a tap shortens the energy wait, by 5 seconds. A timeout does not.
 		EnergyManager.GetInstance().DecreaseWaitTime(5f);
 		Collect(false);
@@ -153,6 +157,7 @@ public class Kibble : MonoBehaviour
 	{
 		if( _def == null )
 		{
+			ObjectPool.GetInstance().PoolObject( this.gameObject );
 			return;
 		}
 		
@@ -211,7 +216,7 @@ public class Kibble : MonoBehaviour
 	
 	/// <summary>
 	/// Called every frame in flight so the target follows the HUD element. With no HUD, or no
-	/// active target, the kibble is credited at once.
+	/// active target, the kibble is credited at once; one of an unknown type is only pooled.
 	/// </summary>
 	private void SetHudTarget()
 	{
@@ -221,7 +226,7 @@ public class Kibble : MonoBehaviour
 		Transform targetT = null;
 		Transform altT = null;
 
-		if( hud == null )
+		if( hud == null || _def == null )
 		{
 			OnCollected();
 			return;

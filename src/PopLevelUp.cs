@@ -96,6 +96,9 @@ public class PopLevelUp : MonoBehaviour
 			string adjustedTextureName = "UI/Textures/" + Device.Resolution.ToUpper() + "/";
 			Texture2D texture = Resources.Load<Texture2D>(adjustedTextureName + textureName);
 			oTexture.mainTexture = texture;
+			oTexture.gameObject.SetActive(true);
+			oRays1.gameObject.SetActive(true);
+			oRays2.gameObject.SetActive(true);
 		}
 		else
 		{

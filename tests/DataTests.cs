@@ -33,8 +33,9 @@ public class DataTests : PlayTest
 	public void Settings_AttributeLevelsXpRewardsAndPrices_FollowTheShippedTables()
 	{
 		new GameObject("Managers").AddComponent<GameSettings>();
-		LoadSettings();
 		GameSettings settings = GameSettings.GetInstance();
+		Assert.Equal(0, settings.GetXPForAttributeLevel(2));	// no settings loaded: the defaults have no levels
+		LoadSettings();
 
 		// attributeLevels [10, 30, 60, 100, 150, 220, 300]
 		Assert.Equal(new[] { 1, 1, 2, 2, 3, 7, 8, 8 }, new[] { 0, 9, 10, 29, 30, 299, 300, 5000 }.Select(settings.GetLevelForAttribute));
@@ -71,5 +72,15 @@ public class DataTests : PlayTest
 			Assert.All(sockets, socket => Assert.Equal(outfit, GameState.GetInstance().GetSocket(socket)));
 			GameState.GetInstance().ResetState();	// the options' reset: a fresh state, granted again
 		}
+
+		WithOwnServer((server, cdn) =>
+		{
+			File.Delete(Path.Combine(cdn, "bundles", "economy", "Inventory.json"));
+			UseDevice("new");
+			Start(UIController.State.InTitle);
+			Assert.Empty(GameState.GetInstance().inventory);	// no definitions: nothing granted
+			GameState.GetInstance().ResetState();
+			Assert.Empty(GameState.GetInstance().inventory);
+		});
 	}
 }

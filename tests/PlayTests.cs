@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Prime31;
 using UnityEngine;
 using Xunit;
@@ -172,6 +173,13 @@ public class PlayTests : PlayTest
 			Assert.Equal(grind + 50 + 25, Count("Inv_GrindCurrency"));
 			Assert.Equal(cooking + 5 + 5, Count("Att_Cooking"));
 			Assert.Equal("act_tea", completed);
+
+			Dictionary<string, int> paid = null;
+			UI.LoadActivityComplete(new Dictionary<string, int> { { "Inv_GrindCurrency", 10 } }, null, 0, "act_tea", (rewards, gifts, units, id) => paid = rewards);	// rewards with no gifts
+			Shows("ActivityComplete/OK");
+			Assert.Equal("10", Text("ActivityComplete/Grind"));
+			Tap("ActivityComplete/OK");
+			Assert.Equal(10, paid["Inv_GrindCurrency"]);
 		}
 		finally
 		{
@@ -251,6 +259,10 @@ public class PlayTests : PlayTest
 		Assert.True(Time.time >= spawned + 10f, "on its timeout");
 		Assert.Equal(2, Count("Att_Cooking"));
 		Assert.Equal(1, ActivityManager.GetInstance().GetUnitsCompleted("act_tea"));
+
+		ObjectPool.GetInstance().GetObjectForType("Kibble").GetComponent<Kibble>().Trigger(Vector3.zero, "Inv_Ad", Kibble.MEDIUM, 1);	// a type no kibble shows
+		CollectKibble();
+		Assert.Equal(0, Count("Inv_Ad"));
 
 		DoAction(1);
 		Tap("HUD/OpenMap");
