@@ -1032,6 +1032,10 @@ public class GameState : BaseManager
 			this._provisionalData = JsonConvert.DeserializeObject<JSONGameIdAndStorageUrlResponseBody>(response.DataAsText);		
 			LoadFromCloud(); // if successful, hopefully we have a best save
 		}
+		else
+		{
+			IndicateThatLoadingIsComplete();
+		}
 	}
 
 	private void LoadFromCloud()

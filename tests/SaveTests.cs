@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -32,6 +35,65 @@ public class SaveTests : PlayTest
 	{
 		JObject pairing = Pairing(device);
 		return pairing == null ? null : Get((string)pairing["url"]);
+	}
+
+	/// <summary>Runs the test with the game sent to a server in front of the shared one, which answers the device pairing lookup with the given status and passes every other request on.</summary>
+	static void WithPairingLookupAnswering(int status, Action test)
+	{
+		string port = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string front = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
+		probe.Stop();
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add("http://127.0.0.1:" + front + "/");
+		listener.Start();
+		Task.Run(async () =>
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = await listener.GetContextAsync();
+				}
+				catch (Exception)
+				{
+					return;	// stopped
+				}
+				HttpListenerRequest request = context.Request;
+				byte[] answer = new byte[0];
+				if (request.HttpMethod == "GET" && request.Url.AbsolutePath.StartsWith("/api/v2/pairs/"))
+				{
+					context.Response.StatusCode = status;
+				}
+				else
+				{
+					HttpRequestMessage forward = new HttpRequestMessage(new HttpMethod(request.HttpMethod), "http://127.0.0.1:" + port + request.Url.PathAndQuery);
+					MemoryStream body = new MemoryStream();
+					request.InputStream.CopyTo(body);
+					if (body.Length > 0)
+					{
+						forward.Content = new ByteArrayContent(body.ToArray());
+					}
+					HttpResponseMessage reply = await Http.SendAsync(forward);
+					context.Response.StatusCode = (int)reply.StatusCode;
+					answer = await reply.Content.ReadAsByteArrayAsync();
+				}
+				context.Response.OutputStream.Write(answer, 0, answer.Length);
+				context.Response.Close();
+			}
+		});
+		Environment.SetEnvironmentVariable("GAME_SERVER_PORT", front);
+		try
+		{
+			test();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port);
+			listener.Close();
+		}
 	}
 
 	static int Count(string item)
@@ -95,6 +157,20 @@ public class SaveTests : PlayTest
 		Assert.Equal(game, GameState.GetInstance().gameID);
 		Assert.Equal(577, Count("Inv_GrindCurrency"));
 		Assert.Equal(0, Count("Inv_PremiumCurrency"));
+	}
+
+	[Fact]
+	public void APairingLookupTheServerFails_StillEndsLoading_AndTheNextStartMakesTheGameOnTheServer()
+	{
+		WithPairingLookupAnswering(500, () =>
+		{
+			Start(UIController.State.InTitle);
+			Assert.True(string.IsNullOrEmpty(GameState.GetInstance().gameID));
+		});
+		Start(UIController.State.InTitle);
+		string game = GameState.GetInstance().gameID;
+		Assert.False(string.IsNullOrEmpty(game));
+		Assert.Equal(game, (string)Pairing(Environment.GetEnvironmentVariable("GAME_DEVICE_ID"))["game_id"]);
 	}
 
 	[Fact]
