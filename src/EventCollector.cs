@@ -7,7 +7,7 @@ using System.IO;
 
 /// <summary>
 /// Buffers analytics events, saves them to disk every 30 seconds and posts the whole buffer every 2
-/// minutes, clearing it only after a 200 reply.
+/// minutes, clearing the events sent only after a 200 reply.
 /// </summary>
 public class EventCollector : MonoBehaviour {
 	
@@ -42,6 +42,7 @@ public class EventCollector : MonoBehaviour {
 	private float _lastTransmitTime;
 	private string _serverUrl;
 	private List<Event> _events;
+	private List<Event> _sentEvents;
 
 	//Singleton
 	//========================================
@@ -119,7 +120,8 @@ public class EventCollector : MonoBehaviour {
 		package.platform = SystemInfo.deviceType.ToString();
 		package.device = SystemInfo.deviceModel;
 		package.userId = GameState.GetInstance().gameID;
-		package.items = _events;
+		_sentEvents = new List<Event>(_events);
+		package.items = _sentEvents;
 
 		//Request
 		var request = new HTTPRequest(new Uri(_serverUrl), HTTPMethods.Post, OnTransmit);
@@ -145,8 +147,8 @@ public class EventCollector : MonoBehaviour {
 		
 		//Update State (Once Transmitted)
 		if(response.StatusCode == 200) { //Success
-			//Clear Local Record
-			_events.Clear();
+			//Clear Sent Events
+			_events.RemoveAll(_sentEvents.Contains);
 			SaveLocally();
 		}
 	}

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Prime31;
 using UnityEngine;
@@ -19,7 +21,7 @@ public class SdkTests : GameTest
 	}
 
 	[Fact]
-	public void EventCollector_KeepsTheLast150Events_AndWritesThemToEvents()
+	public void EventCollector_KeepsTheLast150Events_WritesThemToEvents_AndDropsOnlyThosePosted()
 	{
 		Managers(typeof(EventCollector), typeof(FlurryListener));
 		for (int i = 0; i < 160; i++)
@@ -31,6 +33,19 @@ public class SdkTests : GameTest
 		Assert.Equal("q10", (string)saved[0]["parameters"]["QuestId"]);
 		Assert.Equal("Quest Begin", (string)saved[149]["eventname"]);
 		Assert.Equal("q159", (string)saved[149]["parameters"]["QuestId"]);
+
+		// Posted at its 2 minute interval; an event logged before the reply stays for the next post.
+		using (Server server = Server.Start(0, Path.Combine(Engine.ProjectRoot, "cdn")))
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", server.Port.ToString());
+			EventCollector.GetInstance().serverUrl = "https://s3.amazonaws.com/events";
+			Assert.True(Engine.RunUntil(() => Time.time >= 120, 4000), "no post");
+			FlurryListener.onQuestBegin("late");
+			string file = Path.Combine(Application.persistentDataPath, "Events");
+			Assert.True(Engine.RunUntil(() => JArray.Parse(File.ReadAllText(file)).Count < 150, 3000), "the post never answered");	// long before the next post
+			Assert.Equal(150, JObject.Parse(Assert.Single(server.Events))["items"].Count());
+			Assert.Equal("late", (string)Assert.Single(JArray.Parse(File.ReadAllText(file)))["parameters"]["QuestId"]);
+		}
 	}
 
 	[Fact]
