@@ -90,9 +90,9 @@ public class MTXManager : BaseManager
 		{
 			return null;
 		}
-		// _mtx is only assigned once the definitions load, so calling this before then or after a
-		// failed load throws.
-		if (this._mtx.sales == null)
+		// _mtx is only assigned once the definitions load, so before then or after a failed load
+		// there is no sale.
+		if (this._mtx == null || this._mtx.sales == null)
 		{
 			return null;
 		}
@@ -233,7 +233,7 @@ public class MTXManager : BaseManager
 	/// </summary>
 	public bool IsAvailableNow(string item)
 	{
-		if (this._mtx.sales.ContainsKey(item) && this._mtx.sales[item].limitedTimeOnly)
+		if (this._mtx != null && this._mtx.sales.ContainsKey(item) && this._mtx.sales[item].limitedTimeOnly)
 		{
 			MTXManager.SaleDef currentSaleInfo = this.GetCurrentSaleInfo(item);
 			return !(currentSaleInfo == null);

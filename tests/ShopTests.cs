@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Prime31;
 using UnityEngine;
@@ -261,6 +262,29 @@ public class ShopTests : PlayTest
 			IAP.Purchases.Clear();
 			IAP.PurchaseSucceeds = false;
 		}
+	}
+
+	[Fact]
+	public void WithoutTheSaleDefinitions_TheBoutiqueAndTheStoreSellAtFullPrice()
+	{
+		WithOwnServer((server, cdn) =>
+		{
+			File.Delete(Path.Combine(cdn, "bundles", "economy", "MTX.json"));
+			ToMainMenu();
+			RestartIn("boutique");
+			Open("HUD/OpenStore", UIController.State.InClothingStore);
+			GameObject skirt = Tile("Pink pleated skirt");
+			Assert.Equal("150", skirt.GetComponent<BuySellButton>().oPrice.text);
+			Assert.False(skirt.GetComponent<BuySellButton>().oPromoContainer.gameObject.activeSelf);
+
+			Tap("InventoryBar/Next");
+			Tap("InventoryBar/Next");
+			TapOn(Tile("Chef costume"));	// too few gems: on to the gem store
+			Tap("GenPop/Yes");
+			Until(UIController.State.InStore);
+			Assert.Equal("Gems", Text("Store/Title"));
+			Assert.Equal("$0.99", Text("Store/XS/Price"));
+		});
 	}
 
 	[Fact]
