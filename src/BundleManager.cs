@@ -175,12 +175,14 @@ public class BundleManager : BaseManager
 	/// <returns>The ID of the other async query</returns>
 	public int RequestAsync(string path, Type type, RequestSuccess success, RequestFailure failure, bool scene = false, bool loadAll = false)
 	{
+		// As in the bundle and file overload, a null failure callback is replaced with a no-op
+		// handler, since this path calls it directly.
+		if (failure == null) failure = new RequestFailure(this.IgnoreFailure);
+
 		// Splitting at the last slash means "ui/menus/Logo" gives bundle "ui/menus" and file
 		// "Logo".
 		if (path.LastIndexOf('/') == -1)
 		{
-			// Unlike the bundle and file overload, this path calls the failure callback directly,
-			// so a null failure callback here throws.
 			failure(-1, string.Empty, path, "Unable to extract bundle from path (missing /)");
 			return -1;
 		}
@@ -300,6 +302,7 @@ public class BundleManager : BaseManager
             yield return www;
             if (URLManager.CheckForError(www, url))
             {
+                www.Dispose();
                 DecrementRefCountAndFinalize(info, loadAll);
                 // Cleared after the reference is released so waiting requests stop polling; they
                 // then find no bundle and fall back themselves.
@@ -435,9 +438,9 @@ public class BundleManager : BaseManager
 		if (scene == true)
 		{
 			Application.LoadLevelAdditive(file);
-			// The scene fallback counts as found only when the loaded level name equals the
-			// requested file name.
-			if (Application.loadedLevelName == file)
+			// The additive load completes later, so the scene fallback counts as found when the
+			// scene can be loaded.
+			if (Application.CanStreamedLevelBeLoaded(file))
 			{
                 DebugLog("TryCriticalSection: found critical version for " + file);
 				success(requestId, bundle, file, null);
@@ -478,9 +481,9 @@ public class BundleManager : BaseManager
 	private void DecrementRefCountAndFinalize(BundleInfo info, bool loadAll)
 	{
 		info.DecrementRefCount();
-		// Load-all requests never unload the bundle here, so their loaded assets stay tied to a
-		// bundle that remains open.
-		if (info.RefCount == 0 && info.bundle != null && loadAll == false)
+		// Unload(false) keeps the assets already loaded, load-all requests' included, so a later
+		// request can load the bundle again.
+		if (info.RefCount == 0 && info.bundle != null)
 		{
 			info.bundle.Unload(false);
 		}

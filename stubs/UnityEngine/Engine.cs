@@ -65,6 +65,11 @@ namespace UnityEngine
 			_scenes[name] = build;
 		}
 
+		internal static bool HasScene(string name)
+		{
+			return _scenes.ContainsKey(name);
+		}
+
 		internal static void LoadLevel(string name, bool additive)
 		{
 			_pendingLevel = name;

@@ -255,6 +255,12 @@ namespace UnityEngine
 			Engine.LoadLevel(name, false);
 		}
 
+		/// <summary>Whether the scene can be loaded: here, whether it is registered.</summary>
+		public static bool CanStreamedLevelBeLoaded(string name)
+		{
+			return Engine.HasScene(name);
+		}
+
 		public static void LoadLevelAdditive(string name)
 		{
 			Engine.LoadLevel(name, true);
