@@ -139,8 +139,7 @@ public class SoundManager : MonoBehaviour
 	{
 		// clamp the volume
 		musicVolume = Mathf.Clamp(volume, 0.0f, _maxMusicVolume);
-		// The raw value is stored; a start reads it back clamped.
-		PlayerPrefs.SetFloat("Music", volume);
+		PlayerPrefs.SetFloat("Music", musicVolume);
 		
 		MusicSource.volume = musicVolume;
 		
