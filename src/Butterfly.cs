@@ -12,6 +12,7 @@ public class Butterfly : MonoBehaviour
 	public float floatAmplitude = 0.1f;
 	private float _newPosTime = 0.0f;
 	private bool _firstUpdate = true;
+	private float _bob = 0.0f;
 
 	// Use this for initialization
 	void Start()
@@ -29,16 +30,17 @@ public class Butterfly : MonoBehaviour
 			ChangeTarget();
 			transform.position = _targetPos;
 			ChangeTarget();
+			_bob = 0.0f;
 			_firstUpdate = false;
 		}
 		if (Time.time >= _newPosTime)
 		{
 			ChangeTarget();
 		}
-		// Because the bob is added to the position it feeds back in, SmoothDamp keeps pulling
-		// against it next frame.
-		Vector3 tempTarget = Vector3.SmoothDamp(transform.position, _targetPos, ref _velocity, 5f, 1.0f);
-		tempTarget.y += Mathf.Sin(Time.time * 2.0f) * floatAmplitude;
+		// The last frame's bob is taken off before SmoothDamp, so it does not feed back in.
+		Vector3 tempTarget = Vector3.SmoothDamp(transform.position - Vector3.up * _bob, _targetPos, ref _velocity, 5f, 1.0f);
+		_bob = Mathf.Sin(Time.time * 2.0f) * floatAmplitude;
+		tempTarget.y += _bob;
 		transform.position = tempTarget;
 	}
 

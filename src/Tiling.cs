@@ -37,10 +37,10 @@ public class Tiling : MonoBehaviour {
 		    h != previousHeight || 
 		    transform.localScale.y != previousScaleY) {
 
-			previousWidth = material.mainTexture.width;
+			previousWidth = w;
 			previousScaleX = transform.localScale.x;
 
-			previousHeight = material.mainTexture.height;
+			previousHeight = h;
 			previousScaleY = transform.localScale.y;
 
 			CalculateTilingFactor();

@@ -103,4 +103,30 @@ public class UiPartsTests : GameTest
 		spinner.SetValueImmediate(spinner.maxValue + 5);
 		Assert.Equal(spinner.maxValue.ToString(), label.text);
 	}
+
+	[Fact]
+	public void RoomScenery_AButterflyBobsAboutItsPath_AndTilingFollowsTheScaleOfAQuadWithNoTexture()
+	{
+		GameObject camera = new GameObject("Main Camera");
+		camera.AddComponent<Camera>();
+		camera.AddComponent<CameraController>().enabled = false;
+		RoomManager room = new GameObject("Room").AddComponent<RoomManager>();
+		room.enabled = false;
+		room.Floor = new GameObject("Floor").AddComponent<MeshRenderer>();
+		room.Ceiling = new GameObject("Ceiling").AddComponent<MeshRenderer>();	// at the floor's height: the butterfly's path stays at 0
+		Butterfly butterfly = new GameObject("Butterfly").AddComponent<Butterfly>();
+		for (int i = 0; i < 90; i++)
+		{
+			Engine.Step();
+			Assert.InRange(butterfly.transform.position.y, -0.11f, 0.11f);	// the bob alone
+		}
+
+		GameObject quad = new GameObject("Quad");
+		quad.AddComponent<MeshRenderer>();
+		quad.AddComponent<Tiling>();
+		Engine.Step();
+		quad.transform.localScale = new Vector3(2, 1, 1);
+		Engine.Step();
+		Assert.Empty(Engine.Exceptions);
+	}
 }
