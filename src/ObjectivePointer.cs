@@ -51,32 +51,33 @@ public class ObjectivePointer : MonoBehaviour
     float maxX = transform.localPosition.x + halfPointerWidth;
     float maxY = transform.localPosition.y;
     
-    // X is clamped against the HUD widget width, but the top is clamped against Screen.height.
-    // These are in different units, since the HUD has its own UI scale.
+    // X and the top are clamped against the HUD widget, in its own UI units.
     if(minX < -halfScreenWidth)
     {
       Vector3 screenPosition = transform.localPosition;
       screenPosition.x = -halfScreenWidth + halfPointerWidth;
-      // _offset is added again here, on top of the offset already applied from the world position.
-      transform.localPosition = screenPosition + _offset;
+      transform.localPosition = screenPosition;
     }
     if(maxX > halfScreenWidth)
     {
       Vector3 screenPosition = transform.localPosition;
       screenPosition.x = halfScreenWidth - halfPointerWidth;
-      transform.localPosition = screenPosition + _offset;
+      transform.localPosition = screenPosition;
     }
-    if(maxY > Screen.height * 0.5f)
+    if(maxY > widget.height * 0.5f)
     {
       Vector3 screenPosition = transform.localPosition;
-      screenPosition.y = Screen.height * 0.5f - oSpritePointer.height * 0.5f;
-      transform.localPosition = screenPosition + _offset;
+      screenPosition.y = widget.height * 0.5f - oSpritePointer.height * 0.5f;
+      transform.localPosition = screenPosition;
     }
 
     Vector3 toTarget = position - transform.position;
-    // Vector3.Angle is unsigned, 0 to 180, so targets above and below the arrow give the same
-    // rotation.
+    // Vector3.Angle is unsigned, 0 to 180, so it is negated for targets above the arrow.
     float angle = Vector3.Angle(toTarget, Vector3.right);
+    if(toTarget.y > 0)
+    {
+      angle = -angle;
+    }
     oDebugLabel.text = string.Empty;
 
     direction = new Vector3(0, 0, -angle);
