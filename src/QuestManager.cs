@@ -298,9 +298,10 @@ public class QuestManager : BaseManager
                     
                     if( status == "notStarted" )
                     {
-                       // BeginQuest goes back through SetStatus into this method, so the list may
-                       // be rebuilt while this loop is still running.
+                       // BeginQuest goes back through SetStatus into this method, which rebuilds
+                       // the whole list, so this scan stops here.
                        BeginQuest(quests[i]);
+                       return;
                     }
                 }
             }
@@ -1033,8 +1034,7 @@ public class QuestManager : BaseManager
     }
 
     /// <summary>
-    /// Only the first quest in _state that is not complete is consulted, because of the break
-    /// below; other quests' HUD overrides are ignored.
+    /// Any quest in _state that is not complete and hides the element hides it.
     /// </summary>
     private bool CanShowHudElement(string element)
     {
@@ -1053,8 +1053,8 @@ public class QuestManager : BaseManager
                 if (_state[quests[i]].HUD.Contains(element))
                 {
                     bCanShow = false;
+                    break;
                 }
-                break;
             }
         }
 
