@@ -112,9 +112,9 @@ public class QuestIcon : MonoBehaviour
       
     if(inUse)
     {
-      // A quest with no questProgress entry throws here, since the dictionary is indexed without
-      // ContainsKey.
-      inUse = GameState.GetInstance().questProgress[this._questId].status != "complete";
+      // A quest with no questProgress entry yet is not complete, so its icon stays in use.
+      inUse = !(GameState.GetInstance().questProgress.ContainsKey(this._questId) &&
+        GameState.GetInstance().questProgress[this._questId].status == "complete");
     }
 
     return inUse;

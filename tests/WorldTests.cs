@@ -158,7 +158,11 @@ public class WorldTests : PlayTest
 		Assert.False(tags.First(t => t.oName.text == "Home").oLockIcon.enabled);
 		Assert.True(tags.First(t => t.oName.text == "Park").oLockIcon.enabled);	// until q_welcome is complete
 		Assert.False(tags.First(t => t.oName.text == "Museum").oNameContainer.gameObject.activeSelf);	// coming soon
-		Assert.Single(UnityEngine.Object.FindObjectsOfType<ObjectivePointer>());	// Grandma's line at home
+		ObjectivePointer pointer = Assert.Single(UnityEngine.Object.FindObjectsOfType<ObjectivePointer>());	// Grandma's line at home
+		Assert.Equal(315f, pointer.oSpritePointer.transform.rotation.eulerAngles.z, 0);	// set above and left of the pin, it points down and right
+		pointer.SetData(Pin("london_home").transform.position + new Vector3(0, 1000, 0), new Vector3(-0.1f, 0.1f, 0));	// a pin far above the top of the screen
+		Engine.Step();
+		Assert.Equal(90f, pointer.oSpritePointer.transform.rotation.eulerAngles.z, 0);	// held at the top, it points up
 		Program.Tap(Pin("park").gameObject);
 		Program.Tap(Pin("museum").gameObject);
 		Engine.RunUntil(() => false, 30);
@@ -269,9 +273,9 @@ public class WorldTests : PlayTest
 	{
 		WithQuests(@"{
 			'p_first': {'steps': [{'type': 'task', 'tasks': [{'type': 'ownItem', 'value': 'BowGold', 'intMod': 1}]}]},
-			'p_during': {'prereqs': [{'type': 'questStatus', 'value': 'p_first', 'strMod': 'inProgress'}], 'steps': [{'type': 'task', 'tasks': [{'type': 'ownItem', 'value': 'BowGold', 'intMod': 9}]}]},
 			'p_after': {'prereqs': [{'type': 'questStatus', 'value': 'p_first', 'strMod': 'complete'}, {'type': 'level', 'intMod': 2}, {'type': 'attLevel', 'value': 'Att_Crafts', 'intMod': 2}],
 				'steps': [{'type': 'task', 'tasks': [{'type': 'ownItem', 'value': 'BowGold', 'intMod': 9}]}]},
+			'p_during': {'prereqs': [{'type': 'questStatus', 'value': 'p_first', 'strMod': 'inProgress'}], 'steps': [{'type': 'task', 'tasks': [{'type': 'ownItem', 'value': 'BowGold', 'intMod': 9}]}]},
 			'p_dev': {'dev': true, 'steps': [{'type': 'task', 'tasks': [{'type': 'ownItem', 'value': 'BowGold', 'intMod': 9}]}]}}", () =>
 		{
 			ToMainMenu();
@@ -287,6 +291,7 @@ public class WorldTests : PlayTest
 			Close("LevelUp/Frame/OK");
 			Assert.Equal("inProgress", Quests.GetStatus("p_after"));
 			Assert.Equal("inProgress", Quests.GetStatus("p_during"));
+			Assert.Equal(2, Quests.GetNumberOfQuestsInProgress());	// p_during, listed after the quest just begun, is counted once
 			Assert.Equal("notStarted", Quests.GetStatus("p_dev"));
 		});
 	}
