@@ -185,9 +185,7 @@ public class DialogueBubble : MonoBehaviour
 		// Nothing to tween. Finish immediately.
 		if( _activeTweens == 0 )
 		{
-			// This calls the text fade directly instead of OnTweenComplete, so a collapse with no
-			// size change never reaches OnCollapseComplete.
-			OnTextResizeComplete();	
+			OnTweenComplete();
 		}
 	}
 	
@@ -270,11 +268,10 @@ public class DialogueBubble : MonoBehaviour
 		// can't tap when transitioning between states
 		if( _isTransitioning == false )
 		{
-			// Assumes the quest has a current step; a null step throws when the bubble is
-			// collapsed or text is shown.
-			Quest.QuestStep step = QuestManager.GetInstance().GetCurrentStep(_questId);
+			// A bubble with no quest or no current step has no line to show.
+			Quest.QuestStep step = string.IsNullOrEmpty( _questId ) ? null : QuestManager.GetInstance().GetCurrentStep(_questId);
 			Camera.main.GetComponent<CameraController>().TargetUnlock();
-			if( mode == Mode.COLLAPSED )
+			if( mode == Mode.COLLAPSED && step != null )
 			{
 				ShowLine( step.value, step.strMod );
 			}
