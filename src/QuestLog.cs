@@ -293,7 +293,6 @@ public class QuestLog : MonoBehaviour
 			        GameState.GetInstance().questProgress[questId].count.Length > index)
 			{
 				int activityTotal = GameState.GetInstance().questProgress[questId].count[index];
-				// Once the total reaches the target, no text is set and the label shows empty.
 				if(activityTotal < requirement.intMod)
 				{
 					// Plural.
@@ -303,6 +302,12 @@ public class QuestLog : MonoBehaviour
 					                         requirement.intMod.ToString(),
 					                         activityTotal.ToString());
 					SetCheckmark(oTaskIcons[index], false);
+				}
+				else
+				{
+					// Reached: shown as the full count with a checkmark.
+					taskText = string.Format(Localization.Get("STR_QUEST_TASK_COMPLETE_N_ACTIVITY"), Localization.Get(adef.displayName), requirement.intMod.ToString(), requirement.intMod.ToString());
+					SetCheckmark(oTaskIcons[index], true);
 				}
 			}
 		}
@@ -350,6 +355,12 @@ public class QuestLog : MonoBehaviour
 					    requirement.intMod.ToString(),
 						itemTotal.ToString());
 					SetCheckmark(oTaskIcons[index], false);
+				}
+				else
+				{
+					// Reached: shown as the full count with a checkmark.
+					taskText = string.Format(Localization.Get("STR_QUEST_TASK_GET_N_ITEM"), Localization.Get(itemName), requirement.intMod.ToString(), requirement.intMod.ToString());
+					SetCheckmark(oTaskIcons[index], true);
 				}
 			}
 		}
