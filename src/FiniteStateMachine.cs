@@ -153,18 +153,18 @@ public class FiniteStateMachine<EnumType> : MonoBehaviour
 		}
 		
 		//Configure Delegates
-		state.StartState = ConfigureDelegate<Func<IEnumerator>>(stateObj, "Start", DoNothingCoroutine);
-		state.UpdateState = ConfigureDelegate<Action>(stateObj, "Update", DoNothing);
-		state.EndState = ConfigureDelegate<Func<IEnumerator>>(stateObj, "End", DoNothingCoroutine);
+		state.StartState = ConfigureDelegate<Func<IEnumerator>>(stateVal, stateObj, "Start", DoNothingCoroutine);
+		state.UpdateState = ConfigureDelegate<Action>(stateVal, stateObj, "Update", DoNothing);
+		state.EndState = ConfigureDelegate<Func<IEnumerator>>(stateVal, stateObj, "End", DoNothingCoroutine);
 	}
 	
-	private T ConfigureDelegate<T>(System.Object stateObj, string methodRoot, T Default) where T : class
+	private T ConfigureDelegate<T>(EnumType stateVal, System.Object stateObj, string methodRoot, T Default) where T : class
 	{
 		//State vs Global State
 		BindingFlags flags = BindingFlags.InvokeMethod | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 		// With the machine itself as the owner, names are prefixed by state, such as IDLE_Start;
 		// another object uses StartState, UpdateState and EndState.
-		string methodName = stateObj == this ? currentState.ToString() + "_" + methodRoot : methodRoot + "State";
+		string methodName = stateObj == this ? stateVal.ToString() + "_" + methodRoot : methodRoot + "State";
 		
 		//Bind Start Coroutine
 		MethodInfo info = stateObj.GetType().GetMethod(methodName, flags);

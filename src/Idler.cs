@@ -42,6 +42,7 @@ public class Idler : StateMachineBehaviour
 					animator.SetTrigger( "switchIdle0" + (i+1) );
 					
 					_switchPending = true;
+					break;
 				}
 			}
 		}

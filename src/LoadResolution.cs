@@ -55,7 +55,8 @@ public class LoadResolution : MonoBehaviour
 		fullPath = path.TrimStart('/');
 		fullPath = fullPath.TrimEnd('/');
 		
-		// For example, "/UI/bg/" with resolution "hd" and file "sky" gives "UI/bg/HD/sky".
-		return fullPath + "/" + Device.Resolution.ToUpper() + "/" + file;
+		// For example, "/UI/bg/" with resolution "hd" and file "sky" gives "UI/bg/HD/sky", and an
+		// empty path gives "HD/sky".
+		return (fullPath + "/" + Device.Resolution.ToUpper() + "/" + file).TrimStart('/');
 	}
 }
