@@ -18,8 +18,7 @@ public class BuyConfirm : MonoBehaviour
 	public UILabel		oBonusAmount;
 
 	/// <summary>
-	/// The callback always gets _success, which is never changed from true, whether the player
-	/// bought the item or backed out.
+	/// The callback gets _success: true once the item is bought, false when the player backs out.
 	/// </summary>
 	public delegate void BuyConfirmCallback(bool success);
 	private BuyConfirmCallback Callback;
@@ -175,6 +174,7 @@ public class BuyConfirm : MonoBehaviour
 
 	private void ActionBack()
 	{
+		_success = false;
 		TransitionOutFinished();
 	}
 

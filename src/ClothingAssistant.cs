@@ -24,6 +24,10 @@ public class ClothingAssistant : MonoBehaviour
 	/// before every request is sent.
 	/// </summary>
 	private int requestsInProgress = 0;
+	/// <summary>
+	/// Counts the passes; loads started by an earlier pass are dropped when they finish.
+	/// </summary>
+	private int requestPass = 0;
     private RequestCallback requestCallback;
 	private string tailHiddenBy = null;
 	private string earsHiddenBy = null;
@@ -191,6 +195,8 @@ public class ClothingAssistant : MonoBehaviour
         updatedSet = false;
 		requestFailed = false;
 		requestsInProgress = 0;
+		requestPass += 1;
+		int pass = requestPass;
 		requestCallback = callback;
         _allowUnderwear = allowUnderwear;
 
@@ -208,8 +214,8 @@ public class ClothingAssistant : MonoBehaviour
 			if (entry.Value.file != null && entry.Value.file != String.Empty) {
 				requestsInProgress += 1;
 				BundleManager.GetInstance().RequestAsync(entry.Value.file, typeof(Sprite),
-				                                         new BundleManager.RequestSuccess(SocketSuccess),
-				                                         new BundleManager.RequestFailure(SocketFailure),
+				                                         (id, bundle, file, asset) => SocketSuccess(pass, bundle, file, asset),
+				                                         (id, bundle, file, error) => SocketFailure(pass, bundle, file, error),
 				                                         false, false);
 			}
 		}
@@ -224,8 +230,13 @@ public class ClothingAssistant : MonoBehaviour
 		}
 	}
 	
-	private void SocketSuccess(int id, string bundle, string file, UnityEngine.Object asset)
+	private void SocketSuccess(int pass, string bundle, string file, UnityEngine.Object asset)
 	{
+		if (pass != requestPass)
+		{
+			return;
+		}
+
 		string foundBundle = bundle + "/" + file;
 		string[] keys = _sockets.Keys.ToArray ();
 		for (int i = 0; i < keys.Length; ++i)
@@ -243,8 +254,13 @@ public class ClothingAssistant : MonoBehaviour
 		FinalizeRequest(true);
 	}
 	
-	private void SocketFailure(int id, string bundle, string file, string error)
+	private void SocketFailure(int pass, string bundle, string file, string error)
 	{
+		if (pass != requestPass)
+		{
+			return;
+		}
+
 		Debug.LogError("Unable to load item " + file + " with error " + error);
 		
 		FinalizeRequest(false);

@@ -70,6 +70,7 @@ public class FriendInfo : MonoBehaviour
       else
       {
         oAttributeSprite.gameObject.SetActive(false);
+        oGiftSprite.gameObject.SetActive(_giftCount > 0);
       }
     }
   }
@@ -97,6 +98,7 @@ public class FriendInfo : MonoBehaviour
       else
       {
         oGiftSprite.gameObject.SetActive(false);
+        oAttributeSprite.gameObject.SetActive(!string.IsNullOrEmpty(_bestAttribute));
       }
     }
   }

@@ -90,10 +90,9 @@ public class ScreenFriends : ScreenBase
 
         _giftRechargeTime = GameSettings.GetInstance().giftRechargeTime;
 
-        // Integer division; with maxAllies 10 and 4 per page this gives 1, so only pages 0 and 1
-        // are reachable and allies beyond index 7 never show.
-        _lastPage       = GameSettings.GetInstance().maxAllies / _ALLIES_PER_PAGE - 1;
-        // Keeps at least one page when maxAllies is under 4.
+        // Rounded up; with maxAllies 10 and 4 per page this gives 2, so pages 0 to 2 hold all ten.
+        _lastPage       = (GameSettings.GetInstance().maxAllies + _ALLIES_PER_PAGE - 1) / _ALLIES_PER_PAGE - 1;
+        // Keeps one page when maxAllies is 0.
         _lastPage       = Mathf.Max( 0, _lastPage );
         
         // Locked until Update sees the cooldown expired with the send state Ready.
@@ -194,9 +193,8 @@ public class ScreenFriends : ScreenBase
         {
             // Left should be hidden
             oPrevious.gameObject.SetActive(false);
-            // When _lastPage is 0 this branch also shows Next on the only page; ActionNext then
-            // doesn't advance.
-            oNext.gameObject.SetActive(true);
+            // Hidden too when this is the only page.
+            oNext.gameObject.SetActive(_lastPage > 0);
 
         }
         else if (_page == _lastPage)
@@ -430,11 +428,6 @@ public class ScreenFriends : ScreenBase
         //remove last "&"
         str = str.TrimEnd( '&' );
 
-        // Local counters and analytics are credited before the server replies, so they count
-        // failed sends too.
-        GameState.GetInstance().creditGiftsSent(_allyList.Count);
-        FlurryListener.onGiftSent(_allyList.Count);
-
         //sending the request to the server.
         HTTPRequest request = RequestSigner.createHTTPRequest(HTTPMethods.Post, "/api/v2/gifts", str, JsonConvert.SerializeObject( dict ), OnSendGifts);
         request.Send();
@@ -467,6 +460,9 @@ public class ScreenFriends : ScreenBase
             // store the time at which the gift send request happened to start a timer
             _lastSend = GameState.GetInstance().Now;
             GameState.GetInstance().lastGiftSend = _lastSend.ToString();
+            // Local counters and analytics are credited only once the server took the gifts.
+            GameState.GetInstance().creditGiftsSent(_allyList.Count);
+            FlurryListener.onGiftSent(_allyList.Count);
 
             // Additional protection against dead screens
             if( _instanceExists )

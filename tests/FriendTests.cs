@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -137,6 +138,36 @@ public class FriendTests : PlayTest
 		Assert.Null(Program.Find("GenPop/Yes"));
 		Assert.Equal(UIController.State.InAddFriend, UI.currentState);
 		Assert.Equal(2, State.GetAllies().Count);
+	}
+
+	[Fact]
+	public void ALimitOfTenAllies_GivesThreePages_TheLastWithTheNinthAllyAndTheAddSlot()
+	{
+		WithOwnServer((server, cdn) =>
+		{
+			string settings = Path.Combine(cdn, "bundles", "economy", "Settings.json");
+			File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"maxAllies\": 20", "\"maxAllies\": 10"));
+			ToMainMenu();
+			for (int i = 2; i <= 9; i++)
+			{
+				Assert.True(State.AddAlly("game" + i, "code" + i));
+			}
+			ToFriends();
+			try
+			{
+				Assert.Equal("1 / 3", Text("Friends/PageNumber"));
+				Tap("Friends/Next");
+				Tap("Friends/Next");
+				Assert.Equal("3 / 3", Text("Friends/PageNumber"));
+				Assert.Equal("code9", Text("Friend1/FriendPanel/LabelID"));
+				Assert.NotNull(Program.Find("Friend2/NoFriendPanel/AddButton"));
+				Assert.Null(Program.Find("Friends/Next"));
+			}
+			finally
+			{
+				typeof(ScreenFriends).GetField("_page", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);	// the screen opens again on its first page
+			}
+		});
 	}
 
 	[Fact]

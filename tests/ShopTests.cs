@@ -145,6 +145,14 @@ public class ShopTests : PlayTest
 		Assert.Equal(218, Count("Inv_GrindCurrency"));
 		Assert.Equal(1, Count("BlouseYellow"));
 		Assert.Equal("DefaultTop", Worn("socketBodyTop"));
+
+		var answers = new List<bool>();
+		UI.LoadBuyConfirm("GlassesRound", 100, "Inv_GrindCurrency", ClothingManager.GetInstance().GetClothingDataForItem("GlassesRound"), answers.Add);
+		Engine.Step();
+		Tap("BuyConfirm/Container/Back");
+		Assert.Equal(new[] { false }, answers);	// backing out tells the caller nothing was bought
+		Assert.Equal(218, Count("Inv_GrindCurrency"));
+		Assert.Equal(0, Count("GlassesRound"));
 	}
 
 	[Fact]
