@@ -138,8 +138,8 @@ public class ClothingManager : BaseManager
 	{
 		Debug.LogError("ClothingManager: CRITICAL: unable to load definitions with error " + error);
 		
-		// Initialization completes even on failure. _data then stays null, and ContainsItem or
-		// GetEnumerator will throw.
+		// Initialization completes even on failure. _data then stays null, and GetEnumerator will
+		// throw.
 		ReadyToComplete();
 	}
 	
@@ -193,6 +193,6 @@ public class ClothingManager : BaseManager
 
 	public bool ContainsItem( string item )
 	{
-		return _data.ContainsKey(item);
+		return _data != null && _data.ContainsKey(item);
 	}
 }

@@ -153,7 +153,7 @@ public class GenPop : MonoBehaviour
     /// </summary>
     void ActionBack()
     {
-        if (_numButtons > 1)
+        if (oNo.gameObject.activeSelf)
         {
             ActionNo();
         }

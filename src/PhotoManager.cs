@@ -229,11 +229,11 @@ public class PhotoManager : BaseManager {
 						Kitty.Equip( outfits[i] );
 					}
 				}
-
-				// Counted only when clothing is requested; FinalizeKitty releases it.
-				requestsInProgress++;
-				Kitty.RequestClothingSetAsync( FinalizeKitty );
 			}
+
+			// Counted for every photo, with or without saved clothing; FinalizeKitty releases it.
+			requestsInProgress++;
+			Kitty.RequestClothingSetAsync( FinalizeKitty );
 
 
 

@@ -1002,12 +1002,12 @@ public class RoomManager : BaseManager
 		if (definition != null) 
 		{
 			Vector3 scale = definition.scale;
+			// Each axis has a floor of 20 × 6 × 4 (x, y, z), applied before the stock override.
+			EnforceMinimumSize(ref scale);		
 			if (definition.stock != null) // amtrack, so forcing narrow
 			{
 				scale.x = 16.0f;
 			}
-			// Each axis has a floor of 20 × 6 × 4 (x, y, z), applied after the stock override.
-			EnforceMinimumSize(ref scale);		
 
 			float x = scale.x;
 			float y = scale.y;

@@ -87,9 +87,8 @@ public class ScreenCredits  : ScreenBase
 
         _autoScrollStart = Time.time;
 
-        // AdjustY adds to the current position, so passing _startY offsets by that amount before
-        // clamping; it resets the position only when _startY is zero or the result clamps.
-        AdjustY(_startY);
+        // AdjustY adds to the current position, so the difference moves the label back to _startY.
+        AdjustY(_startY - oText.transform.localPosition.y);
     }
 
     // Event Actions

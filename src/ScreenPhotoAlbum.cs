@@ -313,7 +313,7 @@ public class ScreenPhotoAlbum : ScreenBase
 		
 		// With 12 per page, index 13 gives page 1.
 		int result = index / PhotosPerPage;
-		if (result >= _numPages)
+		if (index >= PhotoManager.GetInstance().GetNumberOfPhotos())
 		{
 			result = 0;
 			PhotoToPop = null;

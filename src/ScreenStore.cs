@@ -248,13 +248,13 @@ public class ScreenStore : ScreenBase
 				break;
 		}
 		
+		_currentTab = tab;
+		
 		// Check if ad is available now for this tab
 		CheckForAd();
 		
 		// Setup tab's look and feel
 		oTitle.text = Localization.Get(title);
-		
-		_currentTab = tab;
 	}
 	
 	private void SetMtxIdentifiers()
