@@ -306,7 +306,11 @@ public class QuestLog : MonoBehaviour
 				else
 				{
 					// Reached: shown as the full count with a checkmark.
-					taskText = string.Format(Localization.Get("STR_QUEST_TASK_COMPLETE_N_ACTIVITY"), Localization.Get(adef.displayName), requirement.intMod.ToString(), requirement.intMod.ToString());
+					string format = Localization.Get("STR_QUEST_TASK_COMPLETE_N_ACTIVITY");
+					taskText = string.Format(format,
+					                         Localization.Get(adef.displayName),
+					                         requirement.intMod.ToString(),
+					                         requirement.intMod.ToString());
 					SetCheckmark(oTaskIcons[index], true);
 				}
 			}
@@ -359,7 +363,11 @@ public class QuestLog : MonoBehaviour
 				else
 				{
 					// Reached: shown as the full count with a checkmark.
-					taskText = string.Format(Localization.Get("STR_QUEST_TASK_GET_N_ITEM"), Localization.Get(itemName), requirement.intMod.ToString(), requirement.intMod.ToString());
+					string format = Localization.Get("STR_QUEST_TASK_GET_N_ITEM");
+					taskText = string.Format(format, 
+						Localization.Get(itemName),
+					    requirement.intMod.ToString(),
+						requirement.intMod.ToString());
 					SetCheckmark(oTaskIcons[index], true);
 				}
 			}
