@@ -142,7 +142,7 @@ public class QuestLog : MonoBehaviour
 			Quest.QuestStep step = QuestManager.GetInstance().GetCurrentStep(questId);
 			if(step != null)
 			{
-				int taskTusk = 0;
+				int tasksHeight = 0;
 				if(step.tasks != null && step.tasks.Length > 0)
 				{
 					int taskCount = step.tasks.Length;
@@ -160,14 +160,14 @@ public class QuestLog : MonoBehaviour
 						vOffset = oTaskLabels[i].height - _FONT_HEIGHT;
 						
 						// Adjust height.
-						taskTusk += oTaskLabels[i].height + _MARGIN;
+						tasksHeight += oTaskLabels[i].height + _MARGIN;
 					}
 				}
 				
 				UIWidget widget = gameObject.GetComponent<UIWidget>();
 				// The title's distance from the top is counted twice, so the same margin is left
 				// above and below the content.
-				widget.height = oTitle.height + (-2 * (int)oTitle.transform.localPosition.y) + taskTusk;
+				widget.height = oTitle.height + (-2 * (int)oTitle.transform.localPosition.y) + tasksHeight;
 			}
 		}
 		else
