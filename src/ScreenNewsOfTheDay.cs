@@ -24,14 +24,14 @@ public class ScreenNewsOfTheDay : ScreenBase {
             // Pixel-perfect sizing is applied first and then replaced by the given size.
             oTexture.MakePixelPerfect();
 
-            Vector2 tmp = NewsOfTheDayManager.GetInstance().ImageOrigin;
-            oTexture.transform.localPosition = new Vector3(tmp.x, tmp.y);
+            Vector2 origin = NewsOfTheDayManager.GetInstance().ImageOrigin;
+            oTexture.transform.localPosition = new Vector3(origin.x, origin.y);
 
-            Vector2 tmp2 = NewsOfTheDayManager.GetInstance().ImageSize;
+            Vector2 size = NewsOfTheDayManager.GetInstance().ImageSize;
 
             // These numbers must be whole numbers or MakePixelPerfect will fail on them.
-            oTexture.width = (int)tmp2.x;
-            oTexture.height = (int)tmp2.y;
+            oTexture.width = (int)size.x;
+            oTexture.height = (int)size.y;
         } else {
             oTexture.gameObject.SetActive(false);
         }
