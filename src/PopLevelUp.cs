@@ -93,8 +93,8 @@ public class PopLevelUp : MonoBehaviour
 		
 		if (!string.IsNullOrEmpty(textureName))
 		{
-			string adjustedTextureName = "UI/Textures/" + Device.Resolution.ToUpper() + "/";
-			Texture2D texture = Resources.Load<Texture2D>(adjustedTextureName + textureName);
+			string folder = "UI/Textures/" + Device.Resolution.ToUpper() + "/";
+			Texture2D texture = Resources.Load<Texture2D>(folder + textureName);
 			oTexture.mainTexture = texture;
 			oTexture.gameObject.SetActive(true);
 			oRays1.gameObject.SetActive(true);
