@@ -109,7 +109,6 @@ public class URLManager
 	/// <returns>The AWS signer.</returns>
 	public static AWSSigner GetAWSSigner()
     {
-        AWSSigner temp = new AWSSigner(GetAWSAccessKey(), GetAWSSecretKey());
-        return temp;
+        return new AWSSigner(GetAWSAccessKey(), GetAWSSecretKey());
     }
 }
