@@ -16,8 +16,8 @@ public class Actions
     /// </summary>
     static RewardDistribution [] _rewards = new RewardDistribution [] {
         new RewardDistribution () { rewardID = null,  weight = 50},
-        new RewardDistribution () { rewardID = "Inv_Energy",  weight = 10},
-        new RewardDistribution () { rewardID = "Inv_GrindCurrency",  weight = 40},
+        new RewardDistribution () { rewardID = "Inv_Energy",  weight = energyWeight},
+        new RewardDistribution () { rewardID = "Inv_GrindCurrency",  weight = currencyWeight},
     };
 
     /// <summary>
