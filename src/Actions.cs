@@ -76,7 +76,7 @@ public class Actions
             level = Mathf.Clamp(level, 0, units.Length - 1);
 
             // Float division keeps the fraction: currency 100 and units 30 give 100/30*5 = 16.
-            int currencyAmount = (int)((float)currencys[level]/(float)units[level] * 2.5f * 2.0f);
+            int currencyAmount = (int)((float)currencys[level]/units[level] * 2.5f * 2.0f);
             reward = new TapReward("Inv_GrindCurrency", 1, currencyAmount);
         }
         else if (rewardID == "Inv_Energy")
@@ -135,7 +135,7 @@ public class Actions
         if (rewardID == "Inv_GrindCurrency")
         {
             // Float division, as GetActionReward: 100/30 times 4 gives 13.
-            int currencyAmount = (int)((float)currencys[0]/(float)units[0] * 2 * 2.0f);
+            int currencyAmount = (int)((float)currencys[0]/units[0] * 2 * 2.0f);
             reward = new TapReward("Inv_GrindCurrency", 1, currencyAmount);
             
         }
