@@ -83,10 +83,10 @@ public class MTXManager : BaseManager
 	/// </summary>
 	public MTXManager.SaleDef GetCurrentSaleInfo(string item)
 	{
-		DateTime dateTime = DateTime.MinValue;
-		DateTime dateTime2 = DateTime.MaxValue;
+		DateTime bestStart = DateTime.MinValue;
+		DateTime bestEnd = DateTime.MaxValue;
 		MTXManager.SaleDef result = null;
-		int num = -1;
+		int bestScore = -1;
 		if (string.IsNullOrEmpty(item))
 		{
 			return null;
@@ -107,69 +107,67 @@ public class MTXManager : BaseManager
 			MTXManager.SaleDef saleDef = saleList.sales[i];
 			if (saleDef.active)
 			{
-				DateTime minValue = DateTime.MinValue;
-				DateTime maxValue = DateTime.MaxValue;
-				Utils.ParseDateTime(saleDef.startDate, out minValue, DateTime.MinValue);
-				Utils.ParseDateTime(saleDef.endDate, out maxValue, DateTime.MaxValue);
-				if (GameState.GetInstance().Now >= minValue && GameState.GetInstance().Now <= maxValue)
+				DateTime start = DateTime.MinValue;
+				DateTime end = DateTime.MaxValue;
+				Utils.ParseDateTime(saleDef.startDate, out start, DateTime.MinValue);
+				Utils.ParseDateTime(saleDef.endDate, out end, DateTime.MaxValue);
+				if (GameState.GetInstance().Now >= start && GameState.GetInstance().Now <= end)
 				{
-					int num2 = 0;
-					if (minValue != DateTime.MinValue)
+					int score = 0;
+					if (start != DateTime.MinValue)
 					{
-						num2++;
+						score++;
 					}
-					if (maxValue != DateTime.MaxValue)
+					if (end != DateTime.MaxValue)
 					{
-						num2 += 2;
+						score += 2;
 					}
 					// Ties keep the first open sale, prefer the earliest end for end-only sales,
 					// the latest start for start-only sales, and the earliest end for fully
 					// bounded sales.
-					if (num2 > num)
+					if (score > bestScore)
 					{
-						dateTime = minValue;
-						dateTime2 = maxValue;
-						num = num2;
+						bestStart = start;
+						bestEnd = end;
+						bestScore = score;
 						result = saleDef;
 					}
-					else if (num2 == num)
+					else if (score == bestScore)
 					{
-						if (num2 == 0)
+						if (score == 0)
 						{
 							continue;
 						}
-						if (num2 == 2)
+						if (score == 2)
 						{
-							int num3 = maxValue.CompareTo(dateTime2);
-							if (num3 < 0)
+							if (end.CompareTo(bestEnd) < 0)
 							{
-								dateTime2 = maxValue;
+								bestEnd = end;
 								result = saleDef;
 							}
 						}
-						else if (num2 == 1)
+						else if (score == 1)
 						{
-							int num4 = minValue.CompareTo(dateTime);
-							if (num4 > 0)
+							if (start.CompareTo(bestStart) > 0)
 							{
-								dateTime = minValue;
+								bestStart = start;
 								result = saleDef;
 							}
 						}
 						else
 						{
-							int num5 = minValue.CompareTo(dateTime);
-							int num6 = maxValue.CompareTo(dateTime2);
-							if (num5 > 0 && num6 < 0)
+							int startOrder = start.CompareTo(bestStart);
+							int endOrder = end.CompareTo(bestEnd);
+							if (startOrder > 0 && endOrder < 0)
 							{
-								dateTime = minValue;
-								dateTime2 = maxValue;
+								bestStart = start;
+								bestEnd = end;
 								result = saleDef;
 							}
-							else if (num6 < 0)
+							else if (endOrder < 0)
 							{
-								dateTime = minValue;
-								dateTime2 = maxValue;
+								bestStart = start;
+								bestEnd = end;
 								result = saleDef;
 							}
 						}
