@@ -188,19 +188,19 @@ public class MTXManager : BaseManager
 		MTXManager.SaleDef currentSaleInfo = this.GetCurrentSaleInfo(mtxItem);
 		if (currentSaleInfo != null && currentSaleInfo.active)
 		{
-			DateTime minValue = DateTime.MinValue;
-			DateTime maxValue = DateTime.MaxValue;
-			Utils.ParseDateTime(currentSaleInfo.startDate, out minValue, DateTime.MinValue);
-			Utils.ParseDateTime(currentSaleInfo.endDate, out maxValue, DateTime.MaxValue);
-			if (minValue == DateTime.MinValue || GameState.GetInstance().Now >= minValue)
+			DateTime start = DateTime.MinValue;
+			DateTime end = DateTime.MaxValue;
+			Utils.ParseDateTime(currentSaleInfo.startDate, out start, DateTime.MinValue);
+			Utils.ParseDateTime(currentSaleInfo.endDate, out end, DateTime.MaxValue);
+			if (start == DateTime.MinValue || GameState.GetInstance().Now >= start)
 			{
 				if (currentSaleInfo.percentOff > 0)
 				{
 					result = string.Format(Localization.Get("STR_PERCENT_OFF"), currentSaleInfo.percentOff);
 				}
-				if (maxValue != DateTime.MaxValue && GameState.GetInstance().Now < maxValue)
+				if (end != DateTime.MaxValue && GameState.GetInstance().Now < end)
 				{
-					TimeSpan timeSpan = maxValue - GameState.GetInstance().Now;
+					TimeSpan timeSpan = end - GameState.GetInstance().Now;
 					// With no percent off, the limited-time label replaces the text, so the time
 					// is never appended to null.
 					if (currentSaleInfo.percentOff == 0)
@@ -217,7 +217,7 @@ public class MTXManager : BaseManager
 					}
 					result += Utils.FormatTime(timeSpan.TotalSeconds, false);
 				}
-				else if (maxValue != DateTime.MaxValue && GameState.GetInstance().Now >= maxValue)
+				else if (end != DateTime.MaxValue && GameState.GetInstance().Now >= end)
 				{
 					result = null;
 				}
