@@ -234,8 +234,7 @@ public class MTXManager : BaseManager
 	{
 		if (this._mtx != null && this._mtx.sales.ContainsKey(item) && this._mtx.sales[item].limitedTimeOnly)
 		{
-			MTXManager.SaleDef currentSaleInfo = this.GetCurrentSaleInfo(item);
-			return !(currentSaleInfo == null);
+			return this.GetCurrentSaleInfo(item) != null;
 		}
 		return true;
 	}
