@@ -494,7 +494,7 @@ public class UIController : FiniteStateMachine<UIController.State>
 				}
 			}
 			waitForAsync++;
-			script.RequestClothingSetAsync(Dummy, false);
+			script.RequestClothingSetAsync(ClothingLoadedCallback, false);
 		}
 
 		string roomLoaded = RoomManager.GetInstance().CurrentRoom;
@@ -514,7 +514,7 @@ public class UIController : FiniteStateMachine<UIController.State>
 	/// <summary>
 	/// Clothing set callback; its only job is to release one count of waitForAsync.
 	/// </summary>
-	private void Dummy(bool success, bool updatedSet)
+	private void ClothingLoadedCallback(bool success, bool updatedSet)
 	{
 		waitForAsync--;
 	}
