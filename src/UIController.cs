@@ -159,19 +159,19 @@ public class UIController : FiniteStateMachine<UIController.State>
 		base.Start();
 		UICamera.onCustomInput = myCustomInput;
 
-		GameObject tips = GameObject.Find("Tips");
-		Tips = tips.GetComponent<UILabel>();
+		GameObject found = GameObject.Find("Tips");
+		Tips = found.GetComponent<UILabel>();
 		Tips.gameObject.SetActive(false);
 		
-		tips = GameObject.Find("Main Camera");
-		_gameCamera = tips.GetComponent<Camera>();
+		found = GameObject.Find("Main Camera");
+		_gameCamera = found.GetComponent<Camera>();
 		if(_gameCamera == null)
 		{
 			Debug.LogError("Cannot find the game camera!");
 		}
 		
-		tips = GameObject.Find("UI Camera");
-		_UICamera = tips.GetComponent<UICamera>();
+		found = GameObject.Find("UI Camera");
+		_UICamera = found.GetComponent<UICamera>();
 		if(_UICamera == null)
 		{
 			Debug.LogError("Cannot find the UI camera!");
