@@ -1692,14 +1692,13 @@ public class UIController : FiniteStateMachine<UIController.State>
     }
    
 	// This is just the reverse order of above
-    public Vector3 TransformUICameraPositionToGameCameraPosition(Vector3 screenPos)
+    public Vector3 TransformUICameraPositionToGameCameraPosition(Vector3 uiPos)
     {
         if (_gameCamera != null && _UICamera != null)
         {
-            // The parameter is a UI-camera world position, despite its name; it is converted to
-            // screen space first.
-            Vector3 worldPos = (_UICamera.GetComponent<Camera>()).WorldToScreenPoint(screenPos);
-            return (_gameCamera.ScreenToWorldPoint(worldPos));
+            // The parameter is a UI-camera world position; it is converted to screen space first.
+            Vector3 screenPos = (_UICamera.GetComponent<Camera>()).WorldToScreenPoint(uiPos);
+            return (_gameCamera.ScreenToWorldPoint(screenPos));
         }
 
         return Vector3.zero;
