@@ -41,17 +41,17 @@ public class Kibble : MonoBehaviour
 		get { return _zPos; }
 	}
 	
-	private int _sortLayer = -1;
+	private int _sortOrder = -1;
 	
 	/// <summary>
 	/// Shared counter gives each new instance a distinct sortingOrder. It is assigned once, so pool
 	/// reuse keeps it.
 	/// </summary>
-	private static int _curSortLayer = 0;
+	private static int _nextSortOrder = 0;
 
 	void Awake()
 	{
-		AssignSortLayer();
+		AssignSortOrder();
 	}
 	
 	void OnEnable()
@@ -64,12 +64,12 @@ public class Kibble : MonoBehaviour
 		RoomManager.roomChangedEvent -= OnRoomChanged;
 	}
 	
-	void AssignSortLayer()
+	void AssignSortOrder()
 	{
-		if (_sortLayer == -1) // Dynamically assign the sorting layer
+		if (_sortOrder == -1) // Dynamically assign the sorting order
 		{
-			_sortLayer = _curSortLayer++;
-			GetComponentInChildren<SpriteRenderer>().sortingOrder = _sortLayer;
+			_sortOrder = _nextSortOrder++;
+			GetComponentInChildren<SpriteRenderer>().sortingOrder = _sortOrder;
 		}
 	}
 	
