@@ -74,7 +74,7 @@ public class ObjectPool : MonoBehaviour {
 
             for (int n = 0; n < bufferAmount; n++)
             {
-                GameObject newObj = Instantiate(objectPrefab) as GameObject;
+                GameObject newObj = Instantiate(objectPrefab);
 				// Copies are renamed to the prefab name because pool lookups match by name, and
 				// Instantiate would add "(Clone)".
 				newObj.name = objectPrefab.name;
@@ -115,7 +115,7 @@ public class ObjectPool : MonoBehaviour {
                 }
                 else if (!onlyPooled)
                 {
-                    GameObject go = Instantiate(prefab) as GameObject;
+                    GameObject go = Instantiate(prefab);
                     go.name = prefab.name;
 				    DontDestroyOnLoad(go);
                     return go;
