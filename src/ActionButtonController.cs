@@ -29,15 +29,13 @@ public class ActionButtonController : MonoBehaviour {
 	}
 
 	public void DisplayActionButton(Vector3 pos, int actionIndex) {
-		GameObject obj = null;
-
 		if (_actions.ContainsKey(actionIndex)) { 
 			return;
 		}
-		obj = ObjectPool.GetInstance().GetObjectForType("ActionButton", false);
-		ActionButton y = obj.GetComponent<ActionButton>();
-		y.SetActionData(pos, actionIndex);
-		_actions.Add(actionIndex, y);
+		GameObject obj = ObjectPool.GetInstance().GetObjectForType("ActionButton", false);
+		ActionButton button = obj.GetComponent<ActionButton>();
+		button.SetActionData(pos, actionIndex);
+		_actions.Add(actionIndex, button);
 	}
 
 	public void PoolActionButton(int index) {
