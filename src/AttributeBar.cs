@@ -75,10 +75,8 @@ public class AttributeBar : MonoBehaviour
     RefreshProgress(InventoryManager.GetInstance().GetItemCount(_attribute));
   }
 
-  private void RefreshProgress(int xp)
+  private void RefreshProgress(int currentXp)
   {
-    int currentXp = xp;
-
     // Rows with zero XP are hidden rather than drawn at level 0.
     if(ShouldListAttribute(currentXp))
     {
@@ -148,7 +146,7 @@ public class AttributeBar : MonoBehaviour
     if(min != max)
     {
       // Example: xp 150 between min 100 and max 200 gives 0.5.
-      percentage = ((float)xp - (float)min) / ((float)max - (float)min);
+      percentage = ((float)xp - min) / ((float)max - min);
     }
 
     if(max > xp)
