@@ -68,9 +68,9 @@ public class CameraController : MonoBehaviour
 		// Set vector.z to required z depth distance we want in this case, 0 for looking forward along z axis
 		_rayCastVector.z = z;
 		Ray ray = _camera.ScreenPointToRay(screenPosition);
-		Plane group = new Plane( Vector3.forward, _rayCastVector );
+		Plane plane = new Plane( Vector3.forward, _rayCastVector );
 		float rayDistance;
-		group.Raycast(ray, out rayDistance );
+		plane.Raycast(ray, out rayDistance );
 		return ray.GetPoint(rayDistance);
 	}
 	
@@ -149,7 +149,7 @@ public class CameraController : MonoBehaviour
 		if (InputManager.GetInstance() != null && InputManager.GetInstance().Clicked)
 		{
 			// Handle HitDetection
-			CheckTouch((int)~(LayerMask.GetMask("NGUI")));
+			CheckTouch(~(LayerMask.GetMask("NGUI")));
 		}
 	}
 
@@ -212,9 +212,7 @@ public class CameraController : MonoBehaviour
 		}
 		
 		
-		Vector3 tempPos = _basePosition;
-		
-		_camera.transform.position = ClampCameraTargetPos(tempPos);
+		_camera.transform.position = ClampCameraTargetPos(_basePosition);
 	}
 	
 	public void TargetLock(GameObject target, Vector2 offset, float targetFov)
@@ -267,14 +265,12 @@ public class CameraController : MonoBehaviour
 		Ray ray = _camera.ScreenPointToRay(pos);
 		
 		// Rays reach only 100 units.
-		bool hittest = Physics.Raycast(ray, out hit, 100, mask);
-		
-		if (hittest)
+		if (Physics.Raycast(ray, out hit, 100, mask))
 		{
-			Clickable obj = hit.transform.gameObject.GetComponent<Clickable>();
-			if (obj != null)
+			Clickable clickable = hit.transform.gameObject.GetComponent<Clickable>();
+			if (clickable != null)
 			{
-				obj.ReceiveClick();
+				clickable.ReceiveClick();
 			}
 		}
 	}
