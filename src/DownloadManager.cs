@@ -157,8 +157,8 @@ public class DownloadManager : MonoBehaviour
 			foreach (string oldFile in deletes)
 			{
 				DebugLog("Delete (old) " + oldFile);
-				string url = URLManager.GetCachePathForSystemIO() + oldFile;
-				File.Delete(url);	// Just do it!
+				string oldPath = URLManager.GetCachePathForSystemIO() + oldFile;
+				File.Delete(oldPath);	// Just do it!
             }
 			
 			// Generate the manifest
@@ -167,15 +167,15 @@ public class DownloadManager : MonoBehaviour
 			// The old manifest is removed before it is rewritten from the local list.
 			DeleteLocalManifest(); // Manifest should not exist, we check for existance in General Download Control
 			
-			StreamWriter file = new StreamWriter(path);
-			foreach (string str in local)
+			StreamWriter manifest = new StreamWriter(path);
+			foreach (string localFile in local)
 			{
 				// Each file in the manifest is registered with the bundle manager in the same
 				// pass, so entries in memory match the manifest.
-				BundleManager.GetInstance().UpdateBundleInfo(str);
-				file.WriteLine("name: " + str);
+				BundleManager.GetInstance().UpdateBundleInfo(localFile);
+				manifest.WriteLine("name: " + localFile);
 			}
-			file.Close();
+			manifest.Close();
 			
 			if (File.Exists(path) == true)
 			{
@@ -194,8 +194,7 @@ public class DownloadManager : MonoBehaviour
 				BundleManager.SetCompleteSet();
 				
 				// Report the download duration
-				DateTime now = DateTime.Now;
-				TimeSpan duration = now.Subtract(start);
+				TimeSpan duration = DateTime.Now.Subtract(start);
 				FlurryListener.onDownloadComplete((int)duration.TotalSeconds);
 			}
 			else
