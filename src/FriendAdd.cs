@@ -12,8 +12,7 @@ public class FriendAdd : ScreenBase
 	// Use this for initialization
 	void Start()
 	{
-		UIInput.OnValidate OnValidate = MyValidate;
-		oUIInput.onValidate = OnValidate;
+		oUIInput.onValidate = MyValidate;
 	}
 	
 	// Update is called once per frame
