@@ -24,8 +24,6 @@ public class InventoryDefs
 	
 	public static InventoryDefs Load( string raw )
 	{
-		InventoryDefs outDefs = ResourceManager.DeserializeFromBuffer<InventoryDefs>( raw );
-		
-		return outDefs;
+		return ResourceManager.DeserializeFromBuffer<InventoryDefs>( raw );
 	}
 }
