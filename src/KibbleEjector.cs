@@ -48,8 +48,7 @@ public class KibbleEjector : MonoBehaviour
 			int amount = Random.Range( reward.rewardMin, reward.rewardMax + 1 );
 			
 			GameObject kibble = ObjectPool.GetInstance().GetObjectForType("Kibble");
-			Vector3 pos = this.transform.position;
-			kibble.GetComponent<Kibble>().Trigger(pos, reward.rewardID, Kibble.MEDIUM, amount);
+			kibble.GetComponent<Kibble>().Trigger(this.transform.position, reward.rewardID, Kibble.MEDIUM, amount);
 		}
 		
 		// A tap is spent even when no reward was available.
