@@ -38,8 +38,6 @@ public class KibbleManager : MonoBehaviour
 	/// </summary>
 	public KibbleDef GetDef( string type )
 	{
-		KibbleDef outDef = null;
-
 		for( int i = 0; i < supportedTypes.Length; i++ )
 		{
 			if( type == supportedTypes[i].type )
@@ -48,7 +46,7 @@ public class KibbleManager : MonoBehaviour
 			}
 		}
 		
-		return outDef;
+		return null;
 	}
 	
 	private static KibbleManager _instance;
