@@ -65,11 +65,9 @@ public class Mail : MonoBehaviour
                 _questProgress.status = "notStarted";
             }
 
-            string imageName = null;
-            
             Quest.QuestStep step = QuestManager.GetInstance().GetCurrentStep(_questID);
             // Assumes the current step exists; a null step would throw here.
-            imageName = step.character;
+            string imageName = step.character;
 
             if (!string.IsNullOrEmpty(imageName))
             {
