@@ -42,8 +42,6 @@ public class ObjectivePointer : MonoBehaviour
     Vector3 position = UIController.GetInstance().TransformGameCameraPositionToUICameraPosition(_worldPosition);
     transform.position = position + _offset;
 
-    Vector3 direction;
-
     UIWidget widget = UIController.GetInstance().GetHUD().GetComponent<UIWidget>();
     float halfScreenWidth = widget.width * 0.5f;
     float halfPointerWidth = oSpritePointer.width * 0.5f;
@@ -80,7 +78,7 @@ public class ObjectivePointer : MonoBehaviour
     }
     oDebugLabel.text = string.Empty;
 
-    direction = new Vector3(0, 0, -angle);
+    Vector3 direction = new Vector3(0, 0, -angle);
     oSpritePointer.transform.rotation = Quaternion.Euler(direction);
 
     // The bounce swings from -30 to +10 along the direction to the target, given amplitude 20.
