@@ -94,10 +94,10 @@ public class Paperdoll : MonoBehaviour {
 	/// </summary>
 	void Start()
 	{
-		Animator a = GetComponent<Animator>();
-		if (a != null)
+		Animator animator = GetComponent<Animator>();
+		if (animator != null)
 		{
-			a.speed = Random.Range (0.9f, 1.1f);
+			animator.speed = Random.Range (0.9f, 1.1f);
 		}
 	}
 
