@@ -330,7 +330,7 @@ public class PhotoManager : BaseManager {
 		// The wallpaper is tiled relative to a 256-pixel-wide texture: 5 × 256 / width. For
 		// example, width 512 gives 2.5 and width 128 gives 10.
 		float scale = 10.0f / 2.0f;
-		scale *= ( 256.0f / (float)Wallpaper.material.mainTexture.width );
+		scale *= ( 256.0f / Wallpaper.material.mainTexture.width );
 		Wallpaper.material.SetFloat( "_Scale", scale );
 	}
 
@@ -377,12 +377,12 @@ public class PhotoManager : BaseManager {
 	void SetCharacterInSlot( string character, GameObject prefab, GameObject target, string pose ) {
 		if( prefab != null ) {
 			// instantiate and set up the character slot!
-			GameObject character1 = GameObject.Instantiate( prefab );
-			character1.transform.parent = target.transform;
-			character1.transform.localPosition = Vector3.zero;
+			GameObject instance = GameObject.Instantiate( prefab );
+			instance.transform.parent = target.transform;
+			instance.transform.localPosition = Vector3.zero;
 
 			// OVERRIDE ANY SPRITE RENDERERS TO USE THE SPRITE LAYER OF THE TARGET CHARACTER SOCKET
-			SpriteRenderer[] sprites = character1.GetComponentsInChildren<SpriteRenderer>(true);
+			SpriteRenderer[] sprites = instance.GetComponentsInChildren<SpriteRenderer>(true);
 			for( int i = 0; i < sprites.Length; i++ ) {
 				// Each sprite takes its sorting layer from the socket's tag, so the socket's tag
 				// must name an existing sorting layer.
@@ -393,17 +393,17 @@ public class PhotoManager : BaseManager {
 			
 			// play the animation, if we have one, or stop playback if not
 			if( pose != null ) {
-				Animator characterAnim = character1.GetComponent<Animator>();
+				Animator characterAnim = instance.GetComponent<Animator>();
 				characterAnim.Play( pose );
 			}
 			else {
-				Animator characterAnim = character1.GetComponent<Animator>();
+				Animator characterAnim = instance.GetComponent<Animator>();
 				characterAnim.StartPlayback();
 				characterAnim.speed = 0.0f;
 			}
 
 			// now, check our scale values for any specific changes
-			SetScale( GetPhotoDefinition(nextPhoto), character1, character );
+			SetScale( GetPhotoDefinition(nextPhoto), instance, character );
 		}
 	}
 
