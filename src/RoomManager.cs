@@ -694,7 +694,7 @@ public class RoomManager : BaseManager
 	
 	void SetCharacterInSlot( string character, GameObject prefab, GameObject target, float maxDepth ) {
 		if ( prefab != null ) {
-			var npcObj = (GameObject)UnityEngine.Object.Instantiate( prefab );
+			var npcObj = UnityEngine.Object.Instantiate( prefab );
 			npcObj.transform.parent = target.transform;
 			SetCharacterTransform( npcObj, Vector3.zero, Vector3.zero, maxDepth );
 			
@@ -745,7 +745,7 @@ public class RoomManager : BaseManager
 			// Animated props are instantiated as children of a pooled "Prop" object. Color,
 			// sorting order and bundle keys are set only for sprite props.
 			if ( _propRequests[i].definition.animated ) {
-				var anim = (GameObject) UnityEngine.Object.Instantiate((GameObject)_propRequests[i].asset);
+				var anim = UnityEngine.Object.Instantiate((GameObject)_propRequests[i].asset);
 				
 				anim.transform.parent = prop.transform;
 			} else {
@@ -922,9 +922,8 @@ public class RoomManager : BaseManager
 		RoomDef room = rooms.GetDefinition( currentRoom );
 		
 		if(!String.IsNullOrEmpty(room.music)){
-			SoundManager.Music music = SoundManager.Music.NONE;
 			// The parse ignores case and throws if the name matches no SoundManager.Music value.
-			music = (SoundManager.Music)System.Enum.Parse(typeof( SoundManager.Music ), room.music, true);
+			SoundManager.Music music = (SoundManager.Music)System.Enum.Parse(typeof( SoundManager.Music ), room.music, true);
 			
 			if(music != SoundManager.Music.NONE){
 				SoundManager.PlayMusic(music);
@@ -1444,7 +1443,7 @@ public class RoomManager : BaseManager
 		// The sort order is ten steps per unit of depth, spaced 110 apart. For example, maxDepth 4
 		// and depth 1 gives (int)(3 × 10) × 110 = 3300. The cast happens before the multiply, so
 		// depth 3.95 gives (int)0.5 = 0.
-		return (int)( ( (float)maxDepth - (float)depth ) * scale ) * 110;
+		return (int)( ( maxDepth - depth ) * scale ) * 110;
 	}
 	
 	// returns position on map itself
