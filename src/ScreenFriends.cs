@@ -415,21 +415,21 @@ public class ScreenFriends : ScreenBase
     private void SendGifts()
     {
         // generating a list of the game ids for all the allies we have
-        var dict = new Dictionary<string, string>();
-        dict.Add( GameSettings.GetInstance().giftItemShortName, "1" );
+        var gifts = new Dictionary<string, string>();
+        gifts.Add( GameSettings.GetInstance().giftItemShortName, "1" );
 
-        string str = string.Empty;
+        string query = string.Empty;
         // Every ally is gifted, not just the current page.
         for (int i = 0; i < _allyList.Count; i++)
         {
-            str += "games=" + _allyList[i].game_id + "&";
+            query += "games=" + _allyList[i].game_id + "&";
         }
 
         //remove last "&"
-        str = str.TrimEnd( '&' );
+        query = query.TrimEnd( '&' );
 
         //sending the request to the server.
-        HTTPRequest request = RequestSigner.createHTTPRequest(HTTPMethods.Post, "/api/v2/gifts", str, JsonConvert.SerializeObject( dict ), OnSendGifts);
+        HTTPRequest request = RequestSigner.createHTTPRequest(HTTPMethods.Post, "/api/v2/gifts", query, JsonConvert.SerializeObject( gifts ), OnSendGifts);
         request.Send();
     }
 
