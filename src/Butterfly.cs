@@ -38,10 +38,10 @@ public class Butterfly : MonoBehaviour
 			ChangeTarget();
 		}
 		// The last frame's bob is taken off before SmoothDamp, so it does not feed back in.
-		Vector3 tempTarget = Vector3.SmoothDamp(transform.position - Vector3.up * _bob, _targetPos, ref _velocity, 5f, 1.0f);
+		Vector3 position = Vector3.SmoothDamp(transform.position - Vector3.up * _bob, _targetPos, ref _velocity, 5f, 1.0f);
 		_bob = Mathf.Sin(Time.time * 2.0f) * floatAmplitude;
-		tempTarget.y += _bob;
-		transform.position = tempTarget;
+		position.y += _bob;
+		transform.position = position;
 	}
 
 	private void ChangeTarget()
