@@ -22,88 +22,88 @@ public class Utils
 	public static string FormatTime(double timeInSeconds, bool digital = true)
 	{
 		// Rounds to the nearest whole second, so 59.6 becomes 60 and shows as "1:00".
-		int num = (int)(timeInSeconds + 0.5);
-		int num2 = num / 86400;
-		num -= num2 * 86400;
-		int num3 = num / 3600;
-		num -= num3 * 3600;
-		int num4 = num / 60;
-		num -= num4 * 60;
+		int seconds = (int)(timeInSeconds + 0.5);
+		int days = seconds / 86400;
+		seconds -= days * 86400;
+		int hours = seconds / 3600;
+		seconds -= hours * 3600;
+		int minutes = seconds / 60;
+		seconds -= minutes * 60;
 		if (digital)
 		{
 			// In digital form, a span of one day or more shows only whole days and drops the
 			// remaining hours.
-			if (num2 > 1)
+			if (days > 1)
 			{
-				return num2 + " " + Localization.Get("STR_DAYS");
+				return days + " " + Localization.Get("STR_DAYS");
 			}
-			if (num2 == 1)
+			if (days == 1)
 			{
-				return num2 + " " + Localization.Get("STR_DAY");
+				return days + " " + Localization.Get("STR_DAY");
 			}
-			if (num3 > 0)
+			if (hours > 0)
 			{
 				return string.Concat(new string[]
 				{
-					num3.ToString(),
+					hours.ToString(),
 					":",
-					num4.ToString("d2"),
+					minutes.ToString("d2"),
 					":",
-					num.ToString("d2")
+					seconds.ToString("d2")
 				});
 			}
-			if (num4 > 0)
+			if (minutes > 0)
 			{
-				return num4 + ":" + num.ToString("d2");
+				return minutes + ":" + seconds.ToString("d2");
 			}
-			return "0:" + num.ToString("d2");
+			return "0:" + seconds.ToString("d2");
 		}
 		else
 		{
-			if (num2 >= 1)
+			if (days >= 1)
 			{
-				if (num3 > 0)
+				if (hours > 0)
 				{
 					return string.Concat(new string[]
 					{
-						num2.ToString(),
+						days.ToString(),
 						Localization.Get("STR_TIME_DAYS_SHORT"),
 						" ",
-						num3.ToString(),
+						hours.ToString(),
 						Localization.Get("STR_TIME_HOURS_SHORT")
 					});
 				}
-				return num2 + Localization.Get("STR_TIME_DAYS_SHORT");
+				return days + Localization.Get("STR_TIME_DAYS_SHORT");
 			}
-			else if (num3 > 0)
+			else if (hours > 0)
 			{
-				if (num4 > 0)
+				if (minutes > 0)
 				{
 					return string.Concat(new string[]
 					{
-						num3.ToString(),
+						hours.ToString(),
 						Localization.Get("STR_TIME_HOURS_SHORT"),
 						" ",
-						num4.ToString(string.Empty),
+						minutes.ToString(string.Empty),
 						Localization.Get("STR_TIME_MINUTES_SHORT")
 					});
 				}
-				return num3 + Localization.Get("STR_TIME_HOURS_SHORT");
+				return hours + Localization.Get("STR_TIME_HOURS_SHORT");
 			}
-			else if (num4 > 0)
+			else if (minutes > 0)
 			{
-				if (num > 0)
+				if (seconds > 0)
 				{
 					return string.Concat(new string[]
 					{
-						num4.ToString(),
+						minutes.ToString(),
 						Localization.Get("STR_TIME_MINUTES_SHORT"),
 						" ",
-						num.ToString(string.Empty),
+						seconds.ToString(string.Empty),
 						Localization.Get("STR_TIME_SECONDS_SHORT")
 					});
 				}
-				return num4 + Localization.Get("STR_TIME_MINUTES_SHORT");
+				return minutes + Localization.Get("STR_TIME_MINUTES_SHORT");
 			}
 			else
 			{
