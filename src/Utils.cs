@@ -117,21 +117,19 @@ public class Utils
 	public static string FormatLargeInteger(int number)
 	{
 		string text = string.Empty;
-		int num = number;
-		string value = Localization.Get("STR_THOUSAND_SEPARATOR");
-		string result;
+		int remaining = number;
+		string separator = Localization.Get("STR_THOUSAND_SEPARATOR");
 		// Numbers below 1000, including all negatives, get no separator. For example, 1234567
 		// becomes "1", separator, "234", separator, "567".
-		while (num > 999)
+		while (remaining > 999)
 		{
-			int num2 = num / 1000;
-			int num3 = num - num2 * 1000;
-			text = value + num3.ToString("000") + text;
-			num = num2;
+			int thousands = remaining / 1000;
+			int group = remaining - thousands * 1000;
+			text = separator + group.ToString("000") + text;
+			remaining = thousands;
 		}
-		text = num + text;
-		result = text;
-		return result;
+		text = remaining + text;
+		return text;
 	}
 
 	public static string FormatPercentage(float percentage, int decimals)
