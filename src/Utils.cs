@@ -143,32 +143,32 @@ public class Utils
 		{
 			return Color.white;
 		}
-		string[] array = color.Split(new char[]
+		string[] parts = color.Split(new char[]
 		{
 			','
 		});
-		if (array.Length < 3)
+		if (parts.Length < 3)
 		{
 			Debug.LogWarning("Malformed (incorrect length) color " + color);
 			return Color.white;
 		}
 		// Alpha defaults to 256/256 = 1 when only three parts are given. Each part is divided by
 		// 256, so 255 decodes to about 0.996.
-		int num = 256;
-		int num2;
-		bool flag = int.TryParse(array[0], out num2);
-		int num3;
-		bool flag2 = int.TryParse(array[1], out num3);
-		int num4;
-		bool flag3 = int.TryParse(array[2], out num4);
-		bool result = true;
-		if (array.Length == 4)
+		int alpha = 256;
+		int red;
+		bool redParsed = int.TryParse(parts[0], out red);
+		int green;
+		bool greenParsed = int.TryParse(parts[1], out green);
+		int blue;
+		bool blueParsed = int.TryParse(parts[2], out blue);
+		bool alphaParsed = true;
+		if (parts.Length == 4)
 		{
-			result = int.TryParse(array[3], out num);
+			alphaParsed = int.TryParse(parts[3], out alpha);
 		}
-		if (flag && flag2 && flag3 && result)
+		if (redParsed && greenParsed && blueParsed && alphaParsed)
 		{
-			return new Color((float)num2 / 256f, (float)num3 / 256f, (float)num4 / 256f, (float)num / 256f);
+			return new Color(red / 256f, green / 256f, blue / 256f, alpha / 256f);
 		}
 		return Color.white;
 	}
@@ -177,19 +177,19 @@ public class Utils
 	{
 		// Scales by 256 to match DecodeColor, so 1.0 encodes as 256 and decodes back to exactly
 		// 1.0.
-		int num = (int)(color.r * 256f);
-		int num2 = (int)(color.g * 256f);
-		int num3 = (int)(color.b * 256f);
-		int num4 = (int)(color.a * 256f);
+		int red = (int)(color.r * 256f);
+		int green = (int)(color.g * 256f);
+		int blue = (int)(color.b * 256f);
+		int alpha = (int)(color.a * 256f);
 		return string.Concat(new string[]
 		{
-			num.ToString(),
+			red.ToString(),
 			",",
-			num2.ToString(),
+			green.ToString(),
 			",",
-			num3.ToString(),
+			blue.ToString(),
 			",",
-			num4.ToString()
+			alpha.ToString()
 		});
 	}
 
