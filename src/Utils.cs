@@ -196,10 +196,10 @@ public class Utils
 	public static float MoveTowardsTarget(float current, float target, float speedPerSec)
 	{
 		// The step scales with frame time and is clamped so the value never passes the target.
-		float num = RealTime.deltaTime * speedPerSec;
+		float step = RealTime.deltaTime * speedPerSec;
 		if (current < target)
 		{
-			current += num;
+			current += step;
 			if (current > target)
 			{
 				current = target;
@@ -207,7 +207,7 @@ public class Utils
 		}
 		if (current > target)
 		{
-			current -= num;
+			current -= step;
 			if (current < target)
 			{
 				current = target;
@@ -218,12 +218,12 @@ public class Utils
 
 	public static bool ParseDateTime(string source, out DateTime result, DateTime defaultDate)
 	{
-		bool flag = false;
+		bool parsed = false;
 		// The default date is used for null, empty or unreadable input, which returns false.
 		if (!string.IsNullOrEmpty(source))
 		{
-			flag = DateTime.TryParse(source, out result);
-			if (!flag)
+			parsed = DateTime.TryParse(source, out result);
+			if (!parsed)
 			{
 				Debug.LogError("ParseDateTime cannot parse " + source);
 				result = defaultDate;
@@ -233,6 +233,6 @@ public class Utils
 		{
 			result = defaultDate;
 		}
-		return flag;
+		return parsed;
 	}
 }
