@@ -514,28 +514,28 @@ public class ActivityManager : BaseManager
             // Level is clamped to 1..Length and then indexed at level-1, so a level past the
             // table takes its last entry. The same pattern repeats for every table below.
             int clampedLevel = Mathf.Clamp(level, 1, currencies.Length);
-            int currencySpawn = currencies[clampedLevel - 1];
-            rewards.Add("Inv_GrindCurrency", currencySpawn);
+            int amount = currencies[clampedLevel - 1];
+            rewards.Add("Inv_GrindCurrency", amount);
 
-            int[] exps = GameSettings.GetInstance().activityEndAttribute;
-            clampedLevel = Mathf.Clamp(level, 1, exps.Length);
-            currencySpawn = exps[clampedLevel - 1];
-            rewards.Add(activity.inventoryIcon, currencySpawn);
+            int[] attributes = GameSettings.GetInstance().activityEndAttribute;
+            clampedLevel = Mathf.Clamp(level, 1, attributes.Length);
+            amount = attributes[clampedLevel - 1];
+            rewards.Add(activity.inventoryIcon, amount);
 
             // What we pass back as user rewards  
-            int[] ucurre = GameSettings.GetInstance().activityCompleteCurrency;
-            clampedLevel = Mathf.Clamp(level, 1, ucurre.Length);
-            currencySpawn = ucurre[clampedLevel - 1];
-            gifts.Add("Inv_GrindCurrency", currencySpawn);
+            int[] completeCurrencies = GameSettings.GetInstance().activityCompleteCurrency;
+            clampedLevel = Mathf.Clamp(level, 1, completeCurrencies.Length);
+            amount = completeCurrencies[clampedLevel - 1];
+            gifts.Add("Inv_GrindCurrency", amount);
 
-            int[] uexps = GameSettings.GetInstance().activityCompleteAttribute;
-            clampedLevel = Mathf.Clamp(level, 1, uexps.Length);
-            currencySpawn = uexps[clampedLevel - 1];
-            gifts.Add(activity.inventoryIcon, currencySpawn);
+            int[] completeAttributes = GameSettings.GetInstance().activityCompleteAttribute;
+            clampedLevel = Mathf.Clamp(level, 1, completeAttributes.Length);
+            amount = completeAttributes[clampedLevel - 1];
+            gifts.Add(activity.inventoryIcon, amount);
 
             // Activity completed 
-            currencySpawn = GameSettings.GetInstance().activityCompleteEnergy;
-            gifts.Add("Inv_Energy", currencySpawn);
+            amount = GameSettings.GetInstance().activityCompleteEnergy;
+            gifts.Add("Inv_Energy", amount);
   
             // ---------------- Flurry 
             FlurryListener.onActivityComplete(_currentActivityID);
