@@ -179,11 +179,11 @@ public class ActivityManager : BaseManager
 
         // This binds _currentActivities to the same dictionary instance GameState holds, so
         // progress edits here mutate the saved state directly.
-        SaveCurrentActivity();
+        LoadCurrentActivity();
         ReadyToComplete();
     }
 
-    private void SaveCurrentActivity()
+    private void LoadCurrentActivity()
     {
         _currentActivities = GameState.GetInstance().activityProgress;
         _currentActivityID = GameState.GetInstance().currentActivity;
@@ -191,11 +191,11 @@ public class ActivityManager : BaseManager
 
     public void OnGameStateUpdated()
     {
-        // Game-state reloads before initialization completes are ignored. SaveCurrentActivity
+        // Game-state reloads before initialization completes are ignored. LoadCurrentActivity
         // already ran in DefinitionsSuccess.
         if (IsComplete())
         {
-            SaveCurrentActivity();
+            LoadCurrentActivity();
         }
     }
 
