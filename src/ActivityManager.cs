@@ -404,10 +404,10 @@ public class ActivityManager : BaseManager
             string prop = _activities[_currentActivityID].actions[actionIndex].prop;
             if (!string.IsNullOrEmpty(prop))
             {
-                Prop action = Prop.FindPropByKey(prop);
-                if (action != null)
+                Prop sceneProp = Prop.FindPropByKey(prop);
+                if (sceneProp != null)
                 {
-                    action.TriggerAnimation();
+                    sceneProp.TriggerAnimation();
                 }
             }
 
@@ -687,8 +687,7 @@ public class ActivityManager : BaseManager
         // clamps to 1, giving units[0].
         int[] units = GameSettings.GetInstance().activityUnitsToComplete;
         level = Mathf.Clamp(level, 1, units.Length);
-        int required = units[level - 1];
 
-        return required;
+        return units[level - 1];
     }
 }
