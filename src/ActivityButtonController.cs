@@ -53,9 +53,9 @@ public class ActivityButtonController : MonoBehaviour {
 			if (!isQuestLocked && !isMinQuestLocked) {
 				if (_activityIndex < _positions.Length) {
 					obj = ObjectPool.GetInstance().GetObjectForType("ActivityButton", false);
-					ActivityButton y = obj.GetComponent<ActivityButton>();
-					y.SetData(_positions[_activityIndex], activityID);
-					_activities.Add(activityID, y);
+					ActivityButton button = obj.GetComponent<ActivityButton>();
+					button.SetData(_positions[_activityIndex], activityID);
+					_activities.Add(activityID, button);
 					_activityIndex++;
 				}
 			}
