@@ -54,8 +54,6 @@ public class Tiling : MonoBehaviour {
 
 	private void CalculateSingleFactor(float relativeppu, float scale, int size, string parameter) {
 		float baseppu = relativeppu * Device.ResolutionFactor;
-		float printedscale = scale;
-		int printedsize = size;
-		material.SetFloat(parameter, (float)(printedscale * baseppu/printedsize));
+		material.SetFloat(parameter, scale * baseppu/size);
 	}
 }
