@@ -317,10 +317,10 @@ public class GameState : BaseManager
 		_lastCloudSaveTime = startTime;
 		_lastUrlTime = startTime;
 
-		var strGpt = PlayerPrefs.GetString("LastGiftPollEpochTime");
-		if (!string.IsNullOrEmpty(strGpt))
+		var savedGiftPollTime = PlayerPrefs.GetString("LastGiftPollEpochTime");
+		if (!string.IsNullOrEmpty(savedGiftPollTime))
 		{
-			_lastGiftPollEpochTime = Convert.ToInt64(strGpt);
+			_lastGiftPollEpochTime = Convert.ToInt64(savedGiftPollTime);
 		}
 		else
 		{
@@ -328,10 +328,10 @@ public class GameState : BaseManager
 			PlayerPrefs.SetString("LastGiftPollEpochTime", "" + _lastGiftPollEpochTime);
 		}
 
-		var strSfgt = PlayerPrefs.GetString("LastDradavanFriendGiftEpochTime");
-		if (!string.IsNullOrEmpty(strSfgt))
+		var savedFriendGiftTime = PlayerPrefs.GetString("LastDradavanFriendGiftEpochTime");
+		if (!string.IsNullOrEmpty(savedFriendGiftTime))
 		{
-			_lastDradavanFriendGiftEpochTime = Convert.ToInt64(strSfgt);
+			_lastDradavanFriendGiftEpochTime = Convert.ToInt64(savedFriendGiftTime);
 		}
 		else
 		{
@@ -1257,9 +1257,9 @@ public class GameState : BaseManager
 	{
 		string[] dradavanFriends = GameSettings.GetInstance().dradavanFriends;
 		
-		foreach (var sfId in dradavanFriends)
+		foreach (var friendAllyCode in dradavanFriends)
 		{
-			if (this.IsAlly(sfId))
+			if (this.IsAlly(friendAllyCode))
 			{
 				this._localGiftCount ++;
 			}
