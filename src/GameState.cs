@@ -740,29 +740,29 @@ public class GameState : BaseManager
 	/// Returns the text of a file (or null if not found)
 	public static string LoadText(string filePath)
 	{
-		var s = (string) null;
+		string text = null;
 		var fp = _resourcesPath + filePath;
 		
 		if (File.Exists(fp))
 		{
 			using (var reader = new StreamReader(fp))
 			{
-				s = reader.ReadToEnd();
+				text = reader.ReadToEnd();
 			}
 		}
 		
-		if (s == null)
+		if (text == null)
 		{
 			var t = (TextAsset) Resources.Load(filePath, typeof(TextAsset));
 			
 			if (t != null)
 			{
 				var sr = new StringReader(t.text);
-				s = sr.ReadToEnd();
+				text = sr.ReadToEnd();
 			}
 		}
 		
-		return s;
+		return text;
 	}
 
 	/// Returns the object derived from a file that uses serialized peristence stored in JSON.Net format
