@@ -550,9 +550,7 @@ public class GameState : BaseManager
 		var hash = System.Guid.NewGuid().ToString().GetHashCode().ToString("x8");
 		var salt = hash + data;
 		byte[] clearBytes = Encoding.UTF8.GetBytes(salt);
-		string r = Convert.ToBase64String(_desEncryptor.TransformFinalBlock( clearBytes, 0, clearBytes.Length ));
-		
-		return r;
+		return Convert.ToBase64String(_desEncryptor.TransformFinalBlock( clearBytes, 0, clearBytes.Length ));
 	}
 	
 	public string Decrypt(string data)
@@ -560,11 +558,10 @@ public class GameState : BaseManager
 		try
 		{
 			byte[] valueBytes = Convert.FromBase64String(data);
-			string decryptedBase64 = Encoding.UTF8.GetString(_desDecryptor.TransformFinalBlock(valueBytes, 0, valueBytes.Length));
+			string decrypted = Encoding.UTF8.GetString(_desDecryptor.TransformFinalBlock(valueBytes, 0, valueBytes.Length));
 			
 			// strip off the hash
-			string r = decryptedBase64.Substring(8);
-			return r;
+			return decrypted.Substring(8);
 		}
 		catch
 		{
