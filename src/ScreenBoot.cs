@@ -72,11 +72,11 @@ public class ScreenBoot : MonoBehaviour {
 		
 		if (totalDownloads < 0)
 		{
-			int cDownloads = manager.NumberOfPendingDownloads;
-			if (cDownloads >= 0)
+			int pendingDownloads = manager.NumberOfPendingDownloads;
+			if (pendingDownloads >= 0)
 			{
-				totalDownloads = cDownloads;
-				if (cDownloads > 0)
+				totalDownloads = pendingDownloads;
+				if (pendingDownloads > 0)
 				{
 					downloadProgress = 0;
 					// Percent gained per finished download. For example, 4 downloads give 25%
