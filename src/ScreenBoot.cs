@@ -23,7 +23,7 @@ public class ScreenBoot : MonoBehaviour {
 
 	private UIWidget baseWidget;
 	
-	private float _targetAlpha = _alphaSpeed;
+	private float _targetAlpha = 1.0f;
 
 	//==========================================================================
 	private void Start()
@@ -113,7 +113,7 @@ public class ScreenBoot : MonoBehaviour {
 	public void ShowBoot(bool immediate)
 	{
 		// Set the target.
-		_targetAlpha = _alphaSpeed;
+		_targetAlpha = 1.0f;
 		
 		// Set it straight away.
 		if(immediate)
