@@ -192,10 +192,10 @@ public class ScreenPhotoAlbum : ScreenBase
 
 		// Advance to page requested.
 		int index = page * PhotosPerPage;
-		int num = 0;
+		int spawned = 0;
 		// Entries before the page start are skipped, then at most PhotosPerPage buttons are
 		// spawned; a short last page simply stops early.
-		while (node.MoveNext() && num < PhotosPerPage)
+		while (node.MoveNext() && spawned < PhotosPerPage)
 		{
 			if (index > 0)
 			{
@@ -223,7 +223,7 @@ public class ScreenPhotoAlbum : ScreenBase
 					verticalItems++;
 				}
 				
-				num++;
+				spawned++;
 			}
 		}
     }
@@ -245,10 +245,10 @@ public class ScreenPhotoAlbum : ScreenBase
     private void SpawnPhotoButton (GameObject prefab, Vector3 position, string key, PhotoDefinition definition)
     {
         GameObject instance = NGUITools.AddChild(oAnchor.gameObject, prefab);
-        PhotoButton magazineButton = instance.GetComponent<PhotoButton>();
+        PhotoButton photoButton = instance.GetComponent<PhotoButton>();
         instance.transform.localPosition     = position;
-        magazineButton.SetDefinition(key, definition);
-        _items.Add(magazineButton);
+        photoButton.SetDefinition(key, definition);
+        _items.Add(photoButton);
     }
 
     private void ActionPrevious()
