@@ -128,12 +128,12 @@ public class ScreenStore : ScreenBase
 	{
 		// Ad recharge: each full adRechargeTime that has passed since the last recharge returns
 		// one ad, capped at maxAds per call.
-		TimeSpan now = GameState.GetInstance().Now - _lastAdRechargeTime;
+		TimeSpan elapsed = GameState.GetInstance().Now - _lastAdRechargeTime;
 		int adCount = InventoryManager.GetInstance().GetItemCount("Inv_Ad");
 		
 		int numRecharges = 0;
 		// Example: recharge time 600 s, 1,500 s elapsed gives 2 recharges with 300 s left over.
-		for (; now.TotalSeconds > _adRechargeTime && numRecharges < _maxAds; numRecharges++, now -= TimeSpan.FromSeconds(_adRechargeTime));
+		for (; elapsed.TotalSeconds > _adRechargeTime && numRecharges < _maxAds; numRecharges++, elapsed -= TimeSpan.FromSeconds(_adRechargeTime));
 		
 		if (numRecharges > 0)
 		{
@@ -148,7 +148,7 @@ public class ScreenStore : ScreenBase
 			InventoryManager.GetInstance().AddItem("Inv_Ad", -removeCount);
 			// Leftover time is kept: with 300 s left over, the new base is now minus 300 s, so
 			// partial progress is not lost.
-			_lastAdRechargeTime = GameState.GetInstance().Now - now;
+			_lastAdRechargeTime = GameState.GetInstance().Now - elapsed;
 			GameState.GetInstance().lastAd = _lastAdRechargeTime.ToString();
 		}
 	}
