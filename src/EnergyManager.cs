@@ -157,9 +157,7 @@ public class EnergyManager : BaseManager
 	
 	public void ConsumeEnergy(int unitsToConsume)
 	{
-		int currentEnergy = currentAmount;
-		
-		InventoryManager.GetInstance().ConsumeItem(_energyItemName, Math.Min(unitsToConsume, currentEnergy));
+		InventoryManager.GetInstance().ConsumeItem(_energyItemName, Math.Min(unitsToConsume, currentAmount));
 
         // send a reminder to come back and finish recharging
         RemindersManager.ScheduleEnergyReminder();
