@@ -204,7 +204,7 @@ public class EventCollector : MonoBehaviour {
 		} else {
 			//Create File
 			Directory.CreateDirectory(Path.GetDirectoryName(_resourcesPath));
-			sw = File.CreateText(@fullPath);
+			sw = File.CreateText(fullPath);
 		}
 		return sw;
 	}
