@@ -640,10 +640,10 @@ public class GameState : BaseManager
 		al.allies = allies;
 		
 		// Serialize to a string
-		string s = JsonConvert.SerializeObject(al);
+		string json = JsonConvert.SerializeObject(al);
 
 		// Encrypt the string and save it to the game state
-		_gameStateData.aBlob = this.Encrypt(s);
+		_gameStateData.aBlob = this.Encrypt(json);
 	}
 	
 	public bool IsAlly(string allyCode)
