@@ -312,14 +312,14 @@ public class ScreenPhotoAlbum : ScreenBase
 		}
 		
 		// With 12 per page, index 13 gives page 1.
-		int result = index / PhotosPerPage;
+		int page = index / PhotosPerPage;
 		if (index >= PhotoManager.GetInstance().GetNumberOfPhotos())
 		{
-			result = 0;
+			page = 0;
 			PhotoToPop = null;
 		}
 		
-		return result;
+		return page;
 	}
 	
 	private void PopPhoto(string photoId)
