@@ -317,10 +317,10 @@ public class GameState : BaseManager
 		_lastCloudSaveTime = startTime;
 		_lastUrlTime = startTime;
 
-		var strGpt = PlayerPrefs.GetString("LastGiftPollEpochTime");
-		if (!string.IsNullOrEmpty(strGpt))
+		var savedGiftPollTime = PlayerPrefs.GetString("LastGiftPollEpochTime");
+		if (!string.IsNullOrEmpty(savedGiftPollTime))
 		{
-			_lastGiftPollEpochTime = Convert.ToInt64(strGpt);
+			_lastGiftPollEpochTime = Convert.ToInt64(savedGiftPollTime);
 		}
 		else
 		{
@@ -328,10 +328,10 @@ public class GameState : BaseManager
 			PlayerPrefs.SetString("LastGiftPollEpochTime", "" + _lastGiftPollEpochTime);
 		}
 
-		var strSfgt = PlayerPrefs.GetString("LastDradavanFriendGiftEpochTime");
-		if (!string.IsNullOrEmpty(strSfgt))
+		var savedFriendGiftTime = PlayerPrefs.GetString("LastDradavanFriendGiftEpochTime");
+		if (!string.IsNullOrEmpty(savedFriendGiftTime))
 		{
-			_lastDradavanFriendGiftEpochTime = Convert.ToInt64(strSfgt);
+			_lastDradavanFriendGiftEpochTime = Convert.ToInt64(savedFriendGiftTime);
 		}
 		else
 		{
@@ -550,9 +550,7 @@ public class GameState : BaseManager
 		var hash = System.Guid.NewGuid().ToString().GetHashCode().ToString("x8");
 		var salt = hash + data;
 		byte[] clearBytes = Encoding.UTF8.GetBytes(salt);
-		string r = Convert.ToBase64String(_desEncryptor.TransformFinalBlock( clearBytes, 0, clearBytes.Length ));
-		
-		return r;
+		return Convert.ToBase64String(_desEncryptor.TransformFinalBlock( clearBytes, 0, clearBytes.Length ));
 	}
 	
 	public string Decrypt(string data)
@@ -560,11 +558,10 @@ public class GameState : BaseManager
 		try
 		{
 			byte[] valueBytes = Convert.FromBase64String(data);
-			string decryptedBase64 = Encoding.UTF8.GetString(_desDecryptor.TransformFinalBlock(valueBytes, 0, valueBytes.Length));
+			string decrypted = Encoding.UTF8.GetString(_desDecryptor.TransformFinalBlock(valueBytes, 0, valueBytes.Length));
 			
 			// strip off the hash
-			string r = decryptedBase64.Substring(8);
-			return r;
+			return decrypted.Substring(8);
 		}
 		catch
 		{
@@ -643,10 +640,10 @@ public class GameState : BaseManager
 		al.allies = allies;
 		
 		// Serialize to a string
-		string s = JsonConvert.SerializeObject(al);
+		string json = JsonConvert.SerializeObject(al);
 
 		// Encrypt the string and save it to the game state
-		_gameStateData.aBlob = this.Encrypt(s);
+		_gameStateData.aBlob = this.Encrypt(json);
 	}
 	
 	public bool IsAlly(string allyCode)
@@ -740,29 +737,29 @@ public class GameState : BaseManager
 	/// Returns the text of a file (or null if not found)
 	public static string LoadText(string filePath)
 	{
-		var s = (string) null;
+		string text = null;
 		var fp = _resourcesPath + filePath;
 		
 		if (File.Exists(fp))
 		{
 			using (var reader = new StreamReader(fp))
 			{
-				s = reader.ReadToEnd();
+				text = reader.ReadToEnd();
 			}
 		}
 		
-		if (s == null)
+		if (text == null)
 		{
 			var t = (TextAsset) Resources.Load(filePath, typeof(TextAsset));
 			
 			if (t != null)
 			{
 				var sr = new StringReader(t.text);
-				s = sr.ReadToEnd();
+				text = sr.ReadToEnd();
 			}
 		}
 		
-		return s;
+		return text;
 	}
 
 	/// Returns the object derived from a file that uses serialized peristence stored in JSON.Net format
@@ -1257,9 +1254,9 @@ public class GameState : BaseManager
 	{
 		string[] dradavanFriends = GameSettings.GetInstance().dradavanFriends;
 		
-		foreach (var sfId in dradavanFriends)
+		foreach (var friendAllyCode in dradavanFriends)
 		{
-			if (this.IsAlly(sfId))
+			if (this.IsAlly(friendAllyCode))
 			{
 				this._localGiftCount ++;
 			}

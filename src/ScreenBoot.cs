@@ -23,7 +23,7 @@ public class ScreenBoot : MonoBehaviour {
 
 	private UIWidget baseWidget;
 	
-	private float _targetAlpha = _alphaSpeed;
+	private float _targetAlpha = 1.0f;
 
 	//==========================================================================
 	private void Start()
@@ -72,11 +72,11 @@ public class ScreenBoot : MonoBehaviour {
 		
 		if (totalDownloads < 0)
 		{
-			int cDownloads = manager.NumberOfPendingDownloads;
-			if (cDownloads >= 0)
+			int pendingDownloads = manager.NumberOfPendingDownloads;
+			if (pendingDownloads >= 0)
 			{
-				totalDownloads = cDownloads;
-				if (cDownloads > 0)
+				totalDownloads = pendingDownloads;
+				if (pendingDownloads > 0)
 				{
 					downloadProgress = 0;
 					// Percent gained per finished download. For example, 4 downloads give 25%
@@ -113,7 +113,7 @@ public class ScreenBoot : MonoBehaviour {
 	public void ShowBoot(bool immediate)
 	{
 		// Set the target.
-		_targetAlpha = _alphaSpeed;
+		_targetAlpha = 1.0f;
 		
 		// Set it straight away.
 		if(immediate)

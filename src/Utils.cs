@@ -22,88 +22,88 @@ public class Utils
 	public static string FormatTime(double timeInSeconds, bool digital = true)
 	{
 		// Rounds to the nearest whole second, so 59.6 becomes 60 and shows as "1:00".
-		int num = (int)(timeInSeconds + 0.5);
-		int num2 = num / 86400;
-		num -= num2 * 86400;
-		int num3 = num / 3600;
-		num -= num3 * 3600;
-		int num4 = num / 60;
-		num -= num4 * 60;
+		int seconds = (int)(timeInSeconds + 0.5);
+		int days = seconds / 86400;
+		seconds -= days * 86400;
+		int hours = seconds / 3600;
+		seconds -= hours * 3600;
+		int minutes = seconds / 60;
+		seconds -= minutes * 60;
 		if (digital)
 		{
 			// In digital form, a span of one day or more shows only whole days and drops the
 			// remaining hours.
-			if (num2 > 1)
+			if (days > 1)
 			{
-				return num2 + " " + Localization.Get("STR_DAYS");
+				return days + " " + Localization.Get("STR_DAYS");
 			}
-			if (num2 == 1)
+			if (days == 1)
 			{
-				return num2 + " " + Localization.Get("STR_DAY");
+				return days + " " + Localization.Get("STR_DAY");
 			}
-			if (num3 > 0)
+			if (hours > 0)
 			{
 				return string.Concat(new string[]
 				{
-					num3.ToString(),
+					hours.ToString(),
 					":",
-					num4.ToString("d2"),
+					minutes.ToString("d2"),
 					":",
-					num.ToString("d2")
+					seconds.ToString("d2")
 				});
 			}
-			if (num4 > 0)
+			if (minutes > 0)
 			{
-				return num4 + ":" + num.ToString("d2");
+				return minutes + ":" + seconds.ToString("d2");
 			}
-			return "0:" + num.ToString("d2");
+			return "0:" + seconds.ToString("d2");
 		}
 		else
 		{
-			if (num2 >= 1)
+			if (days >= 1)
 			{
-				if (num3 > 0)
+				if (hours > 0)
 				{
 					return string.Concat(new string[]
 					{
-						num2.ToString(),
+						days.ToString(),
 						Localization.Get("STR_TIME_DAYS_SHORT"),
 						" ",
-						num3.ToString(),
+						hours.ToString(),
 						Localization.Get("STR_TIME_HOURS_SHORT")
 					});
 				}
-				return num2 + Localization.Get("STR_TIME_DAYS_SHORT");
+				return days + Localization.Get("STR_TIME_DAYS_SHORT");
 			}
-			else if (num3 > 0)
+			else if (hours > 0)
 			{
-				if (num4 > 0)
+				if (minutes > 0)
 				{
 					return string.Concat(new string[]
 					{
-						num3.ToString(),
+						hours.ToString(),
 						Localization.Get("STR_TIME_HOURS_SHORT"),
 						" ",
-						num4.ToString(string.Empty),
+						minutes.ToString(string.Empty),
 						Localization.Get("STR_TIME_MINUTES_SHORT")
 					});
 				}
-				return num3 + Localization.Get("STR_TIME_HOURS_SHORT");
+				return hours + Localization.Get("STR_TIME_HOURS_SHORT");
 			}
-			else if (num4 > 0)
+			else if (minutes > 0)
 			{
-				if (num > 0)
+				if (seconds > 0)
 				{
 					return string.Concat(new string[]
 					{
-						num4.ToString(),
+						minutes.ToString(),
 						Localization.Get("STR_TIME_MINUTES_SHORT"),
 						" ",
-						num.ToString(string.Empty),
+						seconds.ToString(string.Empty),
 						Localization.Get("STR_TIME_SECONDS_SHORT")
 					});
 				}
-				return num4 + Localization.Get("STR_TIME_MINUTES_SHORT");
+				return minutes + Localization.Get("STR_TIME_MINUTES_SHORT");
 			}
 			else
 			{
@@ -117,21 +117,19 @@ public class Utils
 	public static string FormatLargeInteger(int number)
 	{
 		string text = string.Empty;
-		int num = number;
-		string value = Localization.Get("STR_THOUSAND_SEPARATOR");
-		string result;
+		int remaining = number;
+		string separator = Localization.Get("STR_THOUSAND_SEPARATOR");
 		// Numbers below 1000, including all negatives, get no separator. For example, 1234567
 		// becomes "1", separator, "234", separator, "567".
-		while (num > 999)
+		while (remaining > 999)
 		{
-			int num2 = num / 1000;
-			int num3 = num - num2 * 1000;
-			text = value + num3.ToString("000") + text;
-			num = num2;
+			int thousands = remaining / 1000;
+			int group = remaining - thousands * 1000;
+			text = separator + group.ToString("000") + text;
+			remaining = thousands;
 		}
-		text = num + text;
-		result = text;
-		return result;
+		text = remaining + text;
+		return text;
 	}
 
 	public static string FormatPercentage(float percentage, int decimals)
@@ -145,32 +143,32 @@ public class Utils
 		{
 			return Color.white;
 		}
-		string[] array = color.Split(new char[]
+		string[] parts = color.Split(new char[]
 		{
 			','
 		});
-		if (array.Length < 3)
+		if (parts.Length < 3)
 		{
 			Debug.LogWarning("Malformed (incorrect length) color " + color);
 			return Color.white;
 		}
 		// Alpha defaults to 256/256 = 1 when only three parts are given. Each part is divided by
 		// 256, so 255 decodes to about 0.996.
-		int num = 256;
-		int num2;
-		bool flag = int.TryParse(array[0], out num2);
-		int num3;
-		bool flag2 = int.TryParse(array[1], out num3);
-		int num4;
-		bool flag3 = int.TryParse(array[2], out num4);
-		bool result = true;
-		if (array.Length == 4)
+		int alpha = 256;
+		int red;
+		bool redParsed = int.TryParse(parts[0], out red);
+		int green;
+		bool greenParsed = int.TryParse(parts[1], out green);
+		int blue;
+		bool blueParsed = int.TryParse(parts[2], out blue);
+		bool alphaParsed = true;
+		if (parts.Length == 4)
 		{
-			result = int.TryParse(array[3], out num);
+			alphaParsed = int.TryParse(parts[3], out alpha);
 		}
-		if (flag && flag2 && flag3 && result)
+		if (redParsed && greenParsed && blueParsed && alphaParsed)
 		{
-			return new Color((float)num2 / 256f, (float)num3 / 256f, (float)num4 / 256f, (float)num / 256f);
+			return new Color(red / 256f, green / 256f, blue / 256f, alpha / 256f);
 		}
 		return Color.white;
 	}
@@ -179,29 +177,29 @@ public class Utils
 	{
 		// Scales by 256 to match DecodeColor, so 1.0 encodes as 256 and decodes back to exactly
 		// 1.0.
-		int num = (int)(color.r * 256f);
-		int num2 = (int)(color.g * 256f);
-		int num3 = (int)(color.b * 256f);
-		int num4 = (int)(color.a * 256f);
+		int red = (int)(color.r * 256f);
+		int green = (int)(color.g * 256f);
+		int blue = (int)(color.b * 256f);
+		int alpha = (int)(color.a * 256f);
 		return string.Concat(new string[]
 		{
-			num.ToString(),
+			red.ToString(),
 			",",
-			num2.ToString(),
+			green.ToString(),
 			",",
-			num3.ToString(),
+			blue.ToString(),
 			",",
-			num4.ToString()
+			alpha.ToString()
 		});
 	}
 
 	public static float MoveTowardsTarget(float current, float target, float speedPerSec)
 	{
 		// The step scales with frame time and is clamped so the value never passes the target.
-		float num = RealTime.deltaTime * speedPerSec;
+		float step = RealTime.deltaTime * speedPerSec;
 		if (current < target)
 		{
-			current += num;
+			current += step;
 			if (current > target)
 			{
 				current = target;
@@ -209,7 +207,7 @@ public class Utils
 		}
 		if (current > target)
 		{
-			current -= num;
+			current -= step;
 			if (current < target)
 			{
 				current = target;
@@ -220,12 +218,12 @@ public class Utils
 
 	public static bool ParseDateTime(string source, out DateTime result, DateTime defaultDate)
 	{
-		bool flag = false;
+		bool parsed = false;
 		// The default date is used for null, empty or unreadable input, which returns false.
 		if (!string.IsNullOrEmpty(source))
 		{
-			flag = DateTime.TryParse(source, out result);
-			if (!flag)
+			parsed = DateTime.TryParse(source, out result);
+			if (!parsed)
 			{
 				Debug.LogError("ParseDateTime cannot parse " + source);
 				result = defaultDate;
@@ -235,6 +233,6 @@ public class Utils
 		{
 			result = defaultDate;
 		}
-		return flag;
+		return parsed;
 	}
 }
