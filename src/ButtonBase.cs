@@ -63,7 +63,7 @@ public class ButtonBase : MonoBehaviour {
 		float scale = transform.localScale.x;
 		// Scale moves 0.1 per real second, so going from 1.0 to 1.05 takes about half a second.
 		float change = 0.1f * RealTime.deltaTime;
-		bool reachedPeek = false;
+		bool reachedTarget = false;
 		if( !_isPressed )
 		{
 			// Released buttons always head back to rest, even in the middle of a pulse.
@@ -75,7 +75,7 @@ public class ButtonBase : MonoBehaviour {
 			if( scale >= _targetScale )
 			{
 				scale = _targetScale;
-				reachedPeek = true;
+				reachedTarget = true;
 			}
 		}
 		else if( scale > _targetScale )
@@ -84,13 +84,13 @@ public class ButtonBase : MonoBehaviour {
 			if( scale <= _targetScale )
 			{
 				scale = _targetScale;
-				reachedPeek = true;
+				reachedTarget = true;
 			}
 		}
 
 		// While held, each time the scale lands on its target the target flips between peak and
 		// rest, giving a steady pulse.
-		if( reachedPeek && _isPressed )
+		if( reachedTarget && _isPressed )
 		{
 			if( _targetScale == _scaleAtPeek )
 			{
