@@ -13,11 +13,11 @@ public class LightParticle : MonoBehaviour
 	private Vector3 _direction;
 	private float _current;
 	private float _speed = 1.0f;
-	private UISprite script;
+	private UISprite _sprite;
 
 	void Start () 
 	{
-		script = GetComponent<UISprite>();
+		_sprite = GetComponent<UISprite>();
 		Reset();
 	}
 
@@ -40,7 +40,7 @@ public class LightParticle : MonoBehaviour
 		transform.localPosition = _direction * _current;
 		// Alpha goes from 1 to 0 over DistanceInPixels; a distance of zero makes this divide by
 		// zero.
-		script.alpha = 1 - (_current / DistanceInPixels );
+		_sprite.alpha = 1 - (_current / DistanceInPixels );
 		if( _current > DistanceInPixels )
 		{
 			Reset();
