@@ -70,10 +70,10 @@ public class PhotoPop : MonoBehaviour
 
 	private void ShowPhotograph(string photo, bool success)
 	{
-		TweenAlpha photoPoint = oPolaroid.GetComponent<TweenAlpha>();
-		photoPoint.enabled = true;
-		photoPoint.ResetToBeginning();
-		photoPoint.PlayForward();
+		TweenAlpha polaroidFade = oPolaroid.GetComponent<TweenAlpha>();
+		polaroidFade.enabled = true;
+		polaroidFade.ResetToBeginning();
+		polaroidFade.PlayForward();
 
 		if(_unlock)
 		{
