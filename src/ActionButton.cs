@@ -305,7 +305,7 @@ public class ActionButton : MonoBehaviour
 
             // Fraction done, e.g. 2 of 5 units left gives 1 - 2/5 = 0.6; zero units for completion
             // would divide by zero.
-            _fillTarget = (1f - (float)_remaining / (float)_unitsForCompletion);
+            _fillTarget = (1f - (float)_remaining / _unitsForCompletion);
         }
     }
 
@@ -386,7 +386,7 @@ public class ActionButton : MonoBehaviour
             rotation = new Vector3(0f, 0f, 180f);
             direction = Vector3.left;
             // The arrow shows only while folded and off screen.
-            needIndicator = true && _isFolded;
+            needIndicator = _isFolded;
         }
         if (outerCircleWorldX > halfWidth)
         {
@@ -395,7 +395,7 @@ public class ActionButton : MonoBehaviour
             oIndicator.transform.localPosition = localPosition + _offset;
             rotation = new Vector3(0f, 0f, 0f);
             direction = Vector3.right;
-            needIndicator = true && _isFolded;
+            needIndicator = _isFolded;
         }
 
         oIndicator.enabled = needIndicator;
@@ -407,8 +407,7 @@ public class ActionButton : MonoBehaviour
         // Bobs between -30 and 10 along the pointing direction with the default amplitude of 20.
         float bob = Mathf.Sin(Time.time * _frequency) * _amplitude - _amplitude * 0.5f;
         Vector3 bobOffset = direction.normalized * bob;
-        Vector3 bobbedPosition = oIndicator.transform.localPosition + bobOffset;
-        oIndicator.transform.localPosition = bobbedPosition;
+        oIndicator.transform.localPosition = oIndicator.transform.localPosition + bobOffset;
     }
 
     public void ActionShowAd()
