@@ -748,8 +748,7 @@ public class GameSettings : BaseManager
                 break;
         }
 
-        int result = (int)(price * coeff);
-        return result;
+        return (int)(price * coeff);
     }
 	
 	/// <summary>
