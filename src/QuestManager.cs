@@ -1181,8 +1181,7 @@ public class QuestManager : BaseManager
 	
 	public bool IsQuestActive(string questId)
 	{
-		string status = GetStatus(questId);
-		return status == "inProgress";
+		return GetStatus(questId) == "inProgress";
 	}
 
     public void TriggerMail(string questID)
