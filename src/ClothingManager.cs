@@ -152,8 +152,7 @@ public class ClothingManager : BaseManager
 			return false;
 		}
 
-		bool success = _data.TryGetValue(item, out data);
-		if ( success == true && data.parts.Length > 0 )
+		if ( _data.TryGetValue(item, out data) == true && data.parts.Length > 0 )
 		{
 			// An item counts as equipped when its first part's socket holds it in the game state.
 			return GameState.GetInstance().GetSocket( data.parts[0].socket ) == item;
