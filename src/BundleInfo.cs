@@ -5,7 +5,7 @@ using UnityEngine;
 public class BundleInfo
 {  
     /// <summary>
-    /// See Fileame
+    /// See Filename
     /// </summary>
     private string _filename;
   
@@ -43,7 +43,7 @@ public class BundleInfo
         downloading = false;
     }
 
-    public string Fileame
+    public string Filename
     {
         get { return _filename; }
     }

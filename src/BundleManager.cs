@@ -127,7 +127,7 @@ public class BundleManager : BaseManager
 		{
 			// The same file name means the cached bundle is already current, so the entry is left
 			// untouched.
-			if (info.Fileame == filename) return;
+			if (info.Filename == filename) return;
 			DebugLog("Overwrite Bundle with name " + filename);
 			info.Overwrite(filename);
 		}
