@@ -73,27 +73,27 @@ public class BundleManager : BaseManager
 	/// <returns>A key similar to town</returns>
 	public static string GetBundleKey(string filename) 
 	{
-		string temp = filename;
+		string baseName = filename;
 		// The extension is removed first so the hash length test sees only the part between the
 		// last underscore and the dot.
 		if (filename.LastIndexOf('.') != -1) 
 		{
-			temp = filename.Remove(filename.LastIndexOf('.'));
+			baseName = filename.Remove(filename.LastIndexOf('.'));
 		}
 		
-		if (temp.LastIndexOf('_') != -1) 
+		if (baseName.LastIndexOf('_') != -1) 
 		{			
-			string fileMD5 = temp.Substring(temp.LastIndexOf('_') + 1);
+			string fileMD5 = baseName.Substring(baseName.LastIndexOf('_') + 1);
 			// Only a suffix of exactly 32 characters counts as a hash, so
 			// "town_437dg84j35sg3d8f4jo3jgf.unity3d" keeps its suffix and yields
 			// "town_437dg84j35sg3d8f4jo3jgf", while a 32-character suffix is stripped to give
 			// "town".
-			if (fileMD5.Length == 32) return temp.Remove(temp.LastIndexOf('_'));
-			else return temp;
+			if (fileMD5.Length == 32) return baseName.Remove(baseName.LastIndexOf('_'));
+			else return baseName;
 		}
 		else 
 		{
-			return temp; 
+			return baseName; 
 		}
 	}
 	
@@ -122,8 +122,7 @@ public class BundleManager : BaseManager
 		DebugLog("Key for " + filename + " is " + key);
 		// TryGetValue replaces the placeholder info with null when the key is absent; the else
 		// branch then creates the entry.
-		bool found = Bundles.TryGetValue(key, out info);
-		if (found == true) 
+		if (Bundles.TryGetValue(key, out info)) 
 		{
 			// The same file name means the cached bundle is already current, so the entry is left
 			// untouched.
@@ -218,13 +217,10 @@ public class BundleManager : BaseManager
 	public int RequestAsync(string bundle, string file, Type type, RequestSuccess success, RequestFailure failure, bool scene = false, bool loadAll = false)
 	{
 		// Default implementations
-		RequestSuccess successCallback = success;
-		RequestFailure failureCallback = failure;
-
 		// Null callbacks are replaced with no-op handlers so the coroutine can call them without
 		// checks.
-		if (successCallback == null) successCallback = new RequestSuccess(this.IgnoreSuccess);
-		if (failureCallback == null) failureCallback = new RequestFailure(this.IgnoreFailure);
+		if (success == null) success = new RequestSuccess(this.IgnoreSuccess);
+		if (failure == null) failure = new RequestFailure(this.IgnoreFailure);
 
 		// Unique tracking ID
 		++_requestId;
@@ -232,7 +228,7 @@ public class BundleManager : BaseManager
 		DebugLog("Starting async request " + _requestId);
 
 		// Start co-routine
-		StartCoroutine(RequestCoroutine(_requestId, bundle, file, type, successCallback, failureCallback, scene, loadAll));
+		StartCoroutine(RequestCoroutine(_requestId, bundle, file, type, success, failure, scene, loadAll));
 
 		return _requestId;
 	}
@@ -506,8 +502,7 @@ public class BundleManager : BaseManager
 	{
 		BundleInfo info = null;
 
-			bool found = Bundles.TryGetValue(key, out info);
-			if (found == true) return info;
+			if (Bundles.TryGetValue(key, out info)) return info;
 			
 			DebugLog("Unable to find bundle for key " + key);
 
@@ -551,8 +546,7 @@ public class BundleManager : BaseManager
 	public static bool IsCompleteSet()
 	{
 		// The flag is stored as 1 or absent; any other stored value reads as not complete.
-		int completeSet = PlayerPrefs.GetInt(CompleteSetKey, 0);
-		return completeSet == 1;
+		return PlayerPrefs.GetInt(CompleteSetKey, 0) == 1;
 	}
 	
 	/// <summary>
