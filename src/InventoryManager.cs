@@ -359,11 +359,11 @@ public class InventoryManager : BaseManager
 	public int GetCumulativeAttributeLevel()
 	{
 		int outLevel = 0;
-		string[] AttributesNoProgress = GameSettings.GetInstance().attributesList;
-		for(int i = 0; i < AttributesNoProgress.Length; i++) {
+		string[] attributes = GameSettings.GetInstance().attributesList;
+		for(int i = 0; i < attributes.Length; i++) {
 			// Each attribute counts its level minus one. For example, levels 1, 2 and 4 give 0 + 1
 			// + 3 = 4.
-			outLevel += GetAttributeLevel(AttributesNoProgress[i]) - 1;
+			outLevel += GetAttributeLevel(attributes[i]) - 1;
 		}
 		return outLevel;
 	}
@@ -373,17 +373,17 @@ public class InventoryManager : BaseManager
 		// Returns null when every attribute count is 0 or less. On a tie, the earlier entry in
 		// attributesList wins.
 		string outAttribute = null;
-		int numAttribute = 0;
-		string[] AttributesNoProgress = GameSettings.GetInstance().attributesList;
+		int highestCount = 0;
+		string[] attributes = GameSettings.GetInstance().attributesList;
 		
-		for(int i = 0; i < AttributesNoProgress.Length; i++)
+		for(int i = 0; i < attributes.Length; i++)
 		{
-			int tempAttributeValue = GetItemCount(AttributesNoProgress[i]);
+			int attributeCount = GetItemCount(attributes[i]);
 			
-			if(tempAttributeValue > numAttribute)
+			if(attributeCount > highestCount)
 			{
-				numAttribute = tempAttributeValue;
-				outAttribute = AttributesNoProgress[i];
+				highestCount = attributeCount;
+				outAttribute = attributes[i];
 			}
 		}
 		
@@ -399,9 +399,7 @@ public class InventoryManager : BaseManager
 		
 		int attributePoints = GetItemCount(attribute);
 		
-		int level = GameSettings.GetInstance().GetLevelForAttribute(attributePoints);
-		
-		return level;
+		return GameSettings.GetInstance().GetLevelForAttribute(attributePoints);
 	}
 	
 	public int GetGlobalLevel()
