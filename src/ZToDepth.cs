@@ -8,13 +8,12 @@ public class ZToDepth : MonoBehaviour
 
 	public void SetDepth(int order)
 	{
-		SpriteRenderer[] componentsInChildren = base.GetComponentsInChildren<SpriteRenderer>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		SpriteRenderer[] spriteRenderers = base.GetComponentsInChildren<SpriteRenderer>(true);
+		for (int i = 0; i < spriteRenderers.Length; i++)
 		{
-			SpriteRenderer spriteRenderer = componentsInChildren[i];
 			// Only the change from the last offset is applied, so calls do not stack and each
 			// sprite keeps its spacing relative to the others.
-			spriteRenderer.sortingOrder += order - this.sortingOrderOffset;
+			spriteRenderers[i].sortingOrder += order - this.sortingOrderOffset;
 		}
 		this.sortingOrderOffset = order;
 	}
