@@ -226,7 +226,7 @@ public class ScreenInventory : ScreenBase {
             }
         }
 
-        SetTabHihglight(filter);
+        SetTabHighlight(filter);
 
         // This should calculate the necessary number of pages for the inventory
         _numPages = numItems / ItemsPerPage;
@@ -339,7 +339,7 @@ public class ScreenInventory : ScreenBase {
             }
         }
 
-        SetTabHihglight(filter);
+        SetTabHighlight(filter);
 
         // This should calculate the necessary number of pages for the store
         _numPages = numItems / ScreenInventory.LinesPerPage;
@@ -693,7 +693,7 @@ public class ScreenInventory : ScreenBase {
         }
     }
 
-    private void SetTabHihglight(string filter)
+    private void SetTabHighlight(string filter)
     {
         UISprite currentTab = oTabClothing;
 
