@@ -82,8 +82,8 @@ public class ScreenInventory : ScreenBase {
         InputManager.backPressedEvent += ActionBack;
 
 		// Create the lists
-		_inventory = new List<ButtonInventory>(9);
-		_stock = new List<BuySellButton>(3);
+		_inventory = new List<ButtonInventory>(ItemsPerPage);
+		_stock = new List<BuySellButton>(LinesPerPage);
 		
 		// Set the page
 		_page = 0;
