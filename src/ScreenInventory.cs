@@ -527,25 +527,25 @@ public class ScreenInventory : ScreenBase {
         if (value)
         {
             // Currencies not listed fall back to the "moregrind" destination.
-            string questId = "moregrind";
+            string destination = "moregrind";
 
             switch (_currency)
             {
                 case "Inv_PremiumCurrency":
                     {
-                        questId = "morepremium";
+                        destination = "morepremium";
                     }
                     break;
 
                 case "Inv_GrindCurrency":
                     {
-                        questId = "moregrind";
+                        destination = "moregrind";
                     }
                     break;
 
                 case "Inv_SocialCurrency":
                     {
-                        questId = "friends";
+                        destination = "friends";
                     }
                     break;
 
@@ -554,7 +554,7 @@ public class ScreenInventory : ScreenBase {
             }
             
             // Goes straight to the earn-more screen rather than sliding the panel out first.
-            MoveForward(questId);
+            MoveForward(destination);
         }
     }
 
@@ -764,8 +764,8 @@ public class ScreenInventory : ScreenBase {
             }
 
             // Update the page number
-            string str = Localization.Get("STR_PAGE_X_OF_Y");
-            oPageNumber.text = string.Format(str, (_page + 1).ToString(), _numPages.ToString());
+            string format = Localization.Get("STR_PAGE_X_OF_Y");
+            oPageNumber.text = string.Format(format, (_page + 1).ToString(), _numPages.ToString());
         }
         else
         {
