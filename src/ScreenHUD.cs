@@ -167,12 +167,12 @@ public class ScreenHUD : ScreenBase
     {
         if (EnergyManager.GetInstance() != null)
         {
-            int testEnergy = EnergyManager.GetInstance().currentAmount;
+            int currentEnergy = EnergyManager.GetInstance().currentAmount;
             oEnergy.text = EnergyManager.GetInstance().currentAmount.ToString() + "/" + EnergyManager.GetInstance().maxEnergy.ToString();
 
             // At 5 energy or less, the recharge timer and the warning frame are shown. Above that,
             // the timer is hidden.
-            if (testEnergy <= 5)
+            if (currentEnergy <= 5)
             {
                 oEnergyTimer.gameObject.SetActive(true);
 
@@ -604,12 +604,12 @@ public class ScreenHUD : ScreenBase
  
     public void GetQuestIcons()
     {
-        string[] questProgress = GameState.GetInstance().questProgress.Keys.ToArray();
-        for (int i = 0; i < questProgress.Length; i++)
+        string[] questIds = GameState.GetInstance().questProgress.Keys.ToArray();
+        for (int i = 0; i < questIds.Length; i++)
         {
-            if (GameState.GetInstance().questProgress[questProgress[i]].status == "inProgress")
+            if (GameState.GetInstance().questProgress[questIds[i]].status == "inProgress")
             {
-                SetQuestIcon(questProgress[i]);
+                SetQuestIcon(questIds[i]);
             }
         }
     }
@@ -617,28 +617,28 @@ public class ScreenHUD : ScreenBase
     public void SetQuestIcon(string questId)
     {
         // The index stays -1 until a slot is chosen.
-        int icon = -1;
+        int iconIndex = -1;
         for (int i = 0; i < oQuestIcons.Length; ++i)
         {
             // An icon already showing this quest takes precedence over any free slot, even one
             // earlier in the array.
             if (oQuestIcons[i].questId == questId)
             {
-                icon = i;
+                iconIndex = i;
                 break;
             }
 
             // Otherwise the first unused icon is remembered. If every icon is in use and none
             // matches, the quest gets no icon.
-            if (!oQuestIcons[i].IsInUse() && icon == -1)
+            if (!oQuestIcons[i].IsInUse() && iconIndex == -1)
             {
-                icon = i;
+                iconIndex = i;
             }
         }
 
-        if (icon != -1)
+        if (iconIndex != -1)
         {
-            oQuestIcons[icon].SetData(questId);
+            oQuestIcons[iconIndex].SetData(questId);
         }
     }
 
