@@ -125,8 +125,7 @@ public class DialogueBubble : MonoBehaviour
 			// The speaker name is shown bold and coloured on its own line above the localized
 			// text.
 			string name = "[c][b][ffbb11]" + Localization.Get( "STR_CHARACTER_" + _characterId.ToUpper() ) + "[-][/b][/c]\n";
-			string text = Localization.Get( key );
-			text = name + text;
+			string text = name + Localization.Get( key );
 			_isTransitioning = true;
 
 			oCollapsedIcon.enabled = false;
