@@ -310,9 +310,9 @@ public class DialogueBubble : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The parameter hides the _questId field, so this handler never uses the stored quest id.
+	/// The id of the changed quest is not used; the character's next quest is looked up instead.
 	/// </summary>
-	private void OnQuestStatusChanged( string _questId, string newStatus, int curStep )
+	private void OnQuestStatusChanged( string questID, string newStatus, int curStep )
 	{
 		// Only hidden bubbles react, so an open conversation is never reset by a quest change.
 		if( mode == Mode.HIDDEN )
