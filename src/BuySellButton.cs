@@ -137,7 +137,7 @@ public class BuySellButton : MonoBehaviour
         {
           // Example: 25 percent off a price of 10 gives 10 * 0.75 = 7.5, truncated to 7. The
           // result is never allowed below 1.
-          float percentage = 1.0f - (((float)saleDef.percentOff) / 100.0f);
+          float percentage = 1.0f - (saleDef.percentOff / 100.0f);
           _price = (int)(_price * percentage);
           if(_price < 1)
           {
