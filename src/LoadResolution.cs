@@ -50,9 +50,7 @@ public class LoadResolution : MonoBehaviour
 
 	private string GetFullPath( string path, string file )
 	{
-		string fullPath = path;
-		
-		fullPath = path.TrimStart('/');
+		string fullPath = path.TrimStart('/');
 		fullPath = fullPath.TrimEnd('/');
 		
 		// For example, "/UI/bg/" with resolution "hd" and file "sky" gives "UI/bg/HD/sky", and an
