@@ -59,8 +59,8 @@ public class ScreenCredits  : ScreenBase
 
     private void CreditsSuccess(int id, string bundle, string file, Object asset)
     {
-        TextAsset temp = asset as TextAsset;
-        RollCredits(temp.text);
+        TextAsset credits = asset as TextAsset;
+        RollCredits(credits.text);
     }
 
     private void CreditsFailure(int id, string bundle, string file, string error)
