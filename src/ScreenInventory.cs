@@ -82,8 +82,8 @@ public class ScreenInventory : ScreenBase {
         InputManager.backPressedEvent += ActionBack;
 
 		// Create the lists
-		_inventory = new List<ButtonInventory>(9);
-		_stock = new List<BuySellButton>(3);
+		_inventory = new List<ButtonInventory>(ItemsPerPage);
+		_stock = new List<BuySellButton>(LinesPerPage);
 		
 		// Set the page
 		_page = 0;
@@ -226,7 +226,7 @@ public class ScreenInventory : ScreenBase {
             }
         }
 
-        SetTabHihglight(filter);
+        SetTabHighlight(filter);
 
         // This should calculate the necessary number of pages for the inventory
         _numPages = numItems / ItemsPerPage;
@@ -339,7 +339,7 @@ public class ScreenInventory : ScreenBase {
             }
         }
 
-        SetTabHihglight(filter);
+        SetTabHighlight(filter);
 
         // This should calculate the necessary number of pages for the store
         _numPages = numItems / ScreenInventory.LinesPerPage;
@@ -527,25 +527,25 @@ public class ScreenInventory : ScreenBase {
         if (value)
         {
             // Currencies not listed fall back to the "moregrind" destination.
-            string questId = "moregrind";
+            string destination = "moregrind";
 
             switch (_currency)
             {
                 case "Inv_PremiumCurrency":
                     {
-                        questId = "morepremium";
+                        destination = "morepremium";
                     }
                     break;
 
                 case "Inv_GrindCurrency":
                     {
-                        questId = "moregrind";
+                        destination = "moregrind";
                     }
                     break;
 
                 case "Inv_SocialCurrency":
                     {
-                        questId = "friends";
+                        destination = "friends";
                     }
                     break;
 
@@ -554,7 +554,7 @@ public class ScreenInventory : ScreenBase {
             }
             
             // Goes straight to the earn-more screen rather than sliding the panel out first.
-            MoveForward(questId);
+            MoveForward(destination);
         }
     }
 
@@ -693,7 +693,7 @@ public class ScreenInventory : ScreenBase {
         }
     }
 
-    private void SetTabHihglight(string filter)
+    private void SetTabHighlight(string filter)
     {
         UISprite currentTab = oTabClothing;
 
@@ -764,8 +764,8 @@ public class ScreenInventory : ScreenBase {
             }
 
             // Update the page number
-            string str = Localization.Get("STR_PAGE_X_OF_Y");
-            oPageNumber.text = string.Format(str, (_page + 1).ToString(), _numPages.ToString());
+            string format = Localization.Get("STR_PAGE_X_OF_Y");
+            oPageNumber.text = string.Format(format, (_page + 1).ToString(), _numPages.ToString());
         }
         else
         {
