@@ -23,7 +23,7 @@ public class ButtonBase : MonoBehaviour {
 	protected string 			_spriteName;
 	protected string 			_spriteNamePress;
 	protected float 			_scaleAtRest = 1.0f;
-	protected float 			_scaleAtPeek = 1.05f;
+	protected float 			_scaleAtPeak = 1.05f;
 
 
 	private bool 				_isPressed;
@@ -92,13 +92,13 @@ public class ButtonBase : MonoBehaviour {
 		// rest, giving a steady pulse.
 		if( reachedTarget && _isPressed )
 		{
-			if( _targetScale == _scaleAtPeek )
+			if( _targetScale == _scaleAtPeak )
 			{
 				_targetScale = _scaleAtRest;
 			}
 			else
 			{
-				_targetScale = _scaleAtPeek;
+				_targetScale = _scaleAtPeak;
 			}
 		}
 
@@ -127,7 +127,7 @@ public class ButtonBase : MonoBehaviour {
 	{
 		if(_isPressed)
 		{
-			_targetScale = _scaleAtPeek;
+			_targetScale = _scaleAtPeak;
 			if(_frame != null)
 			{
 				_frame.spriteName = _spriteNamePress;

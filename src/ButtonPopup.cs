@@ -18,7 +18,7 @@ public class ButtonPopup : ButtonBase {
 		_functionName = FunctionName;
 		// A peak equal to rest turns off the pulse, so popup buttons only change sprite when
 		// pressed.
-		_scaleAtPeek = 1.0f;
+		_scaleAtPeak = 1.0f;
 		
 		// Refresh is not called here, so the sprite appears on the first press or when something
 		// else calls Refresh.
